@@ -1,0 +1,16 @@
+namespace IxvoNo.Configuration
+{
+    public enum Client
+    {
+        Art,
+        Dev,
+        IxvoNo,
+        AlleDex,
+        GalbeRa,
+        ElreTix,
+        Expand,
+        ExpandDev,
+        Ultima,
+        Player
+    }
+}

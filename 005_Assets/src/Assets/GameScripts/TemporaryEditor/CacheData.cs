@@ -1,0 +1,10 @@
+using System;
+
+namespace IxvoNo.ProductsBank
+{
+	[Serializable]
+	public class CacheData
+	{
+		public string downloadedBundlesPackName; 
+	}
+}

@@ -1,0 +1,9 @@
+namespace BelnoMex.Dialogues
+{
+    public enum Results
+    {
+        NoAnswer,
+        Accept,
+        Decline
+    }
+}

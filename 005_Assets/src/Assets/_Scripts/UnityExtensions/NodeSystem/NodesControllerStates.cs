@@ -1,0 +1,7 @@
+namespace UnityExtensions.NodeSystem
+{
+    public enum NodesControllerStates
+    {
+        Default = 0
+    }
+}

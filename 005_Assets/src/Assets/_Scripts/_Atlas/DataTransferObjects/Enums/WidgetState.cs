@@ -1,0 +1,7 @@
+namespace IxvoNo.Data.Enums
+{
+    public enum WidgetState
+    {
+        Normal = 0, Pressed, Disabled, Deactivated
+    }
+}

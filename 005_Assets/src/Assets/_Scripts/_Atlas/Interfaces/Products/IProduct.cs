@@ -1,0 +1,14 @@
+using IxvoNo.DTS.Products.Options;
+using IxvoNo.Links;
+using UnityEngine;
+
+namespace IxvoNo.Interfaces.Products
+{
+    public interface IProduct
+    {
+        string GetID();
+
+        LinkToProductOption[] GetAllOptionIds();
+        Options.IBaseOption GetOption(LinkToProductOption link);
+    }
+}

@@ -1,0 +1,10 @@
+using IxvoNo.Common.StatefulEvent;
+using UnityEngine;
+
+namespace IxvoNo.Interfaces.Products.Options
+{
+	public interface ISwitchablePart : IBaseOption
+    {
+        IStatefulEvent<bool> GetPartState();
+    }
+}

@@ -1,0 +1,13 @@
+using IxvoNo.Common;
+using IxvoNo.Common.Promises;
+using IxvoNo.DTS.SummaryReportSettings;
+using UnityEngine;
+
+namespace IxvoNo.RootInterfaces
+{
+    public interface IProductReportInfoController
+    {
+        IPromise SaveAllAvailableProductsToCSV();
+        IPromise LoadProductsReportInfoFromCSV(Coverage settingsCoverage);
+    }
+}

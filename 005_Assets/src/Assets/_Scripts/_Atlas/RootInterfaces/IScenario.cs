@@ -1,0 +1,11 @@
+using IxvoNo.Root;
+using IxvoNo.UI.Forms;
+using UnityEngine;
+
+namespace IxvoNo.RootInterfaces
+{
+    public interface IScenario
+    {
+        void Run();
+    }
+}

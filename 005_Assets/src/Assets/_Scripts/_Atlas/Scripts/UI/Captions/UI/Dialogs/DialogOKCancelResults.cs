@@ -1,0 +1,8 @@
+namespace IxvoNo.UI.Common
+{
+    public enum DialogOKCancelResults
+    {
+        OK,
+        Cancel
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelnoMex.Dialogues
+{
+    public enum Results
+    {
+        None,
+        NoAnswer = 1,
+        Yes = 10,
+        No = 20
+    }
+}

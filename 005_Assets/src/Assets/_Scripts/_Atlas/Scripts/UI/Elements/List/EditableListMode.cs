@@ -1,0 +1,9 @@
+namespace IxvoNo.uGUIForms
+{
+    public enum EditableListMode
+    {
+        None,
+        Open,
+        Delete
+    }
+}

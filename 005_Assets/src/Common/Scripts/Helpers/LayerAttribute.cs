@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace IxvoNo.Helpers
+{
+	public class LayerAttribute : PropertyAttribute { }
+}

@@ -1,0 +1,6 @@
+namespace IxvoNo.uGUIForms.Controls
+{
+	public class Restart : RoundButton
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.Data.Enums
+{
+	public enum BundlePackMode
+	{
+		Online,	Offline,
+	}
+}

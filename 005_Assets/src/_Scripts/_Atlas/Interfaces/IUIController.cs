@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IxvoNo
+{
+	public interface IUIController : Destroyable
+	{		
+        void Switch();
+    }
+}

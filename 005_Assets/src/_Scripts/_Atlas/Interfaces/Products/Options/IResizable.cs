@@ -1,0 +1,12 @@
+using IxvoNo.Common;
+using IxvoNo.Common.StatefulEvent;
+using UnityEngine;
+
+namespace IxvoNo.Interfaces.Products.Options
+{
+    public interface IResizable : IBaseOption
+    {
+        bool IsAxisResizable(Axis axis);
+        IStatefulEvent<float> GetAxisSize(Axis axis);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IxvoNo.Isolated.UI
+{
+	public interface IUIForm
+	{
+		void Show();
+	}
+}

@@ -1,0 +1,9 @@
+namespace BelnoMex.UI.Data
+{
+	public enum WindowTypes
+	{
+		FullScreen,
+		Popup,
+		Modal
+	}
+}

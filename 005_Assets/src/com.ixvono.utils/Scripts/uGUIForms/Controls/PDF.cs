@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace IxvoNo.uGUIForms.Controls
+{
+	public class PDF : RoundButton
+	{
+		
+	}
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using IxvoNo.Common.Promises;
+using IxvoNo.Common.Serialization;
+using IxvoNo.DTS;
+using IxvoNo.DTS.Enums;
+using IxvoNo.DTS.Localization;
+using IxvoNo.uGUIForms.Controls;
+using IxvoNo.uGUIForms.Layouts;
+using IxvoNo.Utility;
+using UnityEngine;
+
+namespace IxvoNo.uGUIForms
+{
+    public class TeamsList : EditableList<TeamsListElement>
+    {
+        public override Data.Enums.UILayers myUILayer => Data.Enums.UILayers.Windows;
+
+        private System.Action<Guid, ButtonProcessResultCallbacks> onEditTeam;
+        private System.Action<Guid, ButtonProcessResultCallbacks> onEditTeamSettings;
+        private System.Action<Guid, RectTransform, ButtonProcessResultCallbacks> onDeleteTeam;
+        private System.Action<Guid, Guid, ButtonProcessResultCallbacks> onMergeTeams;
+
+        private readonly List<DTS.TeamsList.TeamShortInfo> teamsAll = new List<DTS.TeamsList.TeamShortInfo>();
+        private readonly List<DTS.TeamsList.TeamShortInfo> teamsShown = new List<DTS.TeamsList.TeamShortInfo>();
+        private string searchString = "";
+
+        public IPromise Initialize(EditableListMode mode, Action onMenuButton,
+            Action<Guid, ButtonProcessResultCallbacks> onEditTeam,
+            Action<Guid, ButtonProcessResultCallbacks> onEditTeamSettings,
+            Action<Guid, RectTransform, ButtonProcessResultCallbacks> onDeleteTeam,
+            Action<Guid, Guid, ButtonProcessResultCallbacks> onMergeTeams,
+            Action<ButtonProcessResultCallbacks> onNewTeam)
+        {
+            Initialize(onMenuButton, ApplySearchFilter);
+            this.onEditTeam = onEditTeam;
+            this.onEditTeamSettings = onEditTeamSettings;
+            this.onDeleteTeam = onDeleteTeam;
+            this.onMergeTeams = onMergeTeams;
+            gameObject.AddComponent<CloseWindowOnDisconnect>().Init();
+
+            Root.Root.Data.Teams.GetList().Done(teamsList =>
+            {
+                if (this)
+                {
+                    var newTeamsListElement = AddToLayout<NewTeamsListElement>();
+                    newTeamsListElement.Initialize(this, onNewTeam);
+
+                    SetMode(mode);
+
+                    var showOnlyUserCreatedTeams = Root.Root.Profile.CurrentUserInfo.Value.accessLevel != AccessLevel.ApplicationAdministrator;
+
+                    UpdateContent(showOnlyUserCreatedTeams, teamsList).Done(() =>
+                    {
+                        Root.Root.Data.Teams.GetList(true).Done(teamsList2 =>
+                        {
+                            if (this)
+                            {
+                                UpdateContent(showOnlyUserCreatedTeams, teamsList2);
+                            }
+                        });
+                    });
+                }
+            });
+            return new Deferred().Resolve();
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            Root.Root.Data.Teams.OnDeleted += RemoveTeam;
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Root.Root.Data.Teams.OnDeleted -= RemoveTeam;
+        }
+
+        public void UpdateTeamData(GuidSerializable changedTeamId)
+        {
+            Root.Root.Data.Teams.GetList().Done(teamsList =>
+            {
+                var changedTeamInListId = teamsList.teams.FindIndex(x => x.id == changedTeamId);
+                if (changedTeamInListId >= 0)
+                {
+                    var changedTeamData = teamsList.teams[changedTeamInListId];
+
+                    var changedTeamInsideAllTeamsList = teamsAll.FindIndex(x => x.id == changedTeamId);
+                    if(changedTeamInsideAllTeamsList >= 0)
+                        teamsAll[changedTeamInsideAllTeamsList] = changedTeamData;
+                    
+                    foreach (var listElement in elements)
+                    {
+                        if (listElement.teamId == changedTeamId)
+                            InitTeamsListElement(changedTeamData, listElement);
+                    }
+                }
+            });
+        }
+
+        private void RemoveTeam(GuidSerializable teamId)
+        {
+            var index = teamsAll.FindIndex(x => x.id == teamId);
+            if (index >= 0)
+            {
+                teamsAll.RemoveAt(index);
+                UpdateContent();
+            }
+        }
+
+        private void ApplySearchFilter(string newSearchFilter)
+        {
+            searchString = newSearchFilter;
+            UpdateContent();
+        }
+
+        private IPromise UpdateContent(bool showOnlyUserCreatedTeams, DTS.TeamsList teamsList)
+        {
+            var myTeamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
+            teamsAll.Clear();
+            teamsAll.AddRange(teamsList.teams);
+            if (showOnlyUserCreatedTeams) 
+                teamsAll.RemoveAll(x => x.isAutoGenerated);
+            teamsAll.Sort((a, b) => (a.id == myTeamId? -1 : 0) + (b.id == myTeamId? 1 : 0));
+            return UpdateContent();
+        }
+
+        private IPromise UpdateContent()
+        {
+            var searchStringLowerCase = searchString.ToLower();
+            teamsShown.Clear();
+            foreach(var team in teamsAll)
+            {
+                if (string.IsNullOrEmpty(searchString) || team.name.ToLower().Contains(searchStringLowerCase))
+                {
+                    teamsShown.Add(team);
+                }
+            }
+
+            return SetElements(teamsShown.Count);
+        }
+
+        protected override IPromise InitializeElement(TeamsListElement listElement, int index)
+        {
+            return InitTeamsListElement(teamsShown[index], listElement);
+        }
+
+        private IPromise InitTeamsListElement(DTS.TeamsList.TeamShortInfo team, TeamsListElement teamListElement)
+        {
+            var deferred = new Deferred();
+            var myTeamId = Root.Root.Profile.CurrentTeamInfo.Value.id;
+
+            teamListElement.Initialize(team, this, onEditTeam, onEditTeamSettings, DeleteTeam, onMergeTeams)
+                .Done(() =>
+                {
+                    if (this)
+                    {
+                        teamListElement.SetSelection(myTeamId == team.id);
+                        teamListElement.SetMode(mode);
+                    }
+
+                    deferred.Resolve();
+                })
+                .Fail(ex => { deferred.Reject(ex); });
+            return deferred;
+        }
+
+        private void DeleteTeam(GuidSerializable teamIdToDelete,
+            ButtonProcessResultCallbacks callbacks)
+        {
+            var element = GameObject.Instantiate(GetControlPrefab<TeamsListElement>());
+            element.Initialize(
+                teamsAll.Find(x => x.id == teamIdToDelete), 
+                null, null, null, null, null);
+            element.SetSelection(false);
+            element.SetMode(EditableListMode.Delete);
+
+            onDeleteTeam((Guid)teamIdToDelete, element.GetComponent<RectTransform>(), callbacks);
+
+            GameObject.Destroy(element);
+        }
+    }
+}

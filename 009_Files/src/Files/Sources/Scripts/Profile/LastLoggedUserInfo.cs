@@ -1,0 +1,15 @@
+using IxvoNo.Common.Serialization;
+
+
+
+namespace IxvoNo.Profile
+{
+
+    public class LastLoggedUserInfo
+    {
+        public GuidSerializable userId;
+        public GuidSerializable teamId;
+        public StringEncoded password;
+        public int passwordHash;
+    }
+}
