@@ -5,7 +5,7 @@ using IxvoNo.DTS.Enums;
 namespace IxvoNo.API.Messages
 {
     using Types;
-    using DTS.CategoriesList;
+    using static DTS.CategoriesList;
 
     [AllowInState(ConnectionState.LOGGED_IN_MANAGER)]
     public class ADD_CATEGORY_GLOBAL : BaseMessage<Empty>

@@ -6,7 +6,7 @@ using System;
 namespace IxvoNo.API.Messages
 {
     using Types;
-    using DTS.CategoriesList;
+    using static DTS.CategoriesList;
 
     [AllowInState(ConnectionState.LOGGED_IN_MANAGER)]
     public class ADD_CATEGORY_TEAM : BaseMessage<Empty>

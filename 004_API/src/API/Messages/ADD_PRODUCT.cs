@@ -5,7 +5,7 @@ using IxvoNo.DTS.Enums;
 namespace IxvoNo.API.Messages
 {
     using Types;
-    using DTS.ProductsList;
+    using static DTS.ProductsList;
 
     [AllowInState(ConnectionState.LOGGED_IN_MANAGER)]
     public class ADD_PRODUCT : BaseMessage<Empty>

@@ -1,7 +1,7 @@
 using System;
 using IxvoNo.Common.Serialization;
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.CategoriesList;
+using static IxvoNo.DTS.CategoriesList;
 
 namespace IxvoNo.API.Types
 {

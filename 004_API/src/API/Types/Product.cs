@@ -1,7 +1,7 @@
 using System;
 using IxvoNo.Common.Serialization;
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 
 namespace IxvoNo.API.Types
 {

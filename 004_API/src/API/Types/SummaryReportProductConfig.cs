@@ -1,6 +1,6 @@
 using IxvoNo.Common.Serialization;
 using IxvoNo.Common.Stream;
-using IxvoNo.DTS.SummaryReportConfig;
+using static IxvoNo.DTS.SummaryReportConfig;
 
 namespace IxvoNo.API.Types
 {

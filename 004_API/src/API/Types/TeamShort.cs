@@ -1,7 +1,7 @@
 using IxvoNo.Common.Stream;
 using System;
 using IxvoNo.Common.Serialization;
-using IxvoNo.DTS.TeamsList;
+using static IxvoNo.DTS.TeamsList;
 
 namespace IxvoNo.API.Types
 {

@@ -1,0 +1,24 @@
+using System;
+using IxvoNo.Common.Serialization;
+using IxvoNo.DTS.Products;
+using UnityEngine;
+
+namespace IxvoNo.DTS
+{
+    [Serializable]
+    public struct DocumentRevisionInfo
+    {
+        public GuidSerializable id;
+        public GuidSerializable authorId;
+        public string dataSerialized;
+
+        public DocumentRevisionInfo(Guid id, GuidSerializable authorId, RevisionData data)
+        {
+            this.id = id;
+            this.authorId = authorId;
+            dataSerialized = JsonUtility.ToJson(data);
+        }
+
+        public RevisionData Data => JsonUtility.FromJson<RevisionData>(dataSerialized);
+    }
+}

@@ -1,0 +1,4 @@
+namespace IxvoNo.Common.Stream
+{
+    public enum RawStreamModes { OUTBOUND, INBOUND }
+}

@@ -1,0 +1,4 @@
+namespace IxvoNo.Common
+{
+    public enum ImageFormat { png, jpg, NoAttachment }
+}
