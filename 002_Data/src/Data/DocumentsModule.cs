@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.Common.Promises;
 using IxvoNo.Common.Serialization;
+using IxvoNo.Common.StatefulEvent;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Exceptions;
 using IxvoNo.Interfaces;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using IxvoNo.Common.Promises;
 using IxvoNo.Common.Serialization;
 using IxvoNo.DTS;
@@ -32,11 +33,11 @@ namespace IxvoNo.Data.Modules
                 .GetMessagesList()
                 .Done(messagesList =>
                 {
-                    inboxCache.Edit(inbox =>
-                    {
-                        inbox.allMessages = GuidSerializable.ConvertArray(messagesList);
-                        return inbox;
-                    });
+                    // the inbox is written whole here: an absent cache can't be edited
+                    inboxCache.TryLoadFromDisk(out Inbox inbox);
+                    inbox.allMessages = GuidSerializable.ConvertArray(messagesList);
+                    inbox.loadedMessages = inbox.loadedMessages ?? new List<Inbox.Message>();
+                    inboxCache.Save(inbox);
                     resultPromise.Resolve(messagesList);
                 })
                 .Fail(ex =>
@@ -74,7 +75,7 @@ namespace IxvoNo.Data.Modules
                 .GetMessage(messageId)
                 .Done(message =>
                 {
-                    inboxCache.Edit(inbox =>
+                    if (inboxCache.ExistsOnDisk()) inboxCache.Edit(inbox =>
                     {
                         inbox.loadedMessages.Add(message);
                         return inbox;
@@ -115,7 +116,7 @@ namespace IxvoNo.Data.Modules
             
             promise.Done(() =>
             {
-                inboxCache.Edit(inbox =>
+                if (inboxCache.ExistsOnDisk()) inboxCache.Edit(inbox =>
                 {
                     inbox.loadedMessages.RemoveAll(x => (Guid)x.id == messageId);
                     inbox.allMessages = Array.FindAll(inbox.allMessages, x => (Guid)x != messageId);

@@ -9,8 +9,9 @@ using IxvoNo.Interfaces;
 using IxvoNo.Interfaces.Legacy;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using ILocalization = IxvoNo.Interfaces.Legacy.ILocalization;
 
-namespace IxvoNo.FileSystemIO
+namespace IxvoNo.FileSystemIO.Implementation
 {
 	public static class MD5Helper
 	{
@@ -29,7 +30,7 @@ namespace IxvoNo.FileSystemIO
 		protected string ImageFileUploaderWelcomeText => localization.Localize(LocalizationKey.ImageFileUploaderWelcomeText);
 		protected string ImageFileUploaderWrongFormatHeader => localization.Localize(LocalizationKey.ImageFileUploaderWrongFormatHeader);
 		protected string ImageFileUploaderWrongFormatText => localization.Localize(LocalizationKey.ImageFileUploaderWrongFormatText);
-		protected string OpenFileDialogTitle => localization.Localize(LocalizationKey.OpenFileDialogMessage);
+		protected string OpenFileDialogTitle => localization.Localize(LocalizationKey.OpenFileDialogTitle);
 		protected string SaveFileDialogMessage => localization.Localize(LocalizationKey.SaveFileDialogMessage);
 		protected string SaveFileDialogTitle => localization.Localize(LocalizationKey.SaveFileDialogTitle);
 
@@ -165,7 +166,7 @@ namespace IxvoNo.FileSystemIO
 					{
 						var texture = new Texture2D(2, 2);
 						texture.LoadImage(file.Body);
-						texture.name = path.Substring(path.LastIndexOf("/") + 1);
+						texture.name = Path.GetFileName(path);
 						result.Resolve(texture);
 					}
 					catch (Exception ex)

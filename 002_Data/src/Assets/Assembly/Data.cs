@@ -1,4 +1,4 @@
-using Common.Serialization;
+using ILocalization = IxvoNo.Interfaces.ILocalization;
 using IxvoNo.Data.Modules;
 using IxvoNo.DTS;
 using IxvoNo.Interfaces;
@@ -32,7 +32,7 @@ namespace IxvoNo.Data
 		internal Documents DocumentsInt { get; private set; }
 		internal Files FilesInt { get; private set; }
 		internal Images ImagesInt { get; private set; }
-		internal Localization LocalizationInt { get; private set; }
+		internal Modules.Localization LocalizationInt { get; private set; }
 		internal MailSender MailSenderInt { get; private set; }
 		internal Messages MessagesInt { get; private set; }
 		internal Products ProductsInt { get; private set; }
@@ -51,7 +51,7 @@ namespace IxvoNo.Data
 			DocumentsInt = new Documents(this, localCache);
 			FilesInt = new Files(this, localCache);
 			ImagesInt = new Images(this, localCache);
-			LocalizationInt = new Localization(this, localCache);
+			LocalizationInt = new Modules.Localization(this, localCache);
 			MailSenderInt = new MailSender(this);
 			MessagesInt = new Messages(this, localCache);
 			ProductsInt = new Products(this, localCache);

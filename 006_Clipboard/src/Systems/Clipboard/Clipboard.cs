@@ -11,7 +11,7 @@ namespace IxvoNo.Clipboard
             this.content = content;
         }
 
-        public bool TryGet(out ClipboardContent content)
+        public bool TryGet(ref ClipboardContent content)
         {
             content = this.content;
             return hasContent;

@@ -168,14 +168,14 @@ namespace IxvoNo.Data.Modules
                 {
                     switch (unit)
                     {
-                        case MeasurementUnit.Metric:
+                        case MeasurementUnit.Metric: case MeasurementUnit.Centimeter: case MeasurementUnit.Meter:
                             if (!string.IsNullOrEmpty(productConfig.sizeMetric))
                             {
                                 result.Resolve($"{productConfig.name} {productConfig.sizeMetric}");
                                 return;
                             }
                             break;
-                        case MeasurementUnit.Imperial:
+                        case MeasurementUnit.Imperial: case MeasurementUnit.Feet: case MeasurementUnit.InchFractional:
                             if (!string.IsNullOrEmpty(productConfig.sizeImperial))
                             {
                                 result.Resolve($"{productConfig.name} {productConfig.sizeImperial}");

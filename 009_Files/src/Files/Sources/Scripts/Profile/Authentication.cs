@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using IxvoNo.Common;
 using IxvoNo.Common.Promises;
 using IxvoNo.Common.StatefulEvent;
@@ -203,7 +205,7 @@ namespace IxvoNo.Profile
                     teamId = _loginResult.teamId,
                     userId = _loginResult.userId,
                     password = rememberPassword ? password : null,
-                    passwordHash = password.GetHashCode()
+                    passwordHash = GetPasswordHash(password)
                 };
                 localCacheTyped.Save(lastLoggedUserInfo);
                 result.Resolve(_loginResult);
@@ -234,7 +236,7 @@ namespace IxvoNo.Profile
             {
                 return Deferred<LoginResult>.Rejected(new DisconnectException());
             }
-            else if (userInfo.passwordHash != password.GetHashCode())
+            else if (userInfo.passwordHash != GetPasswordHash(password))
             {
                 return Deferred<LoginResult>.Rejected(new NotFoundException());
             }
@@ -269,7 +271,7 @@ namespace IxvoNo.Profile
 
         void ConnectionState_OnValueChanged(ConnectionState state)
         {
-            if (reloginer != null && state == ConnectionState.LoggedIn)
+            if (reloginer != null && state == ConnectionState.Inited)
             {
                 reloginer.DoJob();
             }
@@ -297,6 +299,12 @@ namespace IxvoNo.Profile
                     profile.SetUser(userInfo, teamInfo);
                 });
             }
+        }
+
+        // string.GetHashCode differs from run to run on .NET: the offline login compares a hash kept on disk
+        static int GetPasswordHash(string password)
+        {
+            return BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(password)), 0);
         }
 
         IPromise WaitLoginUnlock()

@@ -62,7 +62,8 @@ namespace IxvoNo.Profile
             .Done(() =>
             {
                 result.Resolve(client.id);
-            });
+            })
+            .Fail(ex => result.Reject(ex));
 
             return result;
         }

@@ -1,3 +1,4 @@
+using System;
 using IxvoNo.Common.Serialization;
 
 
@@ -5,6 +6,7 @@ using IxvoNo.Common.Serialization;
 namespace IxvoNo.Profile
 {
 
+    [Serializable]
     public class LastLoggedUserInfo
     {
         public GuidSerializable userId;

@@ -19,8 +19,9 @@ namespace IxvoNo.Root.Factory
 		[SerializeField] private GameObject profile;
 		[SerializeField] private GameObject serverConnector;
 
-		internal ICameraController	CreateCameraController()
-			{ return Instantiate(cameraController, transform).GetComponent<ICameraController>(); }
+		// ICameraController comes with a later issue (no implementation yet)
+		// internal ICameraController	CreateCameraController()
+		// 	{ return Instantiate(cameraController, transform).GetComponent<ICameraController>(); }
 		internal IClipboard			CreateClipboard()
 			{ return Instantiate(clipboard, transform).GetComponent<IClipboard>(); }
 		internal IData				CreateData()
@@ -29,12 +30,14 @@ namespace IxvoNo.Root.Factory
 			{ return Instantiate(eventSystem, transform).GetComponent<EventSystem>(); }
 		internal IFileSystemIO		CreateFileSystemIO()
 			{ return Instantiate(fileSystemIO, transform).GetComponent<IFileSystemIO>(); }
-		internal IInputManager		CreateInputManager()
-			{ return Instantiate(inputManager, transform).GetComponent<IInputManager>(); }
+		// IInputManager comes with a later issue (no implementation yet)
+		// internal IInputManager		CreateInputManager()
+		// 	{ return Instantiate(inputManager, transform).GetComponent<IInputManager>(); }
 		internal ILocalCache		CreateLocalCache()
 			{ return Instantiate(localCache, transform).GetComponent<ILocalCache>(); }
-		internal ILocalResources	CreateLocalResources()
-			{ return Instantiate(localResources, transform).GetComponent<ILocalResources>(); }
+		// ILocalResources comes with a later issue (no implementation yet)
+		// internal ILocalResources	CreateLocalResources()
+		// 	{ return Instantiate(localResources, transform).GetComponent<ILocalResources>(); }
 		internal IProfile			CreateProfile()
 			{ return Instantiate(profile, transform).GetComponent<IProfile>(); }
 		internal IServerConnector	CreateServerConnector()

@@ -2,6 +2,7 @@ using IxvoNo.Common.LogHelper;
 using IxvoNo.Configuration;
 using IxvoNo.Interfaces;
 using IxvoNo.Interfaces.Legacy;
+using ILocalization = IxvoNo.Interfaces.Legacy.ILocalization;
 using IxvoNo.Root.Factory;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -31,7 +32,7 @@ namespace IxvoNo.Root
 
 		public static void Run1()
 		{
-			InputManager.Init(GlobalConfig.input, Clipboard, EventSystem);
+			// IInputManager comes with a later issue: InputManager.Init(GlobalConfig.input, Clipboard, EventSystem);
 			LocalCache.Init(GlobalConfig);
 			ServerConnector.Init(SessionId, GlobalConfig, ClientConfig, LocalCache);
 		}
@@ -46,9 +47,10 @@ namespace IxvoNo.Root
 		#region Data & services
 		public static int SessionId { get; private set; }
 
-		private ICameraController cameraController;
-		public static ICameraController CameraController
-			{ get { return instance.cameraController = instance.cameraController ?? factory.CreateCameraController(); } }
+		// ICameraController comes with a later issue (no implementation yet)
+		// private ICameraController cameraController;
+		// public static ICameraController CameraController
+		// 	{ get { return instance.cameraController = instance.cameraController ?? factory.CreateCameraController(); } }
 
 		private IClipboard clipboard;
 		public static IClipboard Clipboard
@@ -66,17 +68,19 @@ namespace IxvoNo.Root
 		public static IFileSystemIO FileSystemIO
 			{ get { return instance.fileSystemIO = instance.fileSystemIO ?? factory.CreateFileSystemIO(); } }
 
-		private IInputManager inputManager;
-		public static IInputManager InputManager
-			{ get { return instance.inputManager = instance.inputManager ?? factory.CreateInputManager(); } }
+		// IInputManager comes with a later issue (no implementation yet)
+		// private IInputManager inputManager;
+		// public static IInputManager InputManager
+		// 	{ get { return instance.inputManager = instance.inputManager ?? factory.CreateInputManager(); } }
 
 		private ILocalCache localCache;
 		public static ILocalCache LocalCache
 			{ get { return instance.localCache = instance.localCache ?? factory.CreateLocalCache(); } }
 
-		private ILocalResources localResources;
-		public static ILocalResources LocalResources
-			{ get { return instance.localResources = instance.localResources ?? factory.CreateLocalResources(); } }
+		// ILocalResources comes with a later issue (no implementation yet)
+		// private ILocalResources localResources;
+		// public static ILocalResources LocalResources
+		// 	{ get { return instance.localResources = instance.localResources ?? factory.CreateLocalResources(); } }
 
 		private IProfile profile;
 		public static IProfile Profile
