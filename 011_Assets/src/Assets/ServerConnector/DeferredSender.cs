@@ -62,7 +62,7 @@ namespace IxvoNo.ServerConnector
             this.serverConnector = serverConnector;
             this.localCache = localCache;
 
-            if (!localCache.Typed.TryLoad(ref queueIndex))
+            if (!localCache.Typed.TryLoad(out queueIndex))
             {
                 queueIndex = new QueueIndex();
             }

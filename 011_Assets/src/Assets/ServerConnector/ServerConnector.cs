@@ -75,7 +75,7 @@ namespace IxvoNo.ServerConnector
             this.globalCfg = globalCfg;
             this.clientCfg = clientCfg;
             serverConfig = clientCfg.GetServerConfig();
-            if (!localCache.Typed.TryLoad(ref testTools))
+            if (!localCache.Typed.TryLoad(out testTools))
             {
                 testTools = new TestTools();
             }
@@ -263,7 +263,7 @@ namespace IxvoNo.ServerConnector
 
             while (listeners.Count > 0)
             {
-                listeners.Dequeue().Reject(ex);
+                listeners.Dequeue().Reject(ex as DisconnectException ?? new DisconnectException(ex.Message));
             }
             transmitQueue.Set(listeners.Count);
 

@@ -8,7 +8,7 @@ using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Localization;
-using IxvoNo.DTS.Inbox;
+using static IxvoNo.DTS.Inbox;
 
 namespace IxvoNo.ServerConnector
 {

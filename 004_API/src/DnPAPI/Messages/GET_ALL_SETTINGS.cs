@@ -1,0 +1,36 @@
+using IxvoNo.API.Types;
+using IxvoNo.DTS;
+using IxvoNo.DTS.Enums;
+
+namespace IxvoNo.API.Messages
+{
+    [AllowInState(ConnectionState.loggedOut)]
+    [AllowInState(ConnectionState.loggedIn)]
+    public class GET_ALL_SETTINGS : BaseMessage<KeyValuePairs>
+    {
+        //  Parameters
+        //
+        // This command has no parameters: it gets the private settings of the selected database.
+
+        public GET_ALL_SETTINGS() => request = new Packet(Enums.ClientOpCode.GET_ALL_SETTINGS, 0);
+
+        protected override void PacketToRX(Packet packet, out KeyValuePairs response, out Enums.ServerError error)
+        {
+            error = (Enums.ServerError)packet.ReadByte();
+            if (error == Enums.ServerError.ERROR_NONE)
+            {
+                var typedKeyValuePairs = packet.ReadArray<KeyValuePair>();
+
+                response = new KeyValuePairs() { values = new System.Collections.Generic.List<KeyValuePairs.Pair>() };
+                foreach (var typedKeyValuePair in typedKeyValuePairs)
+                {
+                    response.values.Add(typedKeyValuePair.ToPair());
+                }
+            }
+            else
+            {
+                response = default(KeyValuePairs);
+            }
+        }
+    }
+}
