@@ -124,9 +124,13 @@ namespace IxvoNo.Server
         /// <returns>the mail's folder</returns>
         public string WriteMail(OutboxMail mail, IList<KeyValuePair<string, byte[]>> attachments)
         {
-            int number = ++mailCounter;
-            string folderName = string.Format("{0:yyyyMMdd-HHmmss-fff}-{1:D4}-{2}", DateTime.UtcNow, number, mail.Kind);
-            string folder = Path.Combine(OutboxFolder, folderName);
+            string folder;
+            do
+            {
+                int number = ++mailCounter;
+                folder = Path.Combine(OutboxFolder, string.Format("{0:yyyyMMdd-HHmmss-fff}-{1:D4}-{2}", DateTime.UtcNow, number, mail.Kind));
+            }
+            while (Directory.Exists(folder));
             Directory.CreateDirectory(folder);
 
             HashSet<string> used = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "mail.json" };

@@ -12,6 +12,7 @@ using IxvoNo.API.Types;
 using IxvoNo.Common.Stream;
 using IxvoNo.Server.Model;
 using Newtonsoft.Json;
+using WirePair = IxvoNo.API.Types.KeyValuePair;
 
 namespace IxvoNo.Server
 {
@@ -31,7 +32,7 @@ namespace IxvoNo.Server
         /// Access level of an ordinary user, given to self-registered and admin-added users. Every other level has manager
         /// rights (the ADMIN_* and ADD_* operations).
         /// </summary>
-        public const byte UserAccessLevel = 0;
+        public const byte UserAccessLevel = (byte)DTS.Enums.AccessLevel.User;
 
         private const int MaxTokensPerUser = 20;
 
@@ -186,7 +187,7 @@ namespace IxvoNo.Server
                         reply = Reply.Fail(ServerError.ERROR_DB_ERROR);
                     }
                 }
-                Log("{0} -> {1}", op, op == ClientOpCode.PING ? "ping" : reply.Error.ToString());
+                Log("{0} -> {1}", op.ToString().Replace("OPCODE_", ""), op == ClientOpCode.PING ? "(no error byte)" : ((byte)reply.Error).ToString());
                 byte[] raw = Encode(op, reply);
                 if (raw.Length > MaxResponseSize)
                 {
@@ -1683,7 +1684,7 @@ namespace IxvoNo.Server
 
         private static Reply Pairs(Dictionary<string, string> values)
         {
-            KeyValuePair[] pairs = values.Select(p => new KeyValuePair { key = p.Key, value = p.Value }).ToArray();
+            WirePair[] pairs = values.Select(p => new WirePair { key = p.Key, value = p.Value }).ToArray();
             return Reply.With(w => w.WriteArray(pairs));
         }
 
