@@ -75,7 +75,7 @@ namespace IxvoNo.Data.Modules
                 .GetMessage(messageId)
                 .Done(message =>
                 {
-                    if (inboxCache.ExistsOnDisk()) inboxCache.Edit(inbox =>
+                    inboxCache.Edit(inbox =>
                     {
                         inbox.loadedMessages.Add(message);
                         return inbox;
@@ -116,7 +116,7 @@ namespace IxvoNo.Data.Modules
             
             promise.Done(() =>
             {
-                if (inboxCache.ExistsOnDisk()) inboxCache.Edit(inbox =>
+                inboxCache.Edit(inbox =>
                 {
                     inbox.loadedMessages.RemoveAll(x => (Guid)x.id == messageId);
                     inbox.allMessages = Array.FindAll(inbox.allMessages, x => (Guid)x != messageId);
