@@ -6,12 +6,14 @@ using System.Reflection;
 using System.Threading;
 using IxvoNo.Common.Promises;
 using IxvoNo.Configuration;
+using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Interfaces.Legacy;
 using IxvoNo.Server;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using RootOf = IxvoNo.Root.Root;
 
 namespace IxvoNo.Tests
 {
@@ -122,6 +124,10 @@ namespace IxvoNo.Tests
         {
             if (rootObject != null)
             {
+                // the server stand-in's connection thread must have started before it is closed (it fails on a connection
+                // closed before its thread runs): leave once the handshake has settled
+                RunUntil(() => RootOf.ServerConnector.State.Value != ConnectionState.Connecting
+                        && RootOf.ServerConnector.State.Value != ConnectionState.SocketConnected);
                 UnityEngine.Object.Destroy(rootObject);
                 UnityEngine.Object.Destroy(prefabs);
                 PlayerLoop.RunFrame();
