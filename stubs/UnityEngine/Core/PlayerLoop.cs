@@ -10,14 +10,19 @@ namespace UnityEngine
         // Set by Application.Quit; the host stops its loop when it is true.
         public static bool QuitRequested { get; internal set; }
 
+        // Engine parts that are not scripts (video players) tick here after Update.
+        internal static event System.Action EngineUpdate;
+
         public static void RunFrame()
         {
             Time.BeginFrame();
             Input.BeginFrame();
+            MainThread.RunPending();
 
             RunStarts();
             foreach (var mb in Lifecycle.Behaviours())
                 if (Runs(mb) && mb.m_Started) Lifecycle.Call(mb, "Update");
+            EngineUpdate?.Invoke();
             Coroutines.Resume(false);
 
             RunStarts();

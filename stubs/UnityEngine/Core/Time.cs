@@ -8,7 +8,8 @@ namespace UnityEngine
         private static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         private static double s_LastFrameRealtime = -1;
 
-        public static float time { get; private set; }
+        public static float time => (float)timeAsDouble;
+        public static double timeAsDouble { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
@@ -46,7 +47,7 @@ namespace UnityEngine
             unscaledDeltaTime = delta;
             unscaledTime += delta;
             deltaTime = delta * timeScale;
-            time += deltaTime;
+            timeAsDouble += deltaTime;
         }
     }
 }
