@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine's serialization rules: which fields Unity saves (public or [SerializeField], of a serializable type), used by Instantiate and JsonUtility.
+#pragma warning disable SYSLIB0050 // the [Serializable]/[NonSerialized] flags are what Unity reads
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -30,7 +31,7 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
             if (f.Name.Contains("k__BackingField") && !f.IsDefined(typeof(SerializeField), false)) return false;
             return IsSerializableType(f.FieldType);
@@ -59,7 +60,7 @@ namespace UnityEngine
             if (t.Assembly == typeof(object).Assembly) return false;
             string ns = t.Namespace ?? "";
             if (ns == "System" || ns.StartsWith("System.", StringComparison.Ordinal)) return false;
-            return t.IsSerializable;
+            return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
     }
 }
