@@ -68,7 +68,11 @@ namespace IxvoNo.Host
             var go = Target(rest.Trim());
             if (go == null) return;
             pointer.Click(go, UiQuery.ScreenCenter(go));
-            Console.WriteLine("ok click " + UiQuery.PathOf(go.transform));
+            var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+            var selectable = handler != null ? handler.GetComponent<Selectable>() : null;
+            string note = handler == null ? " (nothing handles the click)"
+                : selectable != null && !selectable.IsInteractable() ? " (not interactable)" : "";
+            Console.WriteLine("ok click " + UiQuery.PathOf(go.transform) + note);
         }
 
         private void TypeText(string rest)

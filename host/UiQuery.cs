@@ -65,13 +65,21 @@ namespace IxvoNo.Host
         public static string Screen()
         {
             var sb = new StringBuilder();
-            foreach (var root in RootObjects())
-            {
-                if (root.GetComponent<Canvas>() == null) continue;
-                foreach (var t in Active(root.transform)) sb.AppendLine(Describe(t.gameObject));
-            }
+            foreach (var root in RootObjects()) DescribeCanvases(root.transform, sb);
             sb.Append("--- end of screen");
             return sb.ToString();
+        }
+
+        // Lists the subtree of each outermost active Canvas.
+        private static void DescribeCanvases(Transform t, StringBuilder sb)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            if (t.GetComponent<Canvas>() != null)
+            {
+                foreach (var c in Active(t)) sb.AppendLine(Describe(c.gameObject));
+                return;
+            }
+            for (int i = 0; i < t.childCount; i++) DescribeCanvases(t.GetChild(i), sb);
         }
 
         private static string Describe(GameObject go)
