@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's main-thread dispatch: work posted from other threads runs at the start of the next frame.
+// Stand-in for the Unity engine's main-thread dispatch: work posted from other threads (finished web requests) runs at the start of the next frame.
 using System;
 using System.Collections.Concurrent;
 
