@@ -75,16 +75,19 @@ namespace UnityEngine
 
         #region Messages
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        // The message method: parameterless, or with one parameter for the messages that take one (OnApplicationPause(bool), SendMessage with a value).
+        internal static MethodInfo FindMethod(Type type, string name, bool oneParameter = false)
         {
-            var key = (type, name);
+            var key = (type, oneParameter ? name + "/1" : name);
             if (s_Methods.TryGetValue(key, out var m)) return m;
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
             {
                 foreach (var candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (candidate.Name != name || candidate.IsGenericMethodDefinition || candidate.IsAbstract) continue;
-                    if (m == null || candidate.GetParameters().Length == 0) m = candidate;
+                    int count = candidate.GetParameters().Length;
+                    if (count == 0 || (oneParameter && count == 1 && m == null)) m = candidate;
+                    if (count == 0 && !oneParameter) break;
                 }
                 if (m != null) break;
             }
@@ -93,9 +96,9 @@ namespace UnityEngine
         }
 
         // Calls a lifecycle message; an exception is logged and the frame goes on, as in Unity.
-        internal static object Call(Object target, string name, object arg = null)
+        internal static object Call(Object target, string name, object arg = null, bool oneParameter = false)
         {
-            var m = FindMethod(target.GetType(), name);
+            var m = FindMethod(target.GetType(), name, oneParameter);
             if (m == null) return null;
             try
             {
@@ -116,8 +119,8 @@ namespace UnityEngine
 
         internal static bool CallMessage(MonoBehaviour target, string name, object arg)
         {
-            if (FindMethod(target.GetType(), name) == null) return false;
-            Call(target, name, arg);
+            if (FindMethod(target.GetType(), name, true) == null) return false;
+            Call(target, name, arg, true);
             return true;
         }
 

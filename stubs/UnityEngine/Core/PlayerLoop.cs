@@ -64,8 +64,8 @@ namespace UnityEngine
         {
             foreach (var mb in Lifecycle.Behaviours())
             {
-                Lifecycle.Call(mb, "OnApplicationPause", paused);
-                Lifecycle.Call(mb, "OnApplicationFocus", !paused);
+                Lifecycle.Call(mb, "OnApplicationPause", paused, true);
+                Lifecycle.Call(mb, "OnApplicationFocus", !paused, true);
             }
         }
 
