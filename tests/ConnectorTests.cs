@@ -24,7 +24,7 @@ namespace IxvoNo.Tests
     /// the server connector, created and initialised as Root.Run1 does it, against the server stand-in started in-process on a
     /// free loopback port (or a scripted one); the player loop runs until what is awaited happens
     /// </summary>
-    [Collection("PlayerLoop")]
+    [Collection("Player loop")]
     public class ConnectorTests : IDisposable
     {
         private const string AdminEMail = "admin@ixvono.local";
