@@ -60,7 +60,7 @@ namespace IxvoNo.API.Types
                 case ImageFormat.png:
                 default:
                 {
-                    this.body = image.ToBytesPNG();
+                    this.body = image == null ? null : image.ToBytesPNG();
                     break;
                 }
             }
