@@ -11,7 +11,7 @@ namespace PygmyMonkey.FileBrowser
         // onDone(canceled, path). A path without an extension the dialog accepts is refused as the native dialog would, by cancelling.
         public static void OpenFilePanel(string title, string startingDirectory, string[] extensions, string buttonName, Action<bool, string> onDone)
         {
-            if (!FileDialogAnswers.TryTake(out string path) || !Accepts(path, extensions))
+            if (!FileDialogAnswers.TryDequeue(out string path) || !Accepts(path, extensions))
             {
                 Debug.Log($"[FileBrowser] {title}: cancelled");
                 onDone(true, null);
@@ -25,7 +25,7 @@ namespace PygmyMonkey.FileBrowser
         // The answer names the file to write; without an extension the first one offered is added, as the native dialog does.
         public static void SaveFilePanel(string title, string message, string startingDirectory, string defaultName, string[] extensions, string buttonName, Action<bool, string> onDone)
         {
-            if (!FileDialogAnswers.TryTake(out string path))
+            if (!FileDialogAnswers.TryDequeue(out string path))
             {
                 Debug.Log($"[FileBrowser] {title}: cancelled");
                 onDone(true, null);
