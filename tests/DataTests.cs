@@ -93,6 +93,21 @@ namespace IxvoNo.Tests
 
         #endregion
 
+        [Fact]
+        public void BlockedProductAndCategorySyncNeverAsksTheServer()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixvono-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "client", "TypedCache"));
+            File.WriteAllText(Path.Combine(folder, "client", "TypedCache", "IxvoNo.Configuration.TestTools.json"), "{\"blockServerProductsAndCategoriesUpdate\":true}");
+            using (var world = new DataWorld(folder))
+            {
+                world.LoginAsAdmin();
+                Assert.IsType<DisconnectException>(world.WaitFail(Data.Categories.GetGlobal()));
+                Assert.IsType<DisconnectException>(world.WaitFail(Data.Categories.GetTeam(DataWorld.AdminTeamId)));
+                Assert.IsType<DisconnectException>(world.WaitFail(Data.Products.GetAll()));
+            }
+        }
+
         #region clients and documents (J11-J19)
 
         [Fact]
@@ -247,6 +262,31 @@ namespace IxvoNo.Tests
                 using (var again = new DataWorld(world.Folder, startServer: false, port: world.Port))
                 {
                     Assert.Equal(new byte[] { 1, 2, 3 }, again.Wait(Data.Files.Get("bundles/walls.dat")).Body);
+                    again.CloseClient();
+                }
+            }
+        }
+
+        [Fact]
+        public void MissingServerFileIsAskedForAgainAndSameNamesInOtherFoldersStayApart()
+        {
+            using (var world = new DataWorld())
+            {
+                world.LoginAsAdmin();
+                Assert.IsType<NotFoundException>(world.WaitFail(Data.Files.Get("a/x.dat")));
+                Directory.CreateDirectory(Path.Combine(world.Server.FilesFolder, "a"));
+                Directory.CreateDirectory(Path.Combine(world.Server.FilesFolder, "b"));
+                File.WriteAllBytes(Path.Combine(world.Server.FilesFolder, "a", "x.dat"), new byte[] { 1 });
+                File.WriteAllBytes(Path.Combine(world.Server.FilesFolder, "b", "x.dat"), new byte[] { 2 });
+
+                Assert.Equal(new byte[] { 1 }, world.Wait(Data.Files.Get("a/x.dat")).Body);
+                Assert.Equal(new byte[] { 2 }, world.Wait(Data.Files.Get("b/x.dat")).Body);
+                world.CloseClient();
+
+                using (var again = new DataWorld(world.Folder, startServer: false, port: world.Port))
+                {
+                    Assert.Equal(new byte[] { 2 }, again.Wait(Data.Files.Get("b/x.dat")).Body);
+                    Assert.Equal(new byte[] { 1 }, again.Wait(Data.Files.Get("a/x.dat")).Body);
                     again.CloseClient();
                 }
             }

@@ -40,13 +40,14 @@ namespace IxvoNo.Data.Modules
             memoryCache.Add(filePathAndName, promise);
             
             promise.Done(file => diskCache.Save(cacheFileName, file.Body));
+            promise.Fail(() => memoryCache.Remove(filePathAndName));
 
             return promise;
         }
         
         private static string GetFileNameFromPath(string filePathAndName)
         {
-            return "file_" + Path.GetFileNameWithoutExtension(filePathAndName) + ".dat";
+            return "file_" + filePathAndName.Replace('/', '_').Replace('\\', '_') + ".dat";
         }
         
     }

@@ -62,7 +62,9 @@ namespace IxvoNo.Data.Modules
 			if (teamCategoriesLists.TryLoadFromMemory(teamId.ToString(), out CategoriesList memory)) return Deferred<CategoriesList>.Resolved(memory);
 
 			var resultPromise = Deferred<CategoriesList>.GetFromPool();
-			var loadingPromise = data.ServerAPI.GetCategoriesTeam(teamId);
+			var loadingPromise = blockServerProductsAndCategoriesUpdate 
+				? Deferred<CategoriesList>.Rejected(new DisconnectException()) 
+				: data.ServerAPI.GetCategoriesTeam(teamId);
 
 			loadingPromise
 				.Done(

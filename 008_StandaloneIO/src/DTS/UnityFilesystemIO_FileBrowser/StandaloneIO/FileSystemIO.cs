@@ -74,7 +74,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
 
                     if (texture)
                     {
-                        texture.name = filePath.Substring(filePath.LastIndexOf("/") + 1);
+                        texture.name = System.IO.Path.GetFileName(filePath);
                         deferred.Resolve(texture);
                     }
                     else
