@@ -596,10 +596,14 @@ namespace IxvoNo.Tests
                 world.Wait(Data.Users.SetLock(kit.id, true));
                 world.Wait(Data.Users.SetLanguage(kit.id, Language.German));
                 world.Wait(Data.Users.SetPassword(kit.id, "another"));
-                world.RunUntil(() => changes.Count >= 4);
+                Guid avatarId = Guid.NewGuid();
+                world.Wait(Data.Users.SetAvatar(kit.id, avatarId));
+                world.RunUntil(() => changes.Count >= 5);
+                Assert.Equal(avatarId, (Guid)changes.Last().avatarId);
 
                 Assert.Equal("Caroline", changes.Last().displayName);
                 var read = world.Wait(Data.Users.Get(kit.id, true, true));
+                Assert.Equal(avatarId, (Guid)read.avatarId);
                 Assert.Equal("Caroline", read.displayName);
                 Assert.Equal(AccessLevel.TeamAdmin, read.accessLevel);
                 Assert.True(read.isBlocked);
