@@ -345,6 +345,7 @@ namespace IxvoNo.Tests
                 var image = Image.Create(new Texture2D(2, 2));
                 Data.Images.CacheLocal(image);
                 Assert.False(Data.Images.AvailableInCache(new HashSet<Guid> { image.id }));
+                Assert.Same(image.texture, world.Wait(Data.Images.Get(image.id)).texture);
 
                 var posted = Image.Create(new Texture2D(2, 2));
                 world.Wait(Data.Images.Post(posted));
