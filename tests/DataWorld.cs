@@ -42,6 +42,7 @@ namespace IxvoNo.Tests
         public ServerHost Server { get; private set; }
         public int Port { get; private set; }
 
+        private readonly bool ownsFolder;
         private GameObject rootObject;
         private GameObject prefabs;
 
@@ -50,6 +51,7 @@ namespace IxvoNo.Tests
         public DataWorld(string folder = null, bool startServer = true, int port = 0)
         {
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "ixvono-tests", Guid.NewGuid().ToString("N"));
+            ownsFolder = !Directory.Exists(Folder);
             Directory.CreateDirectory(Folder);
             Application.persistentDataPath = Path.Combine(Folder, "client");
             Port = port == 0 ? FreePort() : port;
@@ -139,6 +141,17 @@ namespace IxvoNo.Tests
         {
             CloseClient();
             StopServer();
+            if (ownsFolder)
+            {
+                try
+                {
+                    Directory.Delete(Folder, true);
+                }
+                catch (IOException)
+                {
+                    // a file still in use: the temporary folder is left behind
+                }
+            }
         }
 
         private Exception WaitSettled(IPromise promise, double seconds)
