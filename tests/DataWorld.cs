@@ -18,15 +18,6 @@ using RootOf = IxvoNo.Root.Root;
 namespace IxvoNo.Tests
 {
     /// <summary>
-    /// the engine stand-in is one static world: tests that run the player loop take turns
-    /// </summary>
-    [CollectionDefinition(Name)]
-    public class PlayerLoopCollection
-    {
-        public const string Name = "Player loop";
-    }
-
-    /// <summary>
     /// a client as the Unity scene holds it (Root with Factory and its prefab slots, configs) against the server stand-in in-process,
     /// both keeping their files in one folder; promises are settled by running the player loop
     /// </summary>
@@ -231,6 +222,11 @@ namespace IxvoNo.Tests
             public bool AvailableInCache(HashSet<Guid> productIds) => Cached.IsSupersetOf(productIds);
         }
 
+        internal sealed class PromiseRejectedException : Exception
+        {
+            public PromiseRejectedException(Exception inner) : base("promise rejected: " + inner.GetType().Name + ": " + inner.Message, inner) { }
+        }
+
         /// <summary>
         /// the UI localizer's part: a key's text is its name
         /// </summary>
@@ -238,10 +234,5 @@ namespace IxvoNo.Tests
         {
             public string Localize(LocalizationKey key) => key.ToString();
         }
-    }
-
-    internal sealed class PromiseRejectedException : Exception
-    {
-        public PromiseRejectedException(Exception inner) : base("promise rejected: " + inner.GetType().Name + ": " + inner.Message, inner) { }
     }
 }
