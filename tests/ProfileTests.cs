@@ -162,6 +162,28 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void SpyReloginAfterTheServerRestartsKeepsTheSpiedUser()
+        {
+            using (var world = new DataWorld())
+            {
+                world.LoginAsAdmin();
+                var kit = new UserCreationKit { id = Guid.NewGuid(), teamId = DataWorld.AdminTeamId, displayName = "Watched", eMail = "watched@example.com", password = "pw", language = Language.English };
+                world.Wait(Data.Users.Add(kit, true));
+                world.Wait(Authentication.Logout(true));
+                world.Wait(Authentication.SpyLogin(DataWorld.AdminEMail, DataWorld.AdminPassword, "watched@example.com"));
+
+                world.StopServer();
+                world.RunUntil(() => RootOf.ServerConnector.State.Value == ConnectionState.Disconnected);
+                world.StartServer();
+                world.RunUntil(() => RootOf.ServerConnector.State.Value == ConnectionState.Connected);
+
+                // the relogged session is the spied user's again
+                Assert.Equal("watched@example.com", world.Wait(Data.Users.Get(kit.id, false, true)).eMail);
+                Assert.Equal("watched@example.com", Profile.CurrentUserInfo.Value.eMail);
+            }
+        }
+
+        [Fact]
         public void RefusedReloginIsReported()
         {
             using (var world = new DataWorld())
