@@ -17,7 +17,6 @@ namespace IxvoNo.DTS.Enums
         NOT_LOGGED_IN = Inited,
         loggedIn = Connected,
         LOGGED_IN_MANAGER = Connected,
-        LoggedIn = Inited,
 
         Closed = 10, Closing, TimedOut, Failed, Working, NotConnected, ConnectionFailed, ConnectionLost, FailedToConnect,
         InternalServerError, NoApiKey, Reconnected, UnexpectedlyDisconnected, UserAuthenticated, WarningPersistsForALongTime
