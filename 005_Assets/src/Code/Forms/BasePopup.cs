@@ -8,7 +8,7 @@ namespace IxvoNo.uGUIForms
 {
     public abstract class BasePopup<TLayout> : BaseLayouted<TLayout> where TLayout : Layouts.BasePopup
     {
-        public override Enums.UILayers myUILayer => Enums.UILayers.PopupWindows;
+        public override Data.Enums.UILayers myUILayer => Data.Enums.UILayers.PopupWindows;
 
         protected FloatingLogo AddFloatingLogo(Anchor anchor = Anchor.UpperCenter)
         {

@@ -1,10 +1,10 @@
 using System;
 using IxvoNo.Common;
-using IxvoNo.DTS.ProductsList;
+using static IxvoNo.DTS.ProductsList;
 using IxvoNo.Data.Enums;
 using IxvoNo.Root;
 using BelnoMex.Common;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

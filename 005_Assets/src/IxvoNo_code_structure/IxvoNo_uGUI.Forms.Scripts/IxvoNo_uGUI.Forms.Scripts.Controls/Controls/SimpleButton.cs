@@ -2,7 +2,6 @@ using System;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Utility;
 using UnityEngine.UI;
-using UnityExtensions.Localization;
 
 namespace IxvoNo.uGUIForms.Controls
 {

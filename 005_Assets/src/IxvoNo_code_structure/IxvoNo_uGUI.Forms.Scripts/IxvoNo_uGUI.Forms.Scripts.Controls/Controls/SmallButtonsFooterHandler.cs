@@ -1,9 +1,8 @@
 using System;
 using IxvoNo.DTS.Localization;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityExtensions.Localization;
 
 namespace IxvoNo.uGUIForms.Controls
 {

@@ -5,7 +5,6 @@ using IxvoNo.Common.StatefulEvent;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS;
-using IxvoNo.DTS.ClientInfo;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Network;
 using IxvoNo.Root;
@@ -13,8 +12,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityExtensions.Extensions;
-using IxvoNo.DOCX.Extensions;
-using IxvoNo.DOCX.Root;
 using IxvoNo.uGUIForms.Overrides;
 using IxvoNo.Utility;
 using UnityEngine.Serialization;
@@ -45,7 +42,7 @@ namespace IxvoNo.uGUIForms.Controls
 			documentAvailability.Value == DocumentAvailability.OfflineChanges;
 
 		public IPromise Initialize(
-			Document documentShortData, 
+			ClientInfo.Document documentShortData, 
 			DocumentsList baseList, 
 			Action<GuidSerializable, ButtonProcessResultCallbacks> onOpenCommand,
 			Action<GuidSerializable, ButtonProcessResultCallbacks> onDeleteCommand,

@@ -1,7 +1,6 @@
 using System;
 using IxvoNo.Data;
 using IxvoNo.Data.Enums;
-using IxvoNo.Data.Extensions.RawImage;
 using IxvoNo.Root;
 using IxvoNo.uGUIForms.Overrides;
 using IxvoNo.Utility;

@@ -1,7 +1,6 @@
 using IxvoNo.Data;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Network;
-using IxvoNo.SoundManager;
 
 namespace IxvoNo.uGUIForms.Controls
 {

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using IxvoNo.Data;
 using IxvoNo.DTS.Localization;
-using IxvoNo.SoundManager;
 
 namespace IxvoNo.uGUIForms.Controls
 {

@@ -24,7 +24,7 @@ namespace IxvoNo.uGUIForms.Controls {
                 : null,
                 onDeleteCommand != null ? 
                    (Action<ButtonProcessResultCallbacks>) (callbacks => { onDeleteCommand(userId, callbacks); })
-                : null
+                : null, null
             );
             SetLabel(userShortData.name);
             Root.Root.Data.Users.Get(userShortData.userId, false, false).Done(userData => {

@@ -1,4 +1,3 @@
-using IxvoNo.Overrides;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

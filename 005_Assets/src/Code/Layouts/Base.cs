@@ -1,0 +1,6 @@
+namespace IxvoNo.uGUIForms.Layouts
+{
+    public abstract class Base : UnityEngine.MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace BelnoMex.UI
+{
+    public abstract class Base : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxvoNo.uGUIForms.Controls
+{
+	public class BigHeader : Header
+	{
+		
+	}
+}
