@@ -10,7 +10,7 @@ using IxvoNo.uGUIForms.Controls;
 
 namespace IxvoNo.uGUIForms
 {
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
 	using Common.Utils;
 	using UnityEngine;

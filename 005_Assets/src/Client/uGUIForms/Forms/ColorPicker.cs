@@ -11,7 +11,7 @@ using UnityExtensions.Extensions;
 
 namespace IxvoNo.uGUIForms
 {
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
 	using UI.BasePopups;
 	

@@ -4,7 +4,7 @@ using BelnoMex.UI.WindowParts.Dialogue;
 
 namespace IxvoNo.uGUIForms
 {
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
 	using Common.Utils;
 	using Controls;

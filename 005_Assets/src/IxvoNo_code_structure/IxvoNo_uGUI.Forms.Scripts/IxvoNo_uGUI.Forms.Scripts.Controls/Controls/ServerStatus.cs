@@ -51,7 +51,7 @@ namespace IxvoNo.uGUIForms.Controls
             throw new NotSupportedException("use parameterless Initialize() method");
         }
 
-        public void Initialize(bool considerGuestAsOnline)
+        public void Initialize(bool considerGuestAsOnline = true)
         {
             this.considerGuestAsOnline = considerGuestAsOnline;
             base.Initialize(delegate (ButtonProcessResultCallbacks callbacks) {

@@ -32,6 +32,12 @@ namespace IxvoNo.uGUIForms.Controls
 			base.Initialize(buttonLabelText, onClick);
 		}
 
+		public void Initialize(Action<ButtonProcessResultCallbacks> onClick, bool isEnabled)
+		{
+			Initialize(onClick);
+			SetEnabledState(isEnabled);
+		}
+
 		public void SetKeyColonKey(LocalizationKeyKeeper textKey1, LocalizationKeyKeeper textKey2)
 		{
 			Localize(buttonLabel1, textKey1);

@@ -15,7 +15,7 @@ namespace IxvoNo.uGUIForms.Controls
 
 		public void Initialize<ET>(
 			EditableList<ET> baseList,
-			Action<ButtonProcessResultCallbacks> onClick) where ET : EditableListElement<ET>
+			Action<ButtonProcessResultCallbacks> onClick = null) where ET : EditableListElement<ET>
 		{
 			if (onClick != null)
 			{

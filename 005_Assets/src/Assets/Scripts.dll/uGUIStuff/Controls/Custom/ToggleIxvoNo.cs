@@ -27,7 +27,7 @@ namespace IxvoNo.UI.Controls {
             return Create<ToggleIxvoNoVerticalLayoutNoBackground>(parent);
         }
 
-        public ToggleIxvoNo Initialize(LocalizationKey toggleTextKey, bool _currentValue, Action<bool> onValueChanged) {
+        public ToggleIxvoNo Initialize(LocalizationKey toggleTextKey, bool _currentValue = false, Action<bool> onValueChanged = null) {
             Initialize(_currentValue, onValueChanged);
             
             Localize(toggleText, toggleTextKey);
