@@ -8,7 +8,7 @@ namespace IxvoNo.Extensions
 {
     public static class ExceptionsLocalizator
     {
-        public static LocalizationKey ExceptionToText(this Exception ex)
+        public static LocalizationKey ExceptionToText(Exception ex)
         {
             switch (ex)
             {

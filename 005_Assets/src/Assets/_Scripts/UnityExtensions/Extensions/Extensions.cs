@@ -1,4 +1,7 @@
+using System;
 using IxvoNo.Data.Enums;
+using IxvoNo.DTS.Localization;
+using IxvoNo.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -83,6 +86,11 @@ namespace UnityExtensions.Extensions
                 if (hue < 0) hue += 1;
             }
             return new[] { hue, max > 0 ? delta / max : 0, max };
+        }
+
+        public static LocalizationKey ExceptionToText(this Exception ex)
+        {
+            return ExceptionsLocalizator.ExceptionToText(ex);
         }
 
         public static float GetAxisValue(this Vector3 vector, AxisUsed axis)

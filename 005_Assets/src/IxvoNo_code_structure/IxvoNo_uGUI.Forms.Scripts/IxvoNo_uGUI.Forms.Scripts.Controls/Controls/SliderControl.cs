@@ -34,7 +34,7 @@ namespace IxvoNo.uGUIForms.Controls
 			{
 			case SliderControlModes.Units:
 			{
-				MeasurementUnits value = currentMeasurementUnitId.FromGuid();
+				MeasurementUnits value = MeasurementUnitsExtensions.FromGuid(currentMeasurementUnitId);
 				Init(defaultValue, sliderMode, onValueChanged, minValue, maxValue, stepValue, value.GetUnitLength(), value.GetSymbol());
 				break;
 			}
