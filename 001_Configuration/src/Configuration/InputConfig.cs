@@ -39,14 +39,24 @@ namespace IxvoNo.Configuration
             GroupUngroup = 35,
             Undo = 170,
             CameraSwitch = 200,
-            Delete = 230
+            Delete = 230,
+            ToggleControls = 240,
+            DeleteSelection = Delete,
+            DuplicateAndEdit = CopyToClipboard,
+            PasteAndEdit = PasteFromClipboard
         }
 
         public enum Mode : byte
         {
             Control = 1,
             Alt = 2,
-            Shift = 3
+            Shift = 3,
+            SelectAdditive = Control,
+            Continuous = Control,
+            DuplicateOnDrag = Alt,
+            ScaleOppositeSide = Alt,
+            GetFixedRoom = Shift,
+            KeepVerticalOrHorizontalUpdate = Shift
         }
 
         public enum Axis : byte
@@ -54,6 +64,9 @@ namespace IxvoNo.Configuration
             AxisX = 10,
             AxisY = 12,
             AxisZ = 14,
+            NavigateX = AxisX,
+            NavigateY = AxisY,
+            NavigateZ = AxisZ
         }
 
         [FormerlySerializedAs("keyCombinations")]

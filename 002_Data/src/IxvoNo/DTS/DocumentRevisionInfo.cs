@@ -11,6 +11,7 @@ namespace IxvoNo.DTS
         public GuidSerializable id;
         public GuidSerializable authorId;
         public string dataSerialized;
+        [NonSerialized] public bool isDefaultRevision;
 
         public DocumentRevisionInfo(Guid id, GuidSerializable authorId, RevisionData data)
         {

@@ -1,6 +1,5 @@
 using System;
 using IxvoNo.Attributes.LocalResources;
-using IxvoNo.Common.Promises.Extensions;
 using IxvoNo.Data.Enums;
 using UnityEngine;
 using UnityEngine.EventSystems;

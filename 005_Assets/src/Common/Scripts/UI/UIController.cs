@@ -43,7 +43,7 @@ namespace IxvoNo.Isolated.UI
 
             instance.Show();
 
-            return new Deferred<T>().Resolve(instance);
+            return Deferred<T>.Resolved(instance);
         }
 
         private T GetExisting<T>() where T : Component, IUIForm

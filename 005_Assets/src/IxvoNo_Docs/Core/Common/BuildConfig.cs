@@ -5,7 +5,6 @@ using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Localization;
 using IxvoNo.RootInterfaces;
-using Common.Logging;
 using UnityEngine;
 using UnityEngine.Video;
 

@@ -2,7 +2,6 @@ using System;
 using IxvoNo.Common.Timers;
 using IxvoNo.Interfaces;
 using IxvoNo.RootInterfaces;
-using Common.Logging;
 using UnityEngine;
 
 namespace IxvoNo.Common

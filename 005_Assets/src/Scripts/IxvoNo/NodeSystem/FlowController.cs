@@ -15,12 +15,10 @@ using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Helpers;
 using IxvoNo.DTS.Exceptions;
-using BelnoMex.Core;
 using IxvoNo.Common.Promises;
 using UnityExtensions;
 using System.Collections.Generic;
 using IxvoNo.DTS.Products;
-using IxvoNo.Common.Types.Getters;
 using IxvoNo.Root;
 using IxvoNo.DTS.Localization;
 using IxvoNo.API.Enums;
@@ -198,7 +196,7 @@ namespace IxvoNo.NodeSystem {
 			StartSelfTest(true);
 		}
 
-		private static void StartNormal(UI nodeUI) {
+		private static void StartNormal(Nodes.UI nodeUI) {
 #pragma warning disable CS0618 // Type or member is obsolete
 			Root.Root.Profile.Authentication.GetLastLoggedUserInfo()
 				.Done(userInfo => {

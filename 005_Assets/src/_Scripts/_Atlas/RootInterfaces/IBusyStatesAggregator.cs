@@ -1,7 +1,5 @@
 using IxvoNo.Root;
-using IxvoNo.Scenarios;
 using IxvoNo.UI.Forms;
-using IxvoNo.UI.Forms.Dialogs;
 using System;
 
 namespace IxvoNo.RootInterfaces

@@ -30,14 +30,12 @@ namespace IxvoNo.Root.Factory
 			{ return Instantiate(eventSystem, transform).GetComponent<EventSystem>(); }
 		internal IFileSystemIO		CreateFileSystemIO()
 			{ return Instantiate(fileSystemIO, transform).GetComponent<IFileSystemIO>(); }
-		// IInputManager comes with a later issue (no implementation yet)
-		// internal IInputManager		CreateInputManager()
-		// 	{ return Instantiate(inputManager, transform).GetComponent<IInputManager>(); }
+		internal IInputManager		CreateInputManager()
+			{ return Instantiate(inputManager, transform).GetComponent<IInputManager>(); }
 		internal ILocalCache		CreateLocalCache()
 			{ return Instantiate(localCache, transform).GetComponent<ILocalCache>(); }
-		// ILocalResources comes with a later issue (no implementation yet)
-		// internal ILocalResources	CreateLocalResources()
-		// 	{ return Instantiate(localResources, transform).GetComponent<ILocalResources>(); }
+		internal ILocalResources	CreateLocalResources()
+			{ return Instantiate(localResources, transform).GetComponent<ILocalResources>(); }
 		internal IProfile			CreateProfile()
 			{ return Instantiate(profile, transform).GetComponent<IProfile>(); }
 		internal IServerConnector	CreateServerConnector()

@@ -32,7 +32,7 @@ namespace IxvoNo.Root
 
 		public static void Run1()
 		{
-			// IInputManager comes with a later issue: InputManager.Init(GlobalConfig.input, Clipboard, EventSystem);
+			InputManager.Init(GlobalConfig.input, Clipboard, EventSystem);
 			LocalCache.Init(GlobalConfig);
 			ServerConnector.Init(SessionId, GlobalConfig, ClientConfig, LocalCache);
 		}
@@ -68,19 +68,17 @@ namespace IxvoNo.Root
 		public static IFileSystemIO FileSystemIO
 			{ get { return instance.fileSystemIO = instance.fileSystemIO ?? factory.CreateFileSystemIO(); } }
 
-		// IInputManager comes with a later issue (no implementation yet)
-		// private IInputManager inputManager;
-		// public static IInputManager InputManager
-		// 	{ get { return instance.inputManager = instance.inputManager ?? factory.CreateInputManager(); } }
+		private IInputManager inputManager;
+		public static IInputManager InputManager
+			{ get { return instance.inputManager = instance.inputManager ?? factory.CreateInputManager(); } }
 
 		private ILocalCache localCache;
 		public static ILocalCache LocalCache
 			{ get { return instance.localCache = instance.localCache ?? factory.CreateLocalCache(); } }
 
-		// ILocalResources comes with a later issue (no implementation yet)
-		// private ILocalResources localResources;
-		// public static ILocalResources LocalResources
-		// 	{ get { return instance.localResources = instance.localResources ?? factory.CreateLocalResources(); } }
+		private ILocalResources localResources;
+		public static ILocalResources LocalResources
+			{ get { return instance.localResources = instance.localResources ?? factory.CreateLocalResources(); } }
 
 		private IProfile profile;
 		public static IProfile Profile

@@ -1,4 +1,3 @@
-using BelnoMex.Core;
 using System;
 using UnityEngine;
 using UnityExtensions.NodeSystem;
@@ -64,7 +63,7 @@ namespace IxvoNo.NodeSystem.Nodes
         {
             if (currentDocument.HasValue && currentDocumentRevision.HasValue)
             {
-                var unsavedChanges = SceneController.GetCurrent().ChangesToSave(currentDocumentRevision.Value);
+                var unsavedChanges = BelnoMex.Core.SceneController.GetCurrent().ChangesToSave(currentDocumentRevision.Value);
                 if (unsavedChanges != DTS.Products.RevisionDelta.Identical)
                 {
                     Debug.LogError($"document has unsaved changes but you closing it: {unsavedChanges}");

@@ -5,6 +5,8 @@ namespace BelnoMex.Dialogues
         None,
         NoAnswer = 1,
         Yes = 10,
-        No = 20
+        No = 20,
+        Accept = Yes,
+        Decline = No
     }
 }
