@@ -177,6 +177,7 @@ namespace IxvoNo.Tests
             SetField(factory, "data", Prefab<Data.Data>());
             SetField(factory, "eventSystem", Prefab<EventSystem>());
             SetField(factory, "fileSystemIO", Prefab<FileSystemIO.StandaloneIO.FileSystemIOStandalone>());
+            SetField(factory, "inputManager", Prefab<InputManager.InputManager>());
             SetField(factory, "localCache", Prefab<LocalCache.LocalCache>());
             SetField(factory, "profile", Prefab<Profile.Profile>());
             SetField(factory, "serverConnector", Prefab<ServerConnector.ServerConnector>());

@@ -19,9 +19,8 @@ namespace IxvoNo.Root.Factory
 		[SerializeField] private GameObject profile;
 		[SerializeField] private GameObject serverConnector;
 
-		// ICameraController comes with a later issue (no implementation yet)
-		// internal ICameraController	CreateCameraController()
-		// 	{ return Instantiate(cameraController, transform).GetComponent<ICameraController>(); }
+		internal ICameraController	CreateCameraController()
+			{ return Instantiate(cameraController, transform).GetComponent<ICameraController>(); }
 		internal IClipboard			CreateClipboard()
 			{ return Instantiate(clipboard, transform).GetComponent<IClipboard>(); }
 		internal IData				CreateData()

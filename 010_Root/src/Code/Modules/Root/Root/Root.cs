@@ -47,10 +47,9 @@ namespace IxvoNo.Root
 		#region Data & services
 		public static int SessionId { get; private set; }
 
-		// ICameraController comes with a later issue (no implementation yet)
-		// private ICameraController cameraController;
-		// public static ICameraController CameraController
-		// 	{ get { return instance.cameraController = instance.cameraController ?? factory.CreateCameraController(); } }
+		private ICameraController cameraController;
+		public static ICameraController CameraController
+			{ get { return instance.cameraController = instance.cameraController ?? factory.CreateCameraController(); } }
 
 		private IClipboard clipboard;
 		public static IClipboard Clipboard
