@@ -1,3 +1,4 @@
+#pragma warning disable SYSLIB0050 // the [NonSerialized] flag is what Unity reads
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -53,7 +53,7 @@ namespace IxvoNo
         public static IWebDownloader GetWebDownloader() => Get(ref webDownloader);
 
         public static IProductReportInfoController GetProductReportInfoController() =>
-            productReportInfoController ?? (productReportInfoController = Add<ProductReportInfoController>());
+            productReportInfoController ?? (productReportInfoController = new ProductReportInfoController());
 
         /// <summary>
         /// the document's latest revision; a document without revisions yet gets an empty default one
