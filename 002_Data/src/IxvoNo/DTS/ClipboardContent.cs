@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using IxvoNo.DTS.Products;
+using UnityEngine;
 
 namespace IxvoNo.DTS
 {
@@ -22,5 +25,26 @@ namespace IxvoNo.DTS
         }
 
         public Type type;
+        public List<ProductData> products;
+        public List<ArtboardElement> artboardElements;
+        public Texture2D texture;
+
+        public ClipboardContent(List<ProductData> products) : this()
+        {
+            type = Type.Product;
+            this.products = products;
+        }
+
+        public ClipboardContent(List<ArtboardElement> artboardElements) : this()
+        {
+            type = Type.Artboard;
+            this.artboardElements = artboardElements;
+        }
+
+        public ClipboardContent(Texture2D texture) : this()
+        {
+            type = Type.Banner;
+            this.texture = texture;
+        }
     }
 }

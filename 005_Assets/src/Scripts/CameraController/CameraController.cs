@@ -2,10 +2,8 @@ using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.Interfaces;
 using IxvoNo.Common.Promises;
-using IxvoNo.Products;
 using IxvoNo.Root;
 using UnityEngine;
-using IxvoNo.Presenters;
 
 namespace IxvoNo.CameraController
 {

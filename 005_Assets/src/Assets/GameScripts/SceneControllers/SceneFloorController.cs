@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using IxvoNo.Data;
-using IxvoNo.DataRepo;
-using IxvoNo.Dtos;
 using IxvoNo.Root;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using BelnoMex.Scene;
 using BelnoMex.Scene.Floor;
 using UnityEngine;

@@ -4,9 +4,8 @@ using IxvoNo.DTS;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Interfaces.Products.Options;
 using UnityEngine;
-using IxvoNo.Interfaces.Graphics;
 using IxvoNo.Root;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using BelnoMex.Products.Clamps;
 using BelnoMex.Scene.Snapping;
 

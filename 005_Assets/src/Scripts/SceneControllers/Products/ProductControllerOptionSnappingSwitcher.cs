@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Interfaces.Products.Options;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using BelnoMex.Products.Clamps;
 using BelnoMex.Scene.Snapping;
 using UnityEngine;

@@ -10,7 +10,6 @@ using IxvoNo.DTS;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Root;
 using IxvoNo.SceneControllers;
-using IxvoNo.UI.OverlayPopups;
 using UnityEngine;
 
 namespace IxvoNo.ProductsBank

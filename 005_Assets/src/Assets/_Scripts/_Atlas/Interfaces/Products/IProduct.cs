@@ -1,4 +1,3 @@
-using IxvoNo.DTS.Products.Options;
 using IxvoNo.Links;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using IxvoNo.Common;
 using IxvoNo.Common.StatefulEvent;
+using IxvoNo.Interfaces.Scene.Camera;
 using UnityEngine;
 
 namespace IxvoNo.Interfaces.Products.Options

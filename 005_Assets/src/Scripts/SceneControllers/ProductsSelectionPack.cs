@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using IxvoNo.DTS.Products;
+using UnityEngine;
+
+namespace IxvoNo.SceneControllers
+{
+	/// <summary>
+	/// what the scene tells the forms about the selected products
+	/// </summary>
+	public class ProductsSelectionPack
+	{
+		public readonly List<ProductData> products;
+		public readonly List<ProductControllerOptionBase> options;
+		public readonly Func<Vector3> groupCenter;
+		public readonly Vector3 groupBoundsSize;
+		public readonly bool withHandlers;
+		public readonly bool prodctsBelongsToSingleGroup;
+
+		public ProductsSelectionPack(List<ProductData> products, List<ProductControllerOptionBase> options, Func<Vector3> groupCenter,
+			Vector3 groupBoundsSize, bool withHandlers, bool prodctsBelongsToSingleGroup)
+		{
+			this.products = products;
+			this.options = options;
+			this.groupCenter = groupCenter;
+			this.groupBoundsSize = groupBoundsSize;
+			this.withHandlers = withHandlers;
+			this.prodctsBelongsToSingleGroup = prodctsBelongsToSingleGroup;
+		}
+	}
+}
