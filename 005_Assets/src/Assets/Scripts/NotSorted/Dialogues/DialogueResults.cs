@@ -1,9 +1,0 @@
-namespace BelnoMex.Dialogues
-{
-    public enum Results
-    {
-        NoAnswer,
-        Accept,
-        Decline
-    }
-}
