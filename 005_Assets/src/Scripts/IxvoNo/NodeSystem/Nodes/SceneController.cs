@@ -285,7 +285,7 @@ namespace IxvoNo.NodeSystem.Nodes
 							Image serverImage = Image.Create(bannerPixels);
 							Root.Root.Data.Images.Post(serverImage);
 
-							var artboardElement = Helpers.ToArtboardElement((GuidSerializable)serverImage.id, bannerPixels);
+							var artboardElement = SceneControllers.Helpers.ToArtboardElement((GuidSerializable)serverImage.id, bannerPixels);
 							foreach (var product in selectedGroup.products)
 							{
 								List<ArtboardElement> elements = new List<ArtboardElement>();
@@ -370,7 +370,7 @@ namespace IxvoNo.NodeSystem.Nodes
 				(
 					prefab =>
 					{
-						var p = new Product(productId, prefab, Vector3.zero, startRotation);
+						var p = new Product(productId, prefab, Vector3.zero, startRotation, null);
 						p.groupId = GetNextFreeGroupID();
 						AddProduct(p);
 
