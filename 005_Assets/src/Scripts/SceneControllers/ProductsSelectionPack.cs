@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using IxvoNo.DTS.Products;
+using IxvoNo.SceneControllers;
 using UnityEngine;
 
-namespace IxvoNo.SceneControllers
+namespace IxvoNo
 {
 	/// <summary>
-	/// what the scene tells the forms about the selected products
+	/// what the scene tells the forms about the selected products (in IxvoNo: the scene node, UI node, Document form and options menu all see it)
 	/// </summary>
 	public class ProductsSelectionPack
 	{

@@ -50,7 +50,7 @@ namespace BelnoMex.Common
                     return Guid.NewGuid();
             }
         }
-        public static MeasurementUnits FromGuid(Guid guid)
+        public static MeasurementUnits FromGuid(this Guid guid)
         {
             if (guid == metersGuid)
                 return MeasurementUnits.Meters;

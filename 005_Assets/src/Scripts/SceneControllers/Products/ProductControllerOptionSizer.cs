@@ -18,9 +18,9 @@ namespace IxvoNo.SceneControllers
 		public bool ScaleByY;
 		public bool ScaleByZ;
 
-		private readonly StatefulEventInt<float> sizeX = StatefulEventInt.Create(0);
-		private readonly StatefulEventInt<float> sizeY = StatefulEventInt.Create(0);
-		private readonly StatefulEventInt<float> sizeZ = StatefulEventInt.Create(0);
+		private readonly StatefulEventInt<float> sizeX = StatefulEventInt.Create(0f);
+		private readonly StatefulEventInt<float> sizeY = StatefulEventInt.Create(0f);
+		private readonly StatefulEventInt<float> sizeZ = StatefulEventInt.Create(0f);
 
 		//the value is not null when the size is changing with user scaling (drum scale)
 		//in this case we need to preserve gizmo joint point(snap plane point), otherwise it flies and user location becomes wrong
