@@ -9,9 +9,7 @@ using IxvoNo.Data;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
-using Common.Collections;
 using IxvoNo.RootInterfaces;
-using IxvoNo.DeveloperLog;
 using IxvoNo.DTS.Localization;
 
 namespace IxvoNo.Common

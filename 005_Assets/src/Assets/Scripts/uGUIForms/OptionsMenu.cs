@@ -10,8 +10,6 @@ using BelnoMex.UI.WindowParts.Width270;
 using IxvoNo.DTS.Localization;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
-using IxvoNo.UI.Common.Models;
-using BelnoMex.UI.Windows;
 using IxvoNo.Utility;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Interfaces.Products.Options;
@@ -29,7 +27,7 @@ using UnityExtensions.Extensions;
 using UnityExtensions.NodeSystem;
 
 using BelnoMex;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using BelnoMex.Common;
 
 namespace IxvoNo.uGUIForms

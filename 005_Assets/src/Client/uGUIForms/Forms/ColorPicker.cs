@@ -13,7 +13,6 @@ namespace IxvoNo.uGUIForms
 {
 	using Attributes.LocalResources;
 	using Common.Promises;
-	using UI.BasePopups;
 	
 	[ResourcesPath("UI/Forms/ColorPicker")]
 	public class ColorPicker : BasePopup<BasePopup>

@@ -2,9 +2,7 @@ namespace IxvoNo.uGUIForms
 {	
 	using System;
 	using Common.Promises;
-	using Common.Utils;
-	using UI.BasePopups;
-	using UI.LayoutManagement;
+	using UnityExtensions.Extensions;
 	using uGUIForms.Controls;
 	using Layouts;
 	using Utility;

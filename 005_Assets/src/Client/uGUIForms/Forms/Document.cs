@@ -6,10 +6,8 @@ namespace IxvoNo.uGUIForms
 {
 	using Attributes.LocalResources;
 	using Common.Promises;
-	using Common.Utils;
 	using Controls;
 	using DTS;
-	using DTS.Configuration;
 	using DTS.Enums;
 	using DTS.Localization;
 	using DTS.Products;
@@ -21,6 +19,7 @@ namespace IxvoNo.uGUIForms
 	using UnityEngine;
 	using UnityEngine.EventSystems;
 	using UnityEngine.UI;
+	using Image = UnityEngine.UI.Image;
 	using UnityExtensions.Extensions;
 
 	[ResourcesPath("UI/Forms/Document")]

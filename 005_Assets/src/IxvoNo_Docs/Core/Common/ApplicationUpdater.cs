@@ -7,7 +7,6 @@ using IxvoNo.Configuration;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Root;
 using IxvoNo.RootInterfaces;
-using Common.Logging;
 using UnityEngine;
 
 namespace IxvoNo.Common {

@@ -20,6 +20,9 @@ using Root = IxvoNo.Root;
 
 namespace BelnoMex.ReportSender
 {
+    using UI = IxvoNo.NodeSystem.Nodes.UI;
+    using LogHelper = IxvoNo.Common.LogHelper;
+
     /// <summary>
     /// Utility class for sending data, specifically screenshots and summary reports.
     /// </summary>

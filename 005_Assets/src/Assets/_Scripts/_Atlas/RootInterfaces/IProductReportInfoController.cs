@@ -1,6 +1,6 @@
 using IxvoNo.Common;
 using IxvoNo.Common.Promises;
-using IxvoNo.DTS.SummaryReportSettings;
+using static IxvoNo.DTS.SummaryReportSettings;
 using UnityEngine;
 
 namespace IxvoNo.RootInterfaces

@@ -107,7 +107,7 @@ namespace IxvoNo.uGUIForms
             if (!this)
                 return;
 
-            var newBaseImageElement = Helpers.ToArtboardElement(localUploadedTextureID, texture);
+            var newBaseImageElement = SceneControllers.Helpers.ToArtboardElement(localUploadedTextureID, texture);
             var addedElement = AddImage(newBaseImageElement, onElementsChanged, texture);
             SelectElement(addedElement);
         }
