@@ -124,7 +124,7 @@ namespace IxvoNo.uGUIForms
 
         public IPromise SetContent(ProductControllerOptionBannerMulti banner)
         {
-            return SetContent(banner, banner.GetBestBannerIndex());
+            return SetContent(banner, SceneControllers.Helpers.GetBestBannerIndex(banner));
         }
 
         private IPromise SetContent(ProductControllerOptionBannerMulti banner, int bannerIndex)
@@ -140,7 +140,7 @@ namespace IxvoNo.uGUIForms
             artboardEditorOutputGate = () =>
             {
                 var currentState = GetCurrentState();
-                banner.SetDetails(bannerIndex, currentState);
+                banner.SetDetails(bannerIndex, currentState, false);
                 lastEditedArtboardCache = currentState;
             };
 
@@ -167,7 +167,7 @@ namespace IxvoNo.uGUIForms
             if (bannerWithActivators != null)
             {
                 bannerWithActivators.SetBannerActivatorCallback(null);
-                bannerWithActivators.SetActiveArtboard();
+                bannerWithActivators.SetActiveArtboard(null);
                 bannerWithActivators = null;
             }
 

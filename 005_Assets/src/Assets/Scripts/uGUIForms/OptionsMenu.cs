@@ -134,7 +134,7 @@ namespace IxvoNo.uGUIForms
                 quickPanel.gameObject.SetActive(false);
             }
 
-            toggleFocusOnSelectedProducts(!newModeIsQuickMenu, new Vector2(-fullPanel.sizeDelta.x, 0) * 0.5f * Canvas.scaleFactor);
+            toggleFocusOnSelectedProducts(!newModeIsQuickMenu, new Vector2(-fullPanel.sizeDelta.x, 0) * 0.5f * Canvas.scaleFactor, null, null);
 
             //buttons
             acceptButton = AddRoundButton<Controls.Accept>(Anchor.UpperLeft, 1f);
@@ -331,7 +331,7 @@ namespace IxvoNo.uGUIForms
             //Floor material
             if (currentModeIsQuickMenu == false && FloorController.GetFloorEnabled())
             {
-                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddSomeCrap<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
                 menuControlsActive.Add(control2.gameObject);
                 FloorController.SetFloorMaterialSelector(control2);
                 control2.Show();
@@ -686,8 +686,8 @@ namespace IxvoNo.uGUIForms
                                             };
 
                                             win.OnOptionSelectCancelled += () => callbacks.ProcessedAndReturnToThisForm();
-                                        }),
-                                        true);
+                                        })
+                                        );
 
 
 
@@ -721,8 +721,8 @@ namespace IxvoNo.uGUIForms
                                             };
 
                                             win.OnOptionSelectCancelled += () => callbacks.ProcessedAndReturnToThisForm();
-                                        }),
-                                        true);
+                                        })
+                                        );
 
                                     control.SetKeyColonKey(optionSelector.NameKey, currentOptionSelected);
                                 }
