@@ -686,8 +686,8 @@ namespace IxvoNo.uGUIForms
                                             };
 
                                             win.OnOptionSelectCancelled += () => callbacks.ProcessedAndReturnToThisForm();
-                                        })
-                                        );
+                                        }),
+                                        true);
 
 
 
@@ -721,8 +721,8 @@ namespace IxvoNo.uGUIForms
                                             };
 
                                             win.OnOptionSelectCancelled += () => callbacks.ProcessedAndReturnToThisForm();
-                                        })
-                                        );
+                                        }),
+                                        true);
 
                                     control.SetKeyColonKey(optionSelector.NameKey, currentOptionSelected);
                                 }
