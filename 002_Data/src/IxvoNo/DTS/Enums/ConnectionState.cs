@@ -18,7 +18,12 @@ namespace IxvoNo.DTS.Enums
         loggedIn = Connected,
         LOGGED_IN_MANAGER = Connected,
 
-        Closed = 10, Closing, TimedOut, Failed, Working, NotConnected, ConnectionFailed, ConnectionLost, FailedToConnect,
-        InternalServerError, NoApiKey, Reconnected, UnexpectedlyDisconnected, UserAuthenticated, WarningPersistsForALongTime
+        // the UI's names: after a drop the connector passes Disconnected, Connecting, SocketConnected (the "connection gone" names);
+        // Inited is connected without a user (login and sign-up possible), Connected is logged in
+        Closed = Disconnected, Failed = Disconnected, ConnectionLost = Disconnected,
+        TimedOut = Connecting, FailedToConnect = Connecting, ConnectionFailed = Connecting,
+        Closing = SocketConnected, UnexpectedlyDisconnected = SocketConnected, Working = SocketConnected,
+        UserAuthenticated = Inited, InternalServerError = Inited, NoApiKey = Inited, Reconnected = Inited, NotConnected = Inited,
+        WarningPersistsForALongTime = Connected
     }
 }

@@ -1,6 +1,6 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS.Localization;
-using IxvoNo.DTS.SummaryReportSettings;
+using static IxvoNo.DTS.SummaryReportSettings;
 using IxvoNo.UI.Common;
 using IxvoNo.UI.Forms;
 using IxvoNo.UI.Results;
