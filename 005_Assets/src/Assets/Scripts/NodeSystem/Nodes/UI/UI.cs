@@ -2,17 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using IxvoNo.API.Enums;
-using IxvoNo.Audit.Enums;
-using IxvoNo.Audit.Structures;
 using IxvoNo.Common;
-using IxvoNo.Common.Configuration;
 using IxvoNo.Common.LogHelper;
 using IxvoNo.Common.Promises;
 using IxvoNo.Common.Serialization;
 using IxvoNo.Configuration;
 using IxvoNo.Data.Enums;
-using IxvoNo.DataBank;
-using IxvoNo.DataBank.Categories;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Exceptions;
@@ -21,21 +16,13 @@ using IxvoNo.Extensions;
 using IxvoNo.Interfaces;
 using IxvoNo.Localization;
 using IxvoNo.Network;
-using IxvoNo.Parsers;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
 using IxvoNo.uGUIForms;
 using IxvoNo.UI.Common;
 using IxvoNo.UI.Forms;
-using IxvoNo.UI.Forms.LoginRegistration;
-using IxvoNo.UI.Structures.Common;
-using IxvoNo.UI.Views;
-using IxvoNo.UI.Views.Formula;
-using IxvoNo.UI.Views.Setup;
 using IxvoNo.Utility;
-using IxvoNo.Utility.NetworkStatus;
-using IxvoNo.Views.Teammate;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -44,7 +31,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityExtensions.NodeSystem;
 using IxvoNo.Data;
-using IxvoNo.Data.SummaryReportSettings;
 using IxvoNo.Root;
 
 namespace IxvoNo.NodeSystem.Nodes
@@ -214,7 +200,7 @@ namespace IxvoNo.NodeSystem.Nodes
             if (lastKnownUser != null)
                 uGUI_LoginHalf(lastKnownUser.Value);
 
-            if (!Core_old.GetConfiguration().GetAllowSignUpFlag())
+            else if (!Core_old.GetConfiguration().GetAllowSignUpFlag())
                 uGUI_LoginFull(string.Empty);
             else
                 uGUI_SignUpSignIn();
@@ -627,21 +613,21 @@ namespace IxvoNo.NodeSystem.Nodes
             currentMenuMode = documentsListMode;
 
             ShowForm<DocumentsList>(form => form.Initialize(
-                onMainMenuCommand: () => uGUI_MainMenu(),
-                onDocumentSelected: (docID, callbacks) =>
+                onMenuButton: () => uGUI_MainMenu(),
+                onOpenDocument: (docID, callbacks) =>
                 {
                     SaveCurrentDocument().Done(() =>
                     {
                         StateController.SetNewCurrentDocument(docID,
-                            openInViewMode: false,
-                            onSuccess: () => OpenNullDocument(null));
+                            checkForUnsavedChanges: false,
+                            onError: () => OpenNullDocument(null));
                     });
                 },
-                onDocumentDeleted: (docID, avatarUI, callbacks) =>
+                onDeleteDocument: (docID, avatarUI, callbacks) =>
                 {
                     uGUI_MessageConfirmDocumentDelete(docID, avatarUI, callbacks);
                 },
-                onCreateNew: (callbacks) =>
+                onNewDocumentButton: (callbacks) =>
                 {
                     CreateAndOpenDocument(false, () => uGUI_DocumentsList(documentsListMode));
                     callbacks.ProcessedAndOpenAnotherForm();
@@ -658,23 +644,23 @@ namespace IxvoNo.NodeSystem.Nodes
             {
                 var F = form.Initialize(
                     documentViewMode: documentViewMode ?? currentViewMode,
-                    onMainMenuCommand: () =>
+                    onMenuButton: () =>
                     {
                         onSetSelectionWidgetsState(false);
                         SaveCurrentDocumentAndLoadNewData();
 
                         uGUI_MainMenu();
                     },
-                    onDocumentViewModeChanged: (newMode) =>
+                    onPerspectiveSwitchButton: (newMode) =>
                     {
                         currentViewMode = newMode;
                         onSceneViewModeChanged(newMode);
                     },
-                    onSendDocument: (callbacks) =>
+                    onSaveButton: (callbacks) =>
                     {
                         SaveCurrentDocumentAndLoadNewData(() => { callbacks.ProcessedAndReturnToThisForm(); });
                     },
-                    onCreateNew: (callbacks) =>
+                    onScreenshotButton: (callbacks) =>
                     {
                         Vector2 teamLogoScreenSize = form.TeamLogoScreenSize;
 
@@ -684,18 +670,18 @@ namespace IxvoNo.NodeSystem.Nodes
                         });
                         callbacks.ProcessedAndOpenAnotherForm();
                     },
-                    onRemoveSelection: () =>
+                    onDocumentOptions: () =>
                     {
                         onRemoveSelection();
                         ShowDocumentForm(false);
                     },
-                    onProductsList: () => uGUI_ProductsList(),
-                    onOptions: () =>
+                    onChooseProductForPlaceButton: () => uGUI_ProductsList(),
+                    onSelectedProductMenuButton: () =>
                     {
                         uGUI_OptionsMenu(true);
                     },
-                    onGroupDraggableButtonTouch: onGroupDraggableButtonTouch,
-                    onCopySelectedGroup: onCopySelectedGroup,
+                    onGroupButton: onGroupDraggableButtonTouch,
+                    onHandlerCopyButton: onCopySelectedGroup,
                     worldToScreenTranslator: worldToScreenTranslator
                     );
 
@@ -712,14 +698,14 @@ namespace IxvoNo.NodeSystem.Nodes
 
             ShowForm<RenameOrSaveAsNew>(form =>
                 form.Initialize(
-                    onRenameButtonClicked: callbacks =>
+                    onRename: callbacks =>
                     {
                         HideForm<RenameOrSaveAsNew>();
                         callbacks.ProcessedAndOpenAnotherForm();
                         ExecuteOnFormIfExists<OptionsMenu>(
                             f => f.DocumentRenamePopupIsOpened(false));
                     },
-                    onSaveAsButtonClicked: callbacks =>
+                    onSaveAsNew: callbacks =>
                     {
                         HideForm<RenameOrSaveAsNew>(onDone: SaveCurrentDocumentAsNew);
                         callbacks.ProcessedAndOpenAnotherForm();
@@ -754,7 +740,7 @@ namespace IxvoNo.NodeSystem.Nodes
                     }
 
                     StateController.SetNewCurrentDocument(documentId,
-                        openInViewMode: true,
+                        checkForUnsavedChanges: true,
                         () => HideAllFormsAndOpenCurrentDocument(isQuickMenu, deleteAndReturn),
                         () => OpenNullDocument(null)
                     );
@@ -783,8 +769,8 @@ namespace IxvoNo.NodeSystem.Nodes
                         {
                             StateController.ParentRevisionId = newRevisionId;
                             StateController.SetNewCurrentDocument(documentId,
-                                openInViewMode: false,
-                                onSuccess: () => HideAllFormsAndOpenCurrentDocument(isQuickMenu: false),
+                                checkForUnsavedChanges: false,
+                                onDone: () => HideAllFormsAndOpenCurrentDocument(isQuickMenu: false),
                                 onError: () => OpenNullDocument(null)
                                 );
                         }
@@ -835,8 +821,8 @@ namespace IxvoNo.NodeSystem.Nodes
         private void LoadAndUpdateCurrentDocument(Guid documentID, System.Action onSuccess)
         {
             StateController.SetNewCurrentDocument(documentID,
-                openInViewMode: false,
-                onSuccess: () =>
+                checkForUnsavedChanges: false,
+                onDone: () =>
                 {
                     lastDocumentSaveTimeUTC = DateTime.UtcNow;
                     onSuccess();
@@ -873,6 +859,7 @@ namespace IxvoNo.NodeSystem.Nodes
                         case ServerError.OpenedInView:
                         case ServerError.DocumentOpenedForEditing:
                         case ServerError.NeedsToSync:
+                        case ServerError.NOTHING_TO_SAVE:
                             saveDocumentDeferred.Resolve();
                             break;
                         default:
@@ -973,8 +960,8 @@ namespace IxvoNo.NodeSystem.Nodes
         private void uGUI_MainMenu()
         {
             ShowForm<MainMenu>(form => form.Initialize(
-                mode: currentMenuMode,
-                onAbout: () =>
+                selectedButton: currentMenuMode,
+                onVersionNumberClicked: () =>
                 {
                     if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
                     {
@@ -991,35 +978,35 @@ namespace IxvoNo.NodeSystem.Nodes
                             onDone: () => { uGUI_About(() => { uGUI_MainMenu(); }); });
                     }
                 },
-                onEditCurrentUser: () =>
+                onEditUser: () =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.UserEditsYourself,
                         Root.Root.Profile.CurrentUserInfo.Value.id,
                         Root.Root.Profile.CurrentTeamInfo.Value.id, () => { });
                 },
-                onDocumentsAllList: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.DocumentsAllList),
-                onDocumentsMyList: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.DocumentsMyList),
-                onDocument: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.Document),
-                onTeammatesList: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.TeammatesList),
-                onTeamsList: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.TeamsList),
-                onAccountsList: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.AccountsList),
-                onLanguage: (callbacks) => uGUI_SelectLanguage(callbacks),
-                onBack: () => ShowMenuMode(currentMenuMode),
-                onLogout: callbacks => Logout(false, callbacks),
-                onReportBug: callbacks => { uGUI_ReportBug(callbacks); },
-                onShowMailBox: () =>
+                onManageAllDocuments: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.DocumentsAllList),
+                onManageMyDocuments: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.DocumentsMyList),
+                onEditCurrentDocument: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.Document),
+                onManageTeam: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.TeammatesList),
+                onManageTeams: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.TeamsList),
+                onManageAccounts: () => ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.AccountsList),
+                onSelectLanguage: (callbacks) => uGUI_SelectLanguage(callbacks),
+                onBackgroundClicked: () => ShowMenuMode(currentMenuMode),
+                onExitClicked: callbacks => Logout(false, callbacks),
+                onReportBugClicked: callbacks => { uGUI_ReportBug(callbacks); },
+                onMailBoxClicked: () =>
                 {
                     HideForm<MainMenu>(onDone: () => { uGUI_MailBox(() => uGUI_MainMenu()); });
-                }, onShowFormulaTotalForm: () =>
+                }, onCaterogiesEditorClicked: () =>
                 {
-                }, onShowFormulaDependenciesForm: () =>
+                }, onServerSettingsEditorClicked: () =>
                 {
-                }, onShowFormulaErrorsForm: () =>
+                }, onLocalizationsSettingsEditorClicked: () =>
                 {
-                }, onShowPDFSettingsProduct: () =>
+                }, onPDFSettingsDatabaseButton: () =>
                 {
                     ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.PDFSettingsDatabase);
-                }, onShowPDFSettingsTeam: () =>
+                }, onPDFSettingsTeamButton: () =>
                 {
                     ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.PDFSettingsTeam);
                 }));
@@ -1125,7 +1112,7 @@ namespace IxvoNo.NodeSystem.Nodes
             }
 
             ShowForm<SummaryReportSettingsManager>(form => form.Initialize(settingsCoverage,
-                onMainMenuCommand: () => uGUI_MainMenu()));
+                onMenuButton: () => uGUI_MainMenu()));
         }
 
         private void uGUI_ProductsList()
@@ -1136,20 +1123,20 @@ namespace IxvoNo.NodeSystem.Nodes
                 .Done((categoriesList) =>
                 {
                     ShowForm<ProductsList>(form => form.Initialize(
-                        categories: categoriesList,
-                        lastUsedCategory: productListCategoryFilter,
-                        lastUsedName: productListNameFilter,
-                        onBack: () => HideForm<ProductsList>(),
-                        onProductSelected: (productID) =>
+                        categoriesList: categoriesList,
+                        defaultCategoryFilter: productListCategoryFilter,
+                        defaultNameFilter: productListNameFilter,
+                        onBackButton: () => HideForm<ProductsList>(),
+                        onOpenProductButton: (productID) =>
                         {
                             onProductPlacedOnScene(productID, 0, false);
                             HideForm<ProductsList>();
                         },
-                        onProductAddToPool: (productID) =>
+                        onOpenProductWithDragButton: (productID) =>
                         {
                             onProductPlacedOnScene(productID, 0, true);
                         },
-                        onInputEvent: onInputEvent,
+                        onDragProductButton: onInputEvent,
                         onCategoryFilterChanged: categoryFilter =>
                         {
                             productListCategoryFilter = categoryFilter;
@@ -1171,15 +1158,15 @@ namespace IxvoNo.NodeSystem.Nodes
             ShowForm<OptionsMenu>(form =>
             {
                 var F = form.Initialize(
-                    isQuickMenu: isQuickMenu,
-                    lastQuickMenuPosition: quickMenuPosition,
-                    onQuickMenuChanged: newPosition => { quickMenuPosition = newPosition; },
+                    newModeIsQuickMenu: isQuickMenu,
+                    quickMenuPosition: quickMenuPosition,
+                    onQuickMenuPositionChanged: newPosition => { quickMenuPosition = newPosition; },
                     onDocumentNameChanged: value => UpdateCurrentRevision(documentName: value),
-                    onFloorEnabledChanged: value => UpdateCurrentRevision(FloorEnabled: value),
-                    onSizeChanged: value => UpdateCurrentRevision(dimensions: value),
-                    onRotationChanged: value => { onSelectedProductRotationChanged(value, null); },
-                    onDelete: onDeleteSelectedProducts,
-                    onDuplicate: () =>
+                    onFloorEnabledValueChanged: value => UpdateCurrentRevision(FloorEnabled: value),
+                    onSceneDimensionsChanged: value => UpdateCurrentRevision(dimensions: value),
+                    onRotationAngleChanged: value => { onSelectedProductRotationChanged(value, null); },
+                    onDeleteButton: onDeleteSelectedProducts,
+                    onCreateDocument: () =>
                     {
                         var currentDocumentID = StateController.CurrentDocument.Value.id;
 
@@ -1188,11 +1175,11 @@ namespace IxvoNo.NodeSystem.Nodes
                             CreateAndOpenDocument(
                                 isQuickMenu: false,
                                 onCancelNewDocument: () => StateController.SetNewCurrentDocument(currentDocumentID,
-                                    openInViewMode: false,
-                                    onSuccess: () => OpenNullDocument(null)));
+                                    checkForUnsavedChanges: false,
+                                    onError: () => OpenNullDocument(null)));
                         });
                     },
-                    onOpenArtboard: (banner, header) =>
+                    onArtboardEditorProduct: (banner, header) =>
                     {
                         uGUI_Artboard(banner, header, () =>
                         {
@@ -1200,7 +1187,7 @@ namespace IxvoNo.NodeSystem.Nodes
                             SaveCurrentDocumentAndLoadNewData();
                         });
                     },
-                    onOpenFloorArtboard: header =>
+                    onArtboardEditorDocument: header =>
                     {
                         onSceneFloorArtboardNeeded(floorArtboard =>
                         {
@@ -1215,17 +1202,17 @@ namespace IxvoNo.NodeSystem.Nodes
                             }
                         });
                     },
-                    onOpenSetup: () =>
+                    onMenuModeChangeToQuick: () =>
                     {
                         ShowDocumentForm(isQuickMenu: true);
                         SaveCurrentDocumentAndLoadNewData();
                     },
-                    onClose: () => ShowDocumentForm(false),
-                    onColorSelector: uGUI_ColorSelector,
-                    onColorPicker: uGUI_ColorPicker,
+                    onMenuModeChangeToFull: () => ShowDocumentForm(false),
+                    onSelectColorFromListCommand: uGUI_ColorSelector,
+                    onSelectColorFromColorPickerCommand: uGUI_ColorPicker,
                     toggleFocusOnSelectedProducts: toggleFocusOnSelectedProducts,
-                    onNewDocument: () => { },
-                    onGroupUngroup: onGroupUngroupCommand,
+                    onHideButton: () => { },
+                    onGroupUngroupCommand: onGroupUngroupCommand,
                     onSetSelectionWidgetsState: onSetSelectionWidgetsState,
                     onCancelNewDocument: onCancelNewDocument);
 
@@ -1238,13 +1225,13 @@ namespace IxvoNo.NodeSystem.Nodes
         private void uGUI_MailBox(System.Action onClose)
         {
             ShowForm<MailBox>(form => form.Initialize(
-                onMessageAvailableScreen: callbacks =>
+                onMessageSend: callbacks =>
                     {
                         ExecuteOnFormIfExists<PopupMessage>(
                             f => { f.ShowNotification("your message has been sent"); });
                         callbacks.ProcessedAndReturnToThisForm();
                     },
-                onMessageNotAvailableScreen: callbacks =>
+                onClose: callbacks =>
                     {
                         HideForm<MailBox>(onClose);
                         callbacks.ProcessedAndOpenAnotherForm();
@@ -1255,18 +1242,18 @@ namespace IxvoNo.NodeSystem.Nodes
         {
             ShowForm<ColorSelector>(form => form.Initialize(
                 availableColors,
-                onPresetChanged: (callbacks) =>
+                onCancel: (callbacks) =>
                 {
                     HideForm<ColorSelector>();
                     callbacks.ProcessedAndOpenAnotherForm();
                 },
-                onSelect: (color) => HideForm<ColorSelector>(() => onColorSelected(color))));
+                onColorSelected: (color) => HideForm<ColorSelector>(() => onColorSelected(color))));
         }
 
         private void uGUI_ColorPicker(Color selectedColor, Action<Color> onColorSelected)
         {
             ShowForm<ColorPicker>(form => form.Initialize(selectedColor,
-                onChangesAccepted: (color) =>
+                onColorSelected: (color) =>
                     HideForm<ColorPicker>(() => onColorSelected(color))));
         }
 
@@ -1455,7 +1442,7 @@ namespace IxvoNo.NodeSystem.Nodes
             ShowForm<LoginFull>(form =>
                 form.Initialize(
                     preEnteredUserLoginName,
-                    onLogoButton: () =>
+                    onVersionNumberClicked: () =>
                     {
                         if (Core_old.GetConfiguration().GetShowAboutPageFlag())
                         {
@@ -1664,8 +1651,8 @@ namespace IxvoNo.NodeSystem.Nodes
 
                 StateController.SetNewCurrentDocument(
                     docId,
-                    openInViewMode: true,
-                    onSuccess: () => OpenNullDocument(null));
+                    checkForUnsavedChanges: true,
+                    onError: () => OpenNullDocument(null));
             }
             else
             {
@@ -1677,7 +1664,7 @@ namespace IxvoNo.NodeSystem.Nodes
                             StateController
                                 .SetNewCurrentDocument(documentInfo.id,
                                     true,
-                                    onSuccess: () => OpenNullDocument(null));
+                                    onError: () => OpenNullDocument(null));
                         }
                     )
                     .Fail(
@@ -1689,7 +1676,7 @@ namespace IxvoNo.NodeSystem.Nodes
         private void OpenLastCreatedDocumentOrCreateNew()
         {
             Root.Root.Profile.UserDocuments
-                .GetAll(useCacheData: false)
+                .GetAll(forceRequestToServer: true)
                 .Done((docs) =>
                 {
                     ClientInfo.Document? lastSavedDoc = null;
@@ -1708,8 +1695,8 @@ namespace IxvoNo.NodeSystem.Nodes
                         StateController
                             .SetNewCurrentDocument(
                                 lastSavedDoc.Value.id,
-                                openInViewMode: true,
-                                onSuccess: () => OpenNullDocument(null)
+                                checkForUnsavedChanges: true,
+                                onError: () => OpenNullDocument(null)
                             );
 
                         return;
@@ -1727,7 +1714,7 @@ namespace IxvoNo.NodeSystem.Nodes
         {
             UserInfo user = default;
             TeamInfo team = default;
-            if (Root.Root.Profile.TryGetCurrents(ref user, ref team))
+            if (Root.Root.Profile.TryGetCurrents(out user, out team))
             {
                 SaveCurrentDocument().Done(() =>
                 {
@@ -1769,24 +1756,24 @@ namespace IxvoNo.NodeSystem.Nodes
 
             ShowForm<TeamsList>(form => form.Initialize(
                 mode: mode,
-                onMainMenuCommand: () => uGUI_MainMenu(),
-                onTeamSelected: (editingTeamId, callbacks) =>
+                onMenuButton: () => uGUI_MainMenu(),
+                onEditTeam: (editingTeamId, callbacks) =>
                 {
                     ShowMenuMode(IxvoNo.uGUIForms.MainMenu.Mode.TeammatesList, editingTeamId);
                     callbacks.ProcessedAndOpenAnotherForm();
                 },
-                onTeamEdit: (editingTeamId, callbacks) =>
+                onEditTeamSettings: (editingTeamId, callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminEditsTeam, null, editingTeamId,
                         () => callbacks.ProcessedAndReturnToThisForm());
                 },
-                onTeamDeleted: (editingTeamId, teamLogo, callbacks) =>
+                onDeleteTeam: (editingTeamId, teamLogo, callbacks) =>
                 {
                     uGUI_MessageConfirmTeamDelete(editingTeamId, LocalizationKey.ConfirmTeamDeleting, teamLogo,
                         callbacks);
                 },
-                onTeamsMerge: (team1Id, team2Id, callbacks) => { uGUI_MergeTeams(team1Id, team2Id, callbacks); },
-                onTeamCreateNew: (callbacks) =>
+                onMergeTeams: (team1Id, team2Id, callbacks) => { uGUI_MergeTeams(team1Id, team2Id, callbacks); },
+                onNewTeam: (callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminCreatesTeam, null, null, () =>
                     {
@@ -1824,17 +1811,17 @@ namespace IxvoNo.NodeSystem.Nodes
             ShowForm<TeammatesList>(form => form.Initialize(
                 teamId: teamId,
                 mode: mode,
-                onMainMenuCommand: () => uGUI_MainMenu(),
-                onTeammateSelected: (editingUser, callbacks) =>
+                onMenuButton: () => uGUI_MainMenu(),
+                onEditTeammate: (editingUser, callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminEditsUser, editingUser, null, callbacks.ProcessedAndReturnToThisForm);
                 },
-                onTeammateDelete: (teammateId, avatar, callbacks) =>
+                onDeleteTeammate: (teammateId, avatar, callbacks) =>
                 {
                     uGUI_MessageConfirmUserDelete(teammateId, LocalizationKey.ConfirmTeammateDeleting, avatar,
                         callbacks);
                 },
-                onTeammateCreateNew: (callbacks) =>
+                onNewTeammate: (callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminCreatesUserInTeam, null, teamId, () => { uGUI_TeammatesList(teamId, mode); 
                     callbacks.ProcessedAndReturnToThisForm();});
@@ -1846,17 +1833,17 @@ namespace IxvoNo.NodeSystem.Nodes
             currentMenuMode = IxvoNo.uGUIForms.MainMenu.Mode.AccountsList;
             ShowForm<AccountsList>(form => form.Initialize(
                 mode: mode,
-                onMainMenuCommand: () => uGUI_MainMenu(),
-                onAccountSelected: (editingUser, callbacks) =>
+                onMenuButton: () => uGUI_MainMenu(),
+                onEditAccount: (editingUser, callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminEditsUser, editingUser, null, callbacks.ProcessedAndReturnToThisForm);
                 },
-                onAccountDelete: (accountId, avatar, callbacks) =>
+                onDeleteAccount: (accountId, avatar, callbacks) =>
                 {
                     uGUI_MessageConfirmUserDelete(accountId, LocalizationKey.ConfirmUserDeleting, avatar,
                         callbacks);
                 },
-                onAccountCreateNew: (callbacks) =>
+                onNewAccount: (callbacks) =>
                 {
                     uGUI_SignUp(uGUIForms.SignUp.FormModes.AdminCreatesUserInGlobal, null, null, () =>
                     {
