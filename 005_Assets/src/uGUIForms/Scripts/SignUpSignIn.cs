@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Configuration;
 using IxvoNo;
-using IxvoNo.Common.Configuration;
 using IxvoNo.Common.Promises;
 using IxvoNo.Configuration;
 using IxvoNo.DTS.Enums;
@@ -12,7 +10,6 @@ using IxvoNo.Root;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.Utility;
-using Root;
 using UnityEngine;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;
@@ -90,7 +87,7 @@ namespace IxvoNo.uGUIForms
             versionLabel.SetLabel(Root.Root.GlobalConfig.appVersion);
 
             versionLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>();
-            AddRoundButton<ServerStatus>(Anchor.LowerRight).Initialize();
+            AddRoundButton<ServerStatus>(Anchor.LowerRight).Initialize(true);
             return new Deferred().Resolve();
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using Configuration;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
@@ -8,7 +7,6 @@ using IxvoNo.uGUIForms.Controls;
 using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.UI.Controls;
 using IxvoNo.Utility;
-using Root;
 using UnityEngine;
 
 namespace IxvoNo.uGUIForms

@@ -1,6 +1,4 @@
 using System;
-using IxvoNo.DTS.EventDispatcher;
-using IxvoNo.DTS.Logger;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
@@ -12,7 +10,6 @@ namespace IxvoNo.uGUIForms
 {
 	using Attributes.LocalResources;
 	using Common.Promises;
-	using Common.Utils;
 	using UnityEngine;
 	using Object = UnityEngine.Object;
 

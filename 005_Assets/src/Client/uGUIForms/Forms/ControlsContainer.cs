@@ -7,7 +7,6 @@ namespace IxvoNo.uGUIForms
 	using UnityEngine;
 	using Attributes.LocalResources;
 	using Common.Promises;
-	using Common.Utils;
 	using Data.Enums;
 	using DTS.Enums;
 

@@ -109,7 +109,7 @@ namespace IxvoNo.uGUIForms
             }
             else
             {
-                savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile);
+                savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, false, null);
 
                 var ccsib = savePasswordToCacheToggle.gameObject.AddComponent<ServerStatusObjectSwitcher>();
                 var idxs = new List<ConnectionState>();

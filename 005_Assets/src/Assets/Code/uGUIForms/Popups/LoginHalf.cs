@@ -78,7 +78,7 @@ namespace IxvoNo.uGUIForms
             password.Initialize(s => { }, null, savedPassword, UnityEngine.UI.InputField.ContentType.Password, UnityEngine.TouchScreenKeyboardType.Default);
             password.SetLabel(LocalizationKey.Password);
 
-            savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, isSavedPasswordEmpty);
+            savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, isSavedPasswordEmpty, null);
 
             yesButton = AddRoundButton<Accept>(Anchor.UpperLeft);
             yesButton.Initialize((calbacks) =>

@@ -3,7 +3,6 @@ using IxvoNo.Common.Serialization;
 using IxvoNo.DTS.Enums;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Root;
-using IxvoNo.UI.Base.Forms;
 using IxvoNo.UI.Controls;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Utility;
@@ -12,7 +11,6 @@ using IxvoNo.DTS;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Type = IxvoNo.uGUIForms.Controls.Type;
 
 namespace IxvoNo.uGUIForms
 {

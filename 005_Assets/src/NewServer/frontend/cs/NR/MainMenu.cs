@@ -4,18 +4,15 @@ using IxvoNo.Data.Enums;
 using IxvoNo.uGUIForms.Layouts;
 using IxvoNo.Utility;
 using IxvoNo.Root;
-using IxvoNo.uGUIForms.Popups;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Enums;
 using UnityEngine.UI;
 using IxvoNo.DTS.Localization;
-using IxvoNo.Dialogues;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.API.Enums;
 using IxvoNo.UI.Controls;
 using IxvoNo.Localization;
-using Type = IxvoNo.uGUIForms.Controls.Type;
 using UnityEngine;
 
 namespace IxvoNo.uGUIForms

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
-using IxvoNo.DTS.ClientInfo;
 using IxvoNo.Utility;
 using IxvoNo.Common;
 using IxvoNo.uGUIForms.Controls;
@@ -21,8 +20,8 @@ namespace IxvoNo.uGUIForms
 {
     public class DocumentsList : EditableList<DocumentsListElement>
     {
-        private List<Document> documentsAll = new List<Document>();
-        private List<Document> documentsShown = new List<Document>();
+        private List<ClientInfo.Document> documentsAll = new List<ClientInfo.Document>();
+        private List<ClientInfo.Document> documentsShown = new List<ClientInfo.Document>();
         private string searchString = "";
 
         private IServerConnector serverConnector;
@@ -115,7 +114,7 @@ namespace IxvoNo.uGUIForms
             UpdateContent();
         }
 
-        private IPromise UpdateContent(bool showOnlyMyDocuments, List<Document> docs)
+        private IPromise UpdateContent(bool showOnlyMyDocuments, List<ClientInfo.Document> docs)
         {
             documentsAll = docs;
 
@@ -160,7 +159,7 @@ namespace IxvoNo.uGUIForms
             return InitDocumentListElement(documentsShown[index], listElement);
         }
 
-        private IPromise InitDocumentListElement(Document doc, DocumentsListElement docListElement)
+        private IPromise InitDocumentListElement(ClientInfo.Document doc, DocumentsListElement docListElement)
         {
             Deferred deferred = new Deferred();
             docListElement.Initialize(doc, this, (docId, callbacks) =>

@@ -61,7 +61,7 @@ namespace IxvoNo.uGUIForms
             searchPanel.Initialize((newValue) => onSearchFilterTextChanged(newValue), onSearchFilterTextChanged);
 
             var emptyListElement = this.AddToLayout<IxvoNo.uGUIForms.Controls.EmptyListElement>();
-            emptyListElement.Initialize(this);
+            emptyListElement.Initialize(this, null);
             emptyListElementRectTransform = emptyListElement.GetComponent<RectTransform>();
             rectTransformWorldCornersCache = new Vector3[4];
         }
