@@ -19,8 +19,8 @@ namespace IxvoNo.RootInterfaces
 
 		IPromise<Transform> GetRootTransformForUIForms();
 
-		void RegisterForm(Base formComponent);
-		void UnregisterForm(Base formComponent);
+		void RegisterForm(UI.Forms.Base formComponent);
+		void UnregisterForm(UI.Forms.Base formComponent);
 
 		void GoToDocument();
 		void ShowWelcomeScreen();
