@@ -8,7 +8,7 @@ using IxvoNo.uGUIForms.Controls;
 
 namespace IxvoNo.uGUIForms
 {
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
 	using UnityEngine;
 	using Object = UnityEngine.Object;

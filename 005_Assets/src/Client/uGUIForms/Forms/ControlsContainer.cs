@@ -5,7 +5,7 @@ using IxvoNo.uGUIForms.Controls;
 namespace IxvoNo.uGUIForms
 {
 	using UnityEngine;
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
 	using Data.Enums;
 	using DTS.Enums;
