@@ -13,7 +13,7 @@ namespace IxvoNo.uGUIForms
         [SerializeField] private RawImage backgroundImage;
 
         private Texture defaultTexture;
-        public override Enums.UILayers myUILayer => Enums.UILayers.UIBackground;
+        public override Data.Enums.UILayers myUILayer => Data.Enums.UILayers.UIBackground;
 
         public IPromise Initialize()
         {
