@@ -4,19 +4,17 @@ using IxvoNo.Attributes.LocalResources;
 using IxvoNo.Common.LogHelper;
 using IxvoNo.Common.Promises;
 using IxvoNo.Common.Timers;
-using IxvoNo.Common.Utils;
+using UnityExtensions.Extensions;
 using IxvoNo.Configuration;
 using IxvoNo.Data;
 using IxvoNo.DTS;
 using IxvoNo.DTS.Localization;
 using IxvoNo.DTS.Products;
-using IxvoNo.NodeSystem.Nodes;
 using IxvoNo.Root;
-using IxvoNo.Root.Clipboard;
 using IxvoNo.SceneControllers;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Utility;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -126,7 +124,7 @@ namespace IxvoNo.uGUIForms
 
         public IPromise SetContent(ProductControllerOptionBannerMulti banner)
         {
-            return SetContent(banner, banner.GetBestBannerIndex());
+            return SetContent(banner, SceneControllers.Helpers.GetBestBannerIndex(banner));
         }
 
         private IPromise SetContent(ProductControllerOptionBannerMulti banner, int bannerIndex)
@@ -142,7 +140,7 @@ namespace IxvoNo.uGUIForms
             artboardEditorOutputGate = () =>
             {
                 var currentState = GetCurrentState();
-                banner.SetDetails(bannerIndex, currentState);
+                banner.SetDetails(bannerIndex, currentState, false);
                 lastEditedArtboardCache = currentState;
             };
 
@@ -169,7 +167,7 @@ namespace IxvoNo.uGUIForms
             if (bannerWithActivators != null)
             {
                 bannerWithActivators.SetBannerActivatorCallback(null);
-                bannerWithActivators.SetActiveArtboard();
+                bannerWithActivators.SetActiveArtboard(null);
                 bannerWithActivators = null;
             }
 

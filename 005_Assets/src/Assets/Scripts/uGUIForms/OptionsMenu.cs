@@ -10,8 +10,6 @@ using BelnoMex.UI.WindowParts.Width270;
 using IxvoNo.DTS.Localization;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
-using IxvoNo.UI.Common.Models;
-using BelnoMex.UI.Windows;
 using IxvoNo.Utility;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Interfaces.Products.Options;
@@ -29,7 +27,7 @@ using UnityExtensions.Extensions;
 using UnityExtensions.NodeSystem;
 
 using BelnoMex;
-using BelnoMex.Core;
+using static BelnoMex.Core;
 using BelnoMex.Common;
 
 namespace IxvoNo.uGUIForms
@@ -136,7 +134,7 @@ namespace IxvoNo.uGUIForms
                 quickPanel.gameObject.SetActive(false);
             }
 
-            toggleFocusOnSelectedProducts(!newModeIsQuickMenu, new Vector2(-fullPanel.sizeDelta.x, 0) * 0.5f * Canvas.scaleFactor);
+            toggleFocusOnSelectedProducts(!newModeIsQuickMenu, new Vector2(-fullPanel.sizeDelta.x, 0) * 0.5f * Canvas.scaleFactor, null, null);
 
             //buttons
             acceptButton = AddRoundButton<Controls.Accept>(Anchor.UpperLeft, 1f);
@@ -333,7 +331,7 @@ namespace IxvoNo.uGUIForms
             //Floor material
             if (currentModeIsQuickMenu == false && FloorController.GetFloorEnabled())
             {
-                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddSomeCrap<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
                 menuControlsActive.Add(control2.gameObject);
                 FloorController.SetFloorMaterialSelector(control2);
                 control2.Show();

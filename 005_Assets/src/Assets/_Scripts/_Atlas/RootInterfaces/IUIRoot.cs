@@ -1,6 +1,6 @@
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS.Localization;
-using IxvoNo.DTS.SummaryReportSettings;
+using static IxvoNo.DTS.SummaryReportSettings;
 using IxvoNo.UI.Common;
 using IxvoNo.UI.Forms;
 using IxvoNo.UI.Results;
@@ -19,8 +19,8 @@ namespace IxvoNo.RootInterfaces
 
 		IPromise<Transform> GetRootTransformForUIForms();
 
-		void RegisterForm(Base formComponent);
-		void UnregisterForm(Base formComponent);
+		void RegisterForm(UI.Forms.Base formComponent);
+		void UnregisterForm(UI.Forms.Base formComponent);
 
 		void GoToDocument();
 		void ShowWelcomeScreen();
