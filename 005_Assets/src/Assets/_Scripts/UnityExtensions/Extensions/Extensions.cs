@@ -1,7 +1,4 @@
-using System;
 using IxvoNo.Data.Enums;
-using IxvoNo.DTS.Localization;
-using IxvoNo.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -65,12 +62,6 @@ namespace UnityExtensions.Extensions
             return new Rect(rect.x / width, rect.y / height, rect.width / width, rect.height / height);
         }
 
-        public static T AddMissingComponent<T>(this GameObject gameObject) where T : Component
-        {
-            var component = gameObject.GetComponent<T>();
-            return component != null ? component : gameObject.AddComponent<T>();
-        }
-
         public static float[] ToHSV(this Color color)
         {
             float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
@@ -86,11 +77,6 @@ namespace UnityExtensions.Extensions
                 if (hue < 0) hue += 1;
             }
             return new[] { hue, max > 0 ? delta / max : 0, max };
-        }
-
-        public static LocalizationKey ExceptionToText(this Exception ex)
-        {
-            return ExceptionsLocalizator.ExceptionToText(ex);
         }
 
         public static float GetAxisValue(this Vector3 vector, AxisUsed axis)
