@@ -17,6 +17,7 @@ namespace IxvoNo.uGUIForms.Controls
 				
 			if (onMinimize != null)
 			{
+				minimizeButton.gameObject.SetActive(true);
 				minimizeButton.onClick.AddListener(() =>
 				{
 					onMinimize();

@@ -78,7 +78,9 @@ namespace IxvoNo.uGUIForms.Controls
 
 		private void QueueText()
 		{
-			
+			var queuedText = Instantiate(text, text.transform.parent);
+			queuedText.gameObject.SetActive(false);
+			notificationsQueue.Add(queuedText);
 		}
 
 		private IEnumerator NotificationsHandler()

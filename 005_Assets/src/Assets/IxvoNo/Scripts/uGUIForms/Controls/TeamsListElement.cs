@@ -55,6 +55,7 @@ namespace IxvoNo.uGUIForms.Controls {
 
             if (Root.Root.Profile.CurrentUserInfo.Value.accessLevel == UserAccessLevels.Manager) {
                 teamSettingsButton.gameObject.SetActive(true);
+                teamSettingsButton.onClick.RemoveAllListeners();
                 teamSettingsButton.onClick.AddListener(() => {
                     if (baseList) {
                         baseList.SetInteractable(false);
