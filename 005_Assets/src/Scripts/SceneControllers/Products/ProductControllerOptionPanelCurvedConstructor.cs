@@ -7,6 +7,7 @@ using IxvoNo.DTS.Localization;
 using System;
 using System.Collections.Generic;
 using IxvoNo.Graphics;
+using UnityExtensions.Extensions;
 
 namespace IxvoNo.SceneControllers
 {
