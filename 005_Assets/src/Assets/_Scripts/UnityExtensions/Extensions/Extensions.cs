@@ -62,6 +62,12 @@ namespace UnityExtensions.Extensions
             return new Rect(rect.x / width, rect.y / height, rect.width / width, rect.height / height);
         }
 
+        public static T AddMissingComponent<T>(this GameObject gameObject) where T : Component
+        {
+            var component = gameObject.GetComponent<T>();
+            return component != null ? component : gameObject.AddComponent<T>();
+        }
+
         public static float[] ToHSV(this Color color)
         {
             float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
