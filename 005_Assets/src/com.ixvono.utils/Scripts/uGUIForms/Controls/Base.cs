@@ -25,7 +25,11 @@ namespace IxvoNo.uGUIForms.Controls
 
 		public void SetLabel(string text, params object[] args)
 		{
-			if (MainTextLabel != null)
+			if (MainTextLabel == null)
+				return;
+			if (args == null || args.Length == 0)
+				SetCustomText(MainTextLabel, text ?? string.Empty);
+			else
 				SetCustomText(MainTextLabel, text ?? string.Empty, args);
 		}
 
