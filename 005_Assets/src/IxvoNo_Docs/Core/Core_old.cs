@@ -38,11 +38,11 @@ namespace IxvoNo
 
         public static ILogKeeper GetLogKeeper() => Get(ref logKeeper);
 
-        public static IUIRoot GetUIRoot() => NodesController.GetExistingNodeOrCreateNew<UI>();
+        public static IUIRoot GetUIRoot() => NodesController.GetExistingNodeOrCreateNew<NodeSystem.Nodes.UI>();
 
         public static StateNode GetDocumentState() => NodesController.GetExistingNodeOrCreateNew<StateNode>();
 
-        public static IProductsBank GetProductsBank() => productsBank ?? (productsBank = Add<ProductsBank>());
+        public static IProductsBank GetProductsBank() => productsBank ?? (productsBank = Add<ProductsBank.LocalProductsBank>());
 
         public static IValueAnimator GetValueAnimator() => Get(ref valueAnimator);
 

@@ -57,7 +57,8 @@ namespace IxvoNo.NodeSystem {
 			};
 			nodeUI.onInputEvent = nodeSceneController.OnInputEvent;
 
-			nodeUI.onDocumentOpened = (documentId) => {
+			Action<Guid> onDocumentOpened = null;
+			nodeUI.onDocumentOpened = onDocumentOpened = (documentId) => {
 				Root.Root.Profile.UserDocuments.SetDocumentLock(true);
 
 				DocumentRevisionInfo revision = default;
@@ -79,7 +80,7 @@ namespace IxvoNo.NodeSystem {
 							return;
 						}
 						Core_old.GetUIRoot().ShowRetryButton().Done(() => {
-							nodeUI.onDocumentOpened(documentId);
+							onDocumentOpened(documentId);
 						});
 					});
 			};
@@ -202,7 +203,7 @@ namespace IxvoNo.NodeSystem {
 				.Done(userInfo => {
 					nodeUI.ShowFirstForm(userInfo);
 					//should be set via application starter but usefull in tests
-					Core_old.GetLocalization().TrySetLanguage(userInfo.language);
+					Core_old.GetLocalization().TrySetLanguage(userInfo.language, false);
 				})
 				.Fail(ex => {
 					nodeUI.ShowFirstForm(null);
