@@ -9,11 +9,25 @@ namespace IxvoNo.Host
     // Finds objects by a unique path suffix and describes what is on screen.
     public static class UiQuery
     {
+        // Siblings of one name are told apart by their order: "TitledInput(Clone)", "TitledInput(Clone)#2", ...
         public static string PathOf(Transform t)
         {
-            var sb = new StringBuilder(t.name);
-            for (var p = t.parent; p != null; p = p.parent) sb.Insert(0, p.name + "/");
+            var sb = new StringBuilder(NameOf(t));
+            for (var p = t.parent; p != null; p = p.parent) sb.Insert(0, NameOf(p) + "/");
             return sb.ToString();
+        }
+
+        private static string NameOf(Transform t)
+        {
+            if (t.parent == null) return t.name;
+            int same = 0;
+            for (int i = 0; i < t.parent.childCount; i++)
+            {
+                var sibling = t.parent.GetChild(i);
+                if (sibling == t) break;
+                if (sibling.name == t.name) same++;
+            }
+            return same == 0 ? t.name : t.name + "#" + (same + 1);
         }
 
         private static IEnumerable<Transform> Active(Transform t)
