@@ -65,11 +65,12 @@ namespace IxvoNo.Host
             return prefab;
         }
 
-        // the scene camera: CameraController on an object with a Camera, and the selection camera as its child
+        // the scene camera: CameraController on an object with a Camera and its skybox, and the selection camera as its child
         private static GameObject CameraPrefab()
         {
             var prefab = Prefab<CameraController.CameraController>();
             var camera = prefab.GetComponent<Camera>();
+            prefab.AddComponent<Skybox>().material = AssetLoader.Load<Material>("IxvoNo/Scene/Skybox");
             SetField(prefab.GetComponent<CameraController.CameraController>(), "camera", camera);
             var selection = new GameObject("SelectionCamera");
             selection.transform.SetParent(prefab.transform);

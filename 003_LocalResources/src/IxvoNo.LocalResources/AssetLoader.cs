@@ -10,7 +10,7 @@ namespace IxvoNo.LocalResources
 {
 	/// <summary>
 	/// settings assets from Resources/&lt;path&gt;.json; a field that refers to another asset holds that asset's path, which is followed.
-	/// A ScriptableObject without a file is a new one with its defaults.
+	/// A ScriptableObject without a file is a new one with its defaults; a material is a plain one named after its path.
 	/// </summary>
 	public static class AssetLoader
 	{
@@ -56,6 +56,9 @@ namespace IxvoNo.LocalResources
 			}
 
 			asset = Resources.Load(path, type);
+			// a material asset is its name: a plain material with the default shader
+			if (!asset && type == typeof(Material))
+				asset = new Material(Shader.Find("Standard")) { name = System.IO.Path.GetFileName(path) };
 			if (asset)
 				loaded[key] = asset;
 			return asset;

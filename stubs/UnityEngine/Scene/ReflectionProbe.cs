@@ -31,7 +31,8 @@ namespace UnityEngine
 
     public sealed class Skybox : Behaviour
     {
-        public Material material { get; set; }
+        [SerializeField] private Material m_CustomMaterial;
+        public Material material { get => m_CustomMaterial; set => m_CustomMaterial = value; }
     }
 
     public class Animator : Behaviour
