@@ -14,7 +14,7 @@ namespace IxvoNo.Localization
 {
     public class Localization : MonoBehaviour, RootInterfaces.ILocalization, Interfaces.Legacy.ILocalization
     {
-        private Language currentLanguage = (Language)255;
+        private Language currentLanguage = Language.Undefined;
         private Dictionary<string, string> currentLocalizationData = new Dictionary<string, string>();
 
         private readonly List<LocalizationTarget> localizationTargets = new List<LocalizationTarget>();
@@ -76,7 +76,7 @@ namespace IxvoNo.Localization
 
                 for (int i = 0; i < localizations.Length; i++)
                 {
-                    if (newLanguage != (Language)255 && localizations[i].Language == newLanguage)
+                    if (newLanguage != Language.Undefined && localizations[i].Language == newLanguage)
                         localizationByCurrentLanguage = localizations[i];
 
                     if ((int)localizations[i].Language == (int)Application.systemLanguage)
@@ -123,7 +123,7 @@ namespace IxvoNo.Localization
 
             deferred.Fail(() =>
             {
-                currentLanguage = (Language)255;
+                currentLanguage = Language.Undefined;
                 currentLocalizationData = null;
             });
 
