@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -100,15 +101,21 @@ namespace IxvoNo.Host
             Console.WriteLine("ok type " + UiQuery.PathOf(field.transform));
         }
 
+        // One key, or keys pressed together: "LeftControl+Z".
         private static void Key(string rest)
         {
-            if (!Enum.TryParse(rest.Trim(), true, out KeyCode key) || !Enum.IsDefined(typeof(KeyCode), key))
+            var keys = new List<KeyCode>();
+            foreach (var name in rest.Trim().Split('+'))
             {
-                Console.WriteLine("error: unknown KeyCode '" + rest.Trim() + "'");
-                return;
+                if (!Enum.TryParse(name.Trim(), true, out KeyCode key) || !Enum.IsDefined(typeof(KeyCode), key))
+                {
+                    Console.WriteLine("error: unknown KeyCode '" + name.Trim() + "'");
+                    return;
+                }
+                keys.Add(key);
             }
-            HostInput.TapKey(key);
-            Console.WriteLine("ok key " + key);
+            foreach (var key in keys) HostInput.TapKey(key);
+            Console.WriteLine("ok key " + string.Join("+", keys));
         }
 
         private static bool ParsePoint(string rest, out string suffix, out Vector2 point)
@@ -175,7 +182,7 @@ namespace IxvoNo.Host
 
         private static void Help()
         {
-            Console.WriteLine("commands: screen | click <path> | type <path> <text> | key <KeyCode> | down|drag|up <path> <x> <y> | scroll <path> <delta> | file <path> | wait <seconds> | quit");
+            Console.WriteLine("commands: screen | click <path> | type <path> <text> | key <KeyCode>[+<KeyCode>...] | down|drag|up <path> <x> <y> | scroll <path> <delta> | file <path> | wait <seconds> | quit");
             Console.WriteLine("<path> is a unique suffix of an active object's path, e.g. LoginFull/Ok for Canvas/LoginFull/Ok");
         }
     }
