@@ -56,7 +56,7 @@ namespace IxvoNo.uGUIForms
                     onClose.Invoke();
                     callbacks.ProcessedAndOpenAnotherForm();
                 },
-                movingEnabled: false, onUploadImageRequest, () => artboardEditorOutputGate.Invoke());
+                allowElementRotation: false, onUploadImageRequest, () => artboardEditorOutputGate.Invoke());
             return new Deferred().Resolve();
         }
 
@@ -166,7 +166,7 @@ namespace IxvoNo.uGUIForms
 
             if (bannerWithActivators != null)
             {
-                bannerWithActivators.SetBannerActivatorCallback(null);
+                bannerWithActivators.SetBannerActivatorCallback(null, null);
                 bannerWithActivators.SetActiveArtboard(null);
                 bannerWithActivators = null;
             }
