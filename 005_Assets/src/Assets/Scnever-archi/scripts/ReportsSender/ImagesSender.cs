@@ -301,7 +301,11 @@ namespace BelnoMex.ReportSender
         {
             Deferred<Texture2D> imagePromise = new Deferred<Texture2D>();
             var currentUserId = Root.Root.Profile.CurrentUserInfo.Value.id;
+            var artboardStateRequest = new Deferred<string>();
             Root.Root.Data.Users.GetMetaData((Guid)currentUserId, UserMetaDataKey.ArtboardState)
+                .Done(json => artboardStateRequest.Resolve(json))
+                .Fail(ex => { if (ex is NotFoundException) artboardStateRequest.Resolve(null); else artboardStateRequest.Reject(ex); });
+            artboardStateRequest
                 .Done(artboardStateJson =>
                 {
                     var artboardState = (ArtboardState)artboardStateJson;
