@@ -20,6 +20,11 @@ namespace IxvoNo.DTS
             revisions = new List<GuidSerializable>();
         }
 
+        /// <summary>
+        /// the id as the documents' links write it
+        /// </summary>
+        public string shortId => ((Guid)id).ToString();
+
         public bool HasRevisions => revisions != null && revisions.Count > 0;
 
         /// <summary>

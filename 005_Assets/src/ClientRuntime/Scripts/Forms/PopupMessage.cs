@@ -5,6 +5,7 @@ using IxvoNo.uGUIForms.Controls;
 using UnityEngine;
 using IxvoNo.Data.Enums;
 using IxvoNo.DTS.Exceptions;
+using IxvoNo.Extensions;
 using IxvoNo.Interfaces;
 using UnityExtensions.Extensions;
 using Object = System.Object;

@@ -146,7 +146,7 @@ namespace IxvoNo.uGUIForms
 
                 return new Deferred().Resolve();
             }
-            return new Deferred().Reject(new Exception("MainMenu.Initialize: failed to get current user and/or team"));
+            return Deferred.Rejected(new Exception("MainMenu.Initialize: failed to get current user and/or team"));
         }
 
         private void InitUserControl(UserInfo currentUser, Action onEditUser)

@@ -32,6 +32,8 @@ using UnityEngine.UI;
 using UnityExtensions.NodeSystem;
 using IxvoNo.Data;
 using IxvoNo.Root;
+using TeamsList = IxvoNo.uGUIForms.TeamsList;
+using ProductsList = IxvoNo.uGUIForms.ProductsList;
 
 namespace IxvoNo.NodeSystem.Nodes
 {
