@@ -68,7 +68,7 @@ namespace IxvoNo.NodeSystem.Nodes
         }
 
 
-        public Action<Guid> onDocumentOpened { private get; set; }
+        public Action<Guid> onDocumentOpened { get; set; }
         public Action onNullDocumentOpened { private get; set; }
         public Action onDocumentPropertiesChanged { private get; set; }
         public Action onCloseDocument { private get; set; }
