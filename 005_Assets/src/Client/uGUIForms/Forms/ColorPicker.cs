@@ -11,9 +11,8 @@ using UnityExtensions.Extensions;
 
 namespace IxvoNo.uGUIForms
 {
-	using Attributes.LocalResources;
+	using IxvoNo.Attributes.LocalResources;
 	using Common.Promises;
-	using UI.BasePopups;
 	
 	[ResourcesPath("UI/Forms/ColorPicker")]
 	public class ColorPicker : BasePopup<BasePopup>

@@ -2,7 +2,6 @@ using System;
 using IxvoNo.DTS.Localization;
 using IxvoNo.Utility;
 using UnityEngine.UI;
-using UnityExtensions.Localization;
 
 namespace IxvoNo.uGUIForms.Controls
 {
@@ -31,6 +30,12 @@ namespace IxvoNo.uGUIForms.Controls
 			SetCustomText(buttonLabel2, string.Empty);
 			SetCustomText(buttonLabel3, string.Empty);
 			base.Initialize(buttonLabelText, onClick);
+		}
+
+		public void Initialize(Action<ButtonProcessResultCallbacks> onClick, bool isEnabled)
+		{
+			Initialize(onClick);
+			SetEnabledState(isEnabled);
 		}
 
 		public void SetKeyColonKey(LocalizationKeyKeeper textKey1, LocalizationKeyKeeper textKey2)
