@@ -32,6 +32,8 @@ using UnityEngine.UI;
 using UnityExtensions.NodeSystem;
 using IxvoNo.Data;
 using IxvoNo.Root;
+using TeamsList = IxvoNo.uGUIForms.TeamsList;
+using ProductsList = IxvoNo.uGUIForms.ProductsList;
 
 namespace IxvoNo.NodeSystem.Nodes
 {
@@ -66,7 +68,7 @@ namespace IxvoNo.NodeSystem.Nodes
         }
 
 
-        public Action<Guid> onDocumentOpened { private get; set; }
+        public Action<Guid> onDocumentOpened { get; set; }
         public Action onNullDocumentOpened { private get; set; }
         public Action onDocumentPropertiesChanged { private get; set; }
         public Action onCloseDocument { private get; set; }
