@@ -178,6 +178,7 @@ namespace IxvoNo.Host
                 return;
             }
             WaitSeconds = seconds;
+            Console.WriteLine("ok wait " + rest.Trim());
         }
 
         private static void Help()

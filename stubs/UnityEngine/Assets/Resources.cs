@@ -32,7 +32,7 @@ namespace UnityEngine
 
         private static Object LoadAsset(string path, Type type)
         {
-            string basePath = Path.Combine(Root, path.Replace('\\', '/'));
+            string basePath = BasePath(path.Replace('\\', '/'));
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 string file = Find(basePath, new[] { ".json", ".asset" });
@@ -60,6 +60,19 @@ namespace UnityEngine
                 }
             }
             return null;
+        }
+
+        // A folder named by IXVONO_RESOURCES, where set, overrides single assets of Resources/ (tests point the client at their own server).
+        private static string BasePath(string relative)
+        {
+            string overlay = Environment.GetEnvironmentVariable("IXVONO_RESOURCES");
+            if (!string.IsNullOrEmpty(overlay))
+            {
+                string candidate = Path.Combine(overlay, relative);
+                if (Find(candidate, new[] { ".json", ".asset" }) != null || Find(candidate, s_TextExtensions) != null || Find(candidate, s_ImageExtensions) != null)
+                    return candidate;
+            }
+            return Path.Combine(Root, relative);
         }
 
         // Missing art is a blank white placeholder.
