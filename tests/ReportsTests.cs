@@ -24,6 +24,7 @@ namespace IxvoNo.Tests
                 Directory.CreateDirectory(Path.Combine(source, "sub", "deeper"));
                 File.WriteAllText(Path.Combine(source, "a.txt"), "first file");
                 File.WriteAllBytes(Path.Combine(source, "sub", "deeper", "b.bin"), new byte[] { 0, 1, 2, 250, 251 });
+                Directory.CreateDirectory(target);
 
                 bool packed = false, unpacked = false;
                 ZipPacker.Pack(source, archive, true).Done(() => packed = true);
@@ -49,7 +50,7 @@ namespace IxvoNo.Tests
             string archive = Path.Combine(root, "evil.zip");
             try
             {
-                Directory.CreateDirectory(root);
+                Directory.CreateDirectory(target);
                 using (var zip = new ZipOutputStream(File.Create(archive)))
                 {
                     foreach (var name in new[] { "../outside.txt", "inside.txt" })
