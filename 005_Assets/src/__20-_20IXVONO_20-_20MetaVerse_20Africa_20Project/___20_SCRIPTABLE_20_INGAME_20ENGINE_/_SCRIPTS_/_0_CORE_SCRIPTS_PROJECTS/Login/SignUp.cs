@@ -596,7 +596,7 @@ namespace IxvoNo.uGUIForms
                 Dictionary<string, AccessLevel> stringToAccessLevelsMapper = new Dictionary<string, AccessLevel>();
                 List<string> list = new List<string>();
                 string stringValue = "";
-                foreach (AccessLevel value in Enum.GetValues(typeof(AccessLevel)))
+                foreach (AccessLevel value in new SortedSet<AccessLevel>((AccessLevel[])Enum.GetValues(typeof(AccessLevel))))
                 {
                     string stringRepresentation = value.ToString();
                     stringToAccessLevelsMapper.Add(stringRepresentation, value);
