@@ -52,11 +52,11 @@ namespace IxvoNo.uGUIForms
             Root.Root.Data.Users.Get(userId)
                 .Done(user =>
                 {
-                    Initialize(message, LocalizationKey.PROJECT, onYes, onNo, image, user.displayName);
+                    Initialize(message, LocalizationKey._37, onYes, onNo, image, user.displayName);
                 })
                 .Fail(() => 
                 {
-                    Initialize(message, LocalizationKey.PROJECT, onYes, onNo, image, null);
+                    Initialize(message, LocalizationKey._37, onYes, onNo, image, null);
                 })
                 .Always(() => 
                 {
