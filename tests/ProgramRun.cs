@@ -89,11 +89,13 @@ namespace IxvoNo.Tests
         /// </summary>
         public void LogIn(string eMail = AdminEMail, string password = AdminPassword)
         {
-            WaitForScreen("LoginFull");
-            Ok("type LoginFull/TitledInput(Clone)/input " + eMail);
-            Ok("type LoginFull/TitledInput(Clone)#2/input " + password);
+            if (!WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
+                Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
+            WaitForScreen("TitledInput(Clone)#2/input");
+            Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input " + eMail);
+            Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + password);
             WaitForScreen(screen => !screen.Contains("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]"));
-            Ok("click LoginFull/Accept(Clone)/button");
+            Ok("click LoginFull(Clone)/Accept(Clone)/button");
             WaitForScreen("MainMenu");
         }
 

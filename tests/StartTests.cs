@@ -9,10 +9,12 @@ namespace IxvoNo.Tests
         public void TheProgramConnectsLoadsTheLanguageAndShowsTheLoginForm()
         {
             using var run = new ProgramRun();
-            string screen = run.WaitForScreen("LoginFull");
-            Assert.Contains("title text=\"User name\"", screen);
-            Assert.Contains("title text=\"Password\"", screen);
-            Assert.Contains("toggleText text=\"Remember my password\"", screen);
+            // sign-up is allowed (BuildConfig): the first form offers sign up and sign in
+            string screen = run.WaitForScreen(shown => shown.Contains("LinkButton(Clone)/button [button, interactable]"));
+            Assert.Contains("buttonLabel1 text=\"Sign up\"", screen);
+            Assert.Contains("buttonLabel text=\"Sign in\"", screen);
+            run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
+            run.WaitForScreen(shown => shown.Contains("title text=\"User name\"") && shown.Contains("title text=\"Password\""));
         }
     }
 }
