@@ -92,6 +92,7 @@ namespace UnityEngine
                     if (t != null && GetComponent(t) == null) AddComponent(t);
 
             var component = (Component)Activator.CreateInstance(componentType, true);
+            SerializationRules.FillNullSerializableClassFields(component);
             component.m_GameObject = this;
             m_Components.Add(component);
             Lifecycle.ComponentAdded(component);

@@ -52,6 +52,21 @@ namespace UnityEngine
             return IsSerializableType(t);
         }
 
+        // As Unity's serializer does for a new component: a serialized field of a [Serializable] class is never null.
+        internal static void FillNullSerializableClassFields(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(target.GetType()))
+            {
+                var t = f.FieldType;
+                if (t.IsValueType || t.IsArray || t.IsGenericType || typeof(Object).IsAssignableFrom(t) || !IsSerializableClass(t) || f.GetValue(target) != null) continue;
+                if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+                var value = Activator.CreateInstance(t, true);
+                FillNullSerializableClassFields(value, depth + 1);
+                f.SetValue(target, value);
+            }
+        }
+
         // A [Serializable] class or struct of the program (or a Unity struct), not a framework collection or a delegate.
         internal static bool IsSerializableClass(Type t)
         {

@@ -9,7 +9,7 @@ namespace IxvoNo.DTS.Localization
     [Serializable]
     public class LocalizationKeyKeeper
     {
-        [SerializeField] private string key;
+        [SerializeField] private string key = "";
 
         public LocalizationKeyKeeper()
         {
