@@ -52,6 +52,7 @@ namespace IxvoNo.LocalResources
 				var json = Resources.Load<TextAsset>(path);
 				if (json)
 					FollowReferences(asset, JsonDocument.Parse(json.text, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).RootElement);
+				FillEmptyCollections(asset, 0);
 				return asset;
 			}
 
@@ -62,6 +63,31 @@ namespace IxvoNo.LocalResources
 			if (asset)
 				loaded[key] = asset;
 			return asset;
+		}
+
+		// as Unity's serializer does: a serialized array or list is never null, in the asset and in the structures it holds
+		private static void FillEmptyCollections(object target, int depth)
+		{
+			for (var type = target.GetType(); type != null && type != typeof(ScriptableObject) && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
+			{
+				foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.IsStatic || field.IsInitOnly || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+						continue;
+					var fieldType = field.FieldType;
+					var value = field.GetValue(target);
+					if (value == null && fieldType.IsArray)
+						field.SetValue(target, Array.CreateInstance(fieldType.GetElementType(), 0));
+					else if (value == null && fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+						field.SetValue(target, Activator.CreateInstance(fieldType));
+					else if (value != null && depth < 5 && fieldType.IsValueType && !fieldType.IsPrimitive && !fieldType.IsEnum
+						&& fieldType.IsSerializable && fieldType.Assembly != typeof(Object).Assembly)
+					{
+						FillEmptyCollections(value, depth + 1);
+						field.SetValue(target, value);
+					}
+				}
+			}
 		}
 
 		// fields of asset types are left out of the JSON reading: each holds the path of the asset it refers to
