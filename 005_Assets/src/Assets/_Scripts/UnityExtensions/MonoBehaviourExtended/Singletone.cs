@@ -2,10 +2,10 @@ using UnityEngine;
 
 namespace UnityExtensions.MonoBehaviourExtended
 {
-	public class Singletone<T> : MonoBehaviour where T : MonoBehaviour
-	{
-		private static T instance;
+    public class Singletone<T> : MonoBehaviour where T : MonoBehaviour
+    {
+        private static T instance;
 
-		public static T Instance => instance ? instance : (instance = FindObjectOfType<T>());
-	}
+        public static T Instance => instance ? instance : (instance = FindObjectOfType<T>());
+    }
 }
