@@ -81,7 +81,7 @@ namespace IxvoNo.LocalResources
 					else if (value == null && fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
 						field.SetValue(target, Activator.CreateInstance(fieldType));
 					else if (value != null && depth < 5 && fieldType.IsValueType && !fieldType.IsPrimitive && !fieldType.IsEnum
-						&& fieldType.IsSerializable && fieldType.Assembly != typeof(Object).Assembly)
+						&& (fieldType.Attributes & TypeAttributes.Serializable) != 0 && fieldType.Assembly != typeof(Object).Assembly)
 					{
 						FillEmptyCollections(value, depth + 1);
 						field.SetValue(target, value);
