@@ -52,14 +52,13 @@ namespace IxvoNo.SceneControllers
 		public void Apply(LocalizationKeyKeeper nameKey, Material material, bool attachReflectionScript)
 		{
 			valueTextKey = nameKey;
-			if (TargetRenderer != null && material != null)
+			if (TargetRenderer == null || material == null)
+				return;
+			var materials = TargetRenderer.materials;
+			if (MaterialIndex >= 0 && MaterialIndex < materials.Length)
 			{
-				var materials = TargetRenderer.materials;
-				if (MaterialIndex >= 0 && MaterialIndex < materials.Length)
-				{
-					materials[MaterialIndex] = material;
-					TargetRenderer.materials = materials;
-				}
+				materials[MaterialIndex] = material;
+				TargetRenderer.materials = materials;
 			}
 			foreach (var banner in GetComponentsInChildren<ProductControllerOptionBannerMulti>(true))
 				banner.MaterialChanged(TargetRenderer, MaterialIndex);

@@ -7,7 +7,7 @@ namespace IxvoNo.Isolated.UI.Forms
     /// the form behind all others: the space where no form is, through which the pointer reaches the scene
     /// </summary>
     [UILayer(UILayers.Document)]
-    public class ClickThrough : MonoBehaviour, IUIForm
+    public partial class ClickThrough : MonoBehaviour, IUIForm
     {
         public void Show()
         {
