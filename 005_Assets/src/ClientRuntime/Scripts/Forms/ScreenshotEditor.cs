@@ -84,9 +84,7 @@ namespace IxvoNo.uGUIForms
             if (Root.Root.ClientConfig.screenshotConfig.showGridLinesToggleOnScreenshotScreen)
             {
                 Common.Serialization.GuidSerializable myId = Root.Root.Profile.CurrentUserInfo.Value.id;
-                Root.Root.Data.Users
-                    .GetMetaData(myId, UserMetaDataKey.ScreenshotShowGridLinesToggleState)
-                    .Done(
+                Action<string> onShowGridLinesToggleState =
                         showGridLinesToggleStateJson => {
                             bool showGridLinesToggleState = ((BooleanForJson)showGridLinesToggleStateJson).GetValue();
                             FindObjectOfType<SceneController>().SetManualGridVisibleModeForScreenshot(showGridLinesToggleState);
@@ -98,7 +96,9 @@ namespace IxvoNo.uGUIForms
                                     Root.Root.Data.Users.SetMetaData(myId, UserMetaDataKey.ScreenshotShowGridLinesToggleState, boolForJson);
                                     FindObjectOfType<SceneController>().SetManualGridVisibleModeForScreenshot(isOn);
                                 });
-                        });
+                        };
+                Root.Root.Data.Users.GetMetaData(myId, UserMetaDataKey.ScreenshotShowGridLinesToggleState)
+                    .Done(onShowGridLinesToggleState).Fail(ex => onShowGridLinesToggleState(null));
             }
 
             gameObject.AddComponent<CloseWindowOnDisconnect>().Init();
@@ -111,9 +111,7 @@ namespace IxvoNo.uGUIForms
         private void AddTeamLogoAndStart(Guid? teamLogoID, Vector2Int renderTextureSize, Vector2 teamLogoAnchoredPosition, Vector2 teamLogoSize)
         {
             Common.Serialization.GuidSerializable myId = Root.Root.Profile.CurrentUserInfo.Value.id;
-            Root.Root.Data.Users
-                .GetMetaData(myId, UserMetaDataKey.ScreenshotEditorArtboardState)
-                .Done(
+            Action<string> onArtboardState =
                     artboardStateJson => {
                         ArtboardState artboardState = artboardStateJson;
                         List<ArtboardElement> elements = artboardState.GetElements();
@@ -162,8 +160,9 @@ namespace IxvoNo.uGUIForms
                                         );
                                 }
                             );
-                    }
-                );
+                    };
+            Root.Root.Data.Users.GetMetaData(myId, UserMetaDataKey.ScreenshotEditorArtboardState)
+                .Done(onArtboardState).Fail(ex => onArtboardState(null));
         }
 
 
