@@ -77,7 +77,7 @@ namespace IxvoNo.uGUIForms
                 })
                 .Always(() =>
                 {
-                    AddTeamLogoAndStart(teamLogoid, renderTextureSize, teamLogoAnchoredPosition, teamLogoSize);
+                    AddTeamLogoAndStart(teamLogoid == Guid.Empty ? (Guid?)null : teamLogoid, renderTextureSize, teamLogoAnchoredPosition, teamLogoSize);
                     deferred.Resolve();
                 });
             
