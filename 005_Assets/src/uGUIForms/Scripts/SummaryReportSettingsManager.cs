@@ -23,7 +23,9 @@ namespace IxvoNo.uGUIForms
             Layout.menuButton.onClick.AddListener(() => { onMenuButton(); });
             gameObject.AddComponent<CloseWindowOnDisconnect>().Init();
        
-            Root.Root.Profile.SummaryReportSettings.Get(settingsCoverage).Done(summaryReportSettings =>
+            var settingsLoaded = new Deferred<SummaryReportSettings>();
+            Root.Root.Profile.SummaryReportSettings.Get(settingsCoverage).Done(settingsLoaded.Resolve).Fail(() => settingsLoaded.Resolve(SummaryReportSettings.Default));
+            settingsLoaded.Done(summaryReportSettings =>
             {
                 var userAccess = Root.Root.Profile.CurrentUserInfo.Value.accessLevel;
                 bool showCSVImport; 
