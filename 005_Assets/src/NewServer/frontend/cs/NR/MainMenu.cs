@@ -305,7 +305,7 @@ namespace IxvoNo.uGUIForms
         {
             AddRadioButton(Anchor.MiddleRight).Initialize(
                 new[] { "mail" },
-                "mail",
+                null,
                 (value) =>
                 {
                     onMailBoxClicked();
