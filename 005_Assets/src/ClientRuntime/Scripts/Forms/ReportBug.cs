@@ -63,7 +63,7 @@ namespace IxvoNo.uGUIForms
 
         private void CheckMessageIsEmpty(string userMessage)
         {
-            sendButton.SetEnabledState(userMessage.IsNonEmptyValue());
+            sendButton?.SetEnabledState(userMessage.IsNonEmptyValue());
         }
     }
 }
