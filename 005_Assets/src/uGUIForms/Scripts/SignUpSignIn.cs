@@ -86,7 +86,7 @@ namespace IxvoNo.uGUIForms
             });
             versionLabel.SetLabel(Root.Root.GlobalConfig.appVersion);
 
-            versionLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+            versionLabel.gameObject.AddComponent<ServerStatusObjectSwitcher>().Init(new List<ConnectionState>() { ConnectionState.UserAuthenticated }, 0f);
             AddRoundButton<ServerStatus>(Anchor.LowerRight).Initialize(true);
             return new Deferred().Resolve();
         }
