@@ -24,7 +24,36 @@ namespace IxvoNo.Tests
             string mail = WaitForMail(run, "SummaryReport", 120);
             Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
             Assert.Contains("image_0.png", mail);
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(MailFile(run, "SummaryReport")), "image_0.png")));
+            Assert.Single(Directory.GetFiles(run.Outbox, "image_0.png", SearchOption.AllDirectories));
+
+            // the renderer's fallback texture is logged as an error: LogKeeper mails it to the logger recipients
+            WaitForMail(run, "SystemLog", 30, "developers@ixvono.local");
+        }
+
+        [Fact]
+        public void TheBugReportCanBeSentOnlyWithTextAndGoesToTheReportRecipients()
+        {
+            using var run = new ProgramRun();
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/ReportBugButton/button [button, interactable]");
+            run.Ok("click MainMenu(Clone)/ReportBugButton/button");
+            const string send = "ReportBug(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button";
+            run.WaitForScreen(send + " [button, not interactable]");
+            run.WaitForScreen("TitledInputMultiline(Clone)/input input=\"\" placeholder=\"\" [input, interactable]");
+
+            run.Ok("type TitledInputMultiline(Clone)/input The floor disappears when I zoom");
+            run.WaitForScreen(send + " [button, interactable]");
+            run.Ok("type TitledInputMultiline(Clone)/input ");
+            run.WaitForScreen(send + " [button, not interactable]");
+            run.Ok("type TitledInputMultiline(Clone)/input The floor disappears when I zoom");
+            run.WaitForScreen(send + " [button, interactable]");
+            run.Ok("click " + send);
+
+            string mail = WaitForMail(run, "SystemLog", 60, "The floor disappears when I zoom");
+            Assert.Contains("\"To\": \"support@ixvono.local\"", mail);
+            Assert.Contains("screenshot.png", mail);
         }
 
         internal static void OpenDocument(ProgramRun run)
@@ -43,23 +72,25 @@ namespace IxvoNo.Tests
             run.WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
         }
 
-        internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30)
+        internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
         {
             var start = DateTime.UtcNow;
-            while (MailFile(run, kind) == null)
+            while (true)
             {
-                Assert.True((DateTime.UtcNow - start).TotalSeconds < seconds, "no " + kind + " mail in the outbox");
+                string mail = Mails(run, kind).FirstOrDefault(m => m.Contains(containing));
+                if (mail != null)
+                    return mail;
+                Assert.True((DateTime.UtcNow - start).TotalSeconds < seconds, "no " + kind + " mail with '" + containing + "' in the outbox");
                 run.Do("wait 0.5");
             }
-            return File.ReadAllText(MailFile(run, kind));
         }
 
-        private static string MailFile(ProgramRun run, string kind)
+        private static string[] Mails(ProgramRun run, string kind)
         {
             if (!Directory.Exists(run.Outbox))
-                return null;
-            return Directory.GetDirectories(run.Outbox, "*-" + kind).OrderBy(d => d)
-                .Select(d => Path.Combine(d, "mail.json")).LastOrDefault(File.Exists);
+                return new string[0];
+            return Directory.GetDirectories(run.Outbox, "*-" + kind).OrderBy(d => d).Select(d => Path.Combine(d, "mail.json"))
+                .Where(File.Exists).Select(File.ReadAllText).ToArray();
         }
     }
 }

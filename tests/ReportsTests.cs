@@ -75,6 +75,25 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void EncodedPngReadsBackTheSamePixels()
+        {
+            var texture = new Texture2D(3, 2, TextureFormat.ARGB32, false);
+            var pixels = new[]
+            {
+                new Color32(255, 0, 0, 255), new Color32(0, 255, 0, 255), new Color32(0, 0, 255, 255),
+                new Color32(10, 20, 30, 40), new Color32(200, 100, 50, 0), new Color32(255, 255, 255, 255)
+            };
+            texture.SetPixels32(pixels);
+            texture.Apply();
+
+            var back = new Texture2D(2, 2);
+            Assert.True(back.LoadImage(texture.EncodeToPNG()));
+            Assert.Equal(3, back.width);
+            Assert.Equal(2, back.height);
+            Assert.Equal(pixels, back.GetPixels32());
+        }
+
+        [Fact]
         public void ArtboardStateGoesToJsonAndBack()
         {
             var id = Guid.NewGuid();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture2D (Unity engine): CPU pixel buffer (rows bottom-up, as Unity); LoadImage via StbImageSharp, EncodeToPNG/JPG via StbImageWriteSharp.
+// Stand-in for UnityEngine.Texture2D (Unity engine): CPU pixel buffer (rows bottom-up, as Unity); LoadImage via StbImageSharp, EncodeToPNG with the runtime's zlib (PngEncoder), EncodeToJPG via StbImageWriteSharp.
 using System;
 using System.IO;
 using StbImageSharp;
@@ -212,11 +212,7 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG()
         {
-            using (var ms = new MemoryStream())
-            {
-                new ImageWriter().WritePng(TopDownBytes(), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-                return ms.ToArray();
-            }
+            return PngEncoder.Encode(TopDownBytes(), m_Width, m_Height);
         }
 
         public byte[] EncodeToJPG() => EncodeToJPG(75);
