@@ -117,7 +117,7 @@ namespace IxvoNo.Common
         private static string Quote(string field)
         {
             field = field ?? "";
-            return field.IndexOfAny(new[] { ',', '"', '\n', '\r' }) < 0 ? field : "\"" + field.Replace("\"", "\"\"") + "\"";
+            return field.IndexOfAny(new[] { ',', ';', '"', '\n', '\r' }) < 0 ? field : "\"" + field.Replace("\"", "\"\"") + "\"";
         }
 
         private static List<SummaryReportConfig.ProductConfig> FromCSV(string text)
@@ -178,7 +178,7 @@ namespace IxvoNo.Common
                     else if (c == '"') quoted = false;
                     else field.Append(c);
                 }
-                else if (c == '"') quoted = true;
+                else if (c == '"' && field.Length == 0) quoted = true;
                 else if (c == ',' || c == ';') { record.Add(field.ToString()); field.Clear(); }
                 else if (c == '\r') { }
                 else if (c == '\n') { record.Add(field.ToString()); field.Clear(); records.Add(record); record = new List<string>(); }
