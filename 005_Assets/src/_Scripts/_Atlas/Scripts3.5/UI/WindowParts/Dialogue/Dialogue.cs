@@ -68,6 +68,9 @@ namespace BelnoMex.UI.WindowParts.Dialogue
                 label = labelObject.AddComponent<Text>();
             }
             Localize(label, userLine.localizationKey);
+            label.color = userLine.answerButtonTextColor;
+            if (button.targetGraphic != null)
+                button.targetGraphic.color = userLine.answerButtonBackgroundColor;
             button.onClick.AddListener(() => OnAnswer(userLine));
             answerButtons.Add(button);
         }
