@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.Common.Promises;
 using IxvoNo.Data.Enums;
+using IxvoNo.DTS.Localization;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
 using UnityEngine;
@@ -86,11 +87,13 @@ namespace IxvoNo.ProductsBank
 
 			var sizer = template.AddComponent<ProductControllerOptionSizer>();
 			sizer.ID = SizerOptionId;
+			sizer.NameKey = new LocalizationKeyKeeper("Size");
 			sizer.InitialSize = Vector3.one;
 			sizer.ScaleByX = sizer.ScaleByY = sizer.ScaleByZ = true;
 
 			var snapping = template.AddComponent<ProductControllerOptionSnappingSwitcher>();
 			snapping.ID = SnappingOptionId;
+			snapping.NameKey = new LocalizationKeyKeeper("Snapping");
 			snapping.DefaultValue = true;
 			snapping.SnappingPoints = new List<Transform> { SnapPoint(template, "SnapLeft", -0.5f), SnapPoint(template, "SnapRight", 0.5f) };
 
