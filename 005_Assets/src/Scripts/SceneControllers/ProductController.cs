@@ -215,14 +215,40 @@ namespace IxvoNo.SceneControllers
 
 		private void AddScaleHandler(ScaleHandler prefab, Vector3 localSide, bool vertical)
 		{
-			Bounds bounds = ColliderBounds;
-			Vector3 direction = transform.rotation * localSide;
-			float distance = Mathf.Abs(direction.x) * bounds.extents.x + Mathf.Abs(direction.y) * bounds.extents.y + Mathf.Abs(direction.z) * bounds.extents.z;
+			Bounds local = LocalColliderBounds();
+			Vector3 localPoint = local.center + Vector3.Scale(localSide, local.extents);
 			Vector3 axis = new Vector3(Mathf.Abs(localSide.x), Mathf.Abs(localSide.y), Mathf.Abs(localSide.z));
 			var handler = Instantiate(prefab);
 			handler.gameObject.SetActive(true);
-			handler.Place(this, bounds.center + direction * distance, direction, axis, vertical);
+			handler.Place(this, transform.TransformPoint(localPoint), transform.rotation * localSide, axis, vertical);
 			scaleHandlers.Add(handler);
+		}
+
+		/// <summary>
+		/// the bounds of the product's own box colliders in its own space
+		/// </summary>
+		private Bounds LocalColliderBounds()
+		{
+			Bounds? result = null;
+			foreach (var box in GetComponentsInChildren<BoxCollider>())
+			{
+				if (!box.enabled || box.GetComponentInParent<RotationRing>() || box.GetComponentInParent<ScaleHandler>())
+					continue;
+				for (int corner = 0; corner < 8; corner++)
+				{
+					Vector3 offset = Vector3.Scale(box.size * 0.5f, new Vector3((corner & 1) == 0 ? -1 : 1, (corner & 2) == 0 ? -1 : 1, (corner & 4) == 0 ? -1 : 1));
+					Vector3 point = transform.InverseTransformPoint(box.transform.TransformPoint(box.center + offset));
+					if (result == null)
+						result = new Bounds(point, Vector3.zero);
+					else
+					{
+						var bounds = result.Value;
+						bounds.Encapsulate(point);
+						result = bounds;
+					}
+				}
+			}
+			return result ?? new Bounds(Vector3.zero, Vector3.zero);
 		}
 
 		public Vector3 GetOppositeScaleHandlerPosition(ScaleHandler handler)
