@@ -10,7 +10,7 @@ namespace IxvoNo.LocalResources
 {
 	/// <summary>
 	/// settings assets from Resources/&lt;path&gt;.json; a field that refers to another asset holds that asset's path, which is followed.
-	/// A ScriptableObject without a file is a new one with its defaults.
+	/// A ScriptableObject without a file is a new one with its defaults; a material is a plain one named after its path.
 	/// </summary>
 	public static class AssetLoader
 	{
@@ -52,13 +52,42 @@ namespace IxvoNo.LocalResources
 				var json = Resources.Load<TextAsset>(path);
 				if (json)
 					FollowReferences(asset, JsonDocument.Parse(json.text, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).RootElement);
+				FillEmptyCollections(asset, 0);
 				return asset;
 			}
 
 			asset = Resources.Load(path, type);
+			// a material asset is its name: a plain material with the default shader
+			if (!asset && type == typeof(Material))
+				asset = new Material(Shader.Find("Standard")) { name = System.IO.Path.GetFileName(path) };
 			if (asset)
 				loaded[key] = asset;
 			return asset;
+		}
+
+		// as Unity's serializer does: a serialized array or list is never null, in the asset and in the structures it holds
+		private static void FillEmptyCollections(object target, int depth)
+		{
+			for (var type = target.GetType(); type != null && type != typeof(ScriptableObject) && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
+			{
+				foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.IsStatic || field.IsInitOnly || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+						continue;
+					var fieldType = field.FieldType;
+					var value = field.GetValue(target);
+					if (value == null && fieldType.IsArray)
+						field.SetValue(target, Array.CreateInstance(fieldType.GetElementType(), 0));
+					else if (value == null && fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+						field.SetValue(target, Activator.CreateInstance(fieldType));
+					else if (value != null && depth < 5 && fieldType.IsValueType && !fieldType.IsPrimitive && !fieldType.IsEnum
+						&& (fieldType.Attributes & TypeAttributes.Serializable) != 0 && fieldType.Assembly != typeof(Object).Assembly)
+					{
+						FillEmptyCollections(value, depth + 1);
+						field.SetValue(target, value);
+					}
+				}
+			}
 		}
 
 		// fields of asset types are left out of the JSON reading: each holds the path of the asset it refers to

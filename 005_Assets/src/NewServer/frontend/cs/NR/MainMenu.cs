@@ -146,7 +146,7 @@ namespace IxvoNo.uGUIForms
 
                 return new Deferred().Resolve();
             }
-            return new Deferred().Reject(new Exception("MainMenu.Initialize: failed to get current user and/or team"));
+            return Deferred.Rejected(new Exception("MainMenu.Initialize: failed to get current user and/or team"));
         }
 
         private void InitUserControl(UserInfo currentUser, Action onEditUser)
@@ -305,7 +305,7 @@ namespace IxvoNo.uGUIForms
         {
             AddRadioButton(Anchor.MiddleRight).Initialize(
                 new[] { "mail" },
-                "mail",
+                null,
                 (value) =>
                 {
                     onMailBoxClicked();
