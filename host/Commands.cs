@@ -28,6 +28,7 @@ namespace IxvoNo.Host
                 switch (verb.ToLowerInvariant())
                 {
                     case "screen": Console.WriteLine(UiQuery.Screen()); break;
+                    case "scene": Console.WriteLine(SceneQuery.Scene()); break;
                     case "click": Click(rest); break;
                     case "type": TypeText(rest); break;
                     case "key": Key(rest); break;
@@ -183,7 +184,7 @@ namespace IxvoNo.Host
 
         private static void Help()
         {
-            Console.WriteLine("commands: screen | click <path> | type <path> <text> | key <KeyCode>[+<KeyCode>...] | down|drag|up <path> <x> <y> | scroll <path> <delta> | file <path> | wait <seconds> | quit");
+            Console.WriteLine("commands: screen | scene | click <path> | type <path> <text> | key <KeyCode>[+<KeyCode>...] | down|drag|up <path> <x> <y> | scroll <path> <delta> | file <path> | wait <seconds> | quit");
             Console.WriteLine("<path> is a unique suffix of an active object's path, e.g. LoginFull/Ok for Canvas/LoginFull/Ok");
         }
     }
