@@ -68,12 +68,14 @@ namespace UnityEngine
             float dist = Mathf.Max(0f, tMin);
             Vector3 localNormal = Vector3.zero;
             if (axis >= 0 && tMin >= 0f) localNormal[axis] = d[axis] > 0f ? -1f : 1f;
+            Vector3 normal = localNormal == Vector3.zero ? -ray.direction : t.TransformDirection(localNormal).normalized;
+            // A sphere touches the collider at its surface: the point lies one radius from the sphere's centre, against the normal.
             hit = new RaycastHit
             {
                 m_Collider = this,
                 distance = dist,
-                point = ray.GetPoint(dist),
-                normal = localNormal == Vector3.zero ? -ray.direction : t.TransformDirection(localNormal).normalized
+                point = ray.GetPoint(dist) - normal * radius,
+                normal = normal
             };
             return true;
         }

@@ -11,12 +11,15 @@ namespace IxvoNo.ProductsBank
 {
 	/// <summary>
 	/// the products bank without asset bundles: the catalogue comes from the server (Data.Products, Data.Categories), and each product's
-	/// template is a blank placeholder built here: a 1 m box collider, a ProductController, a sizer and two snapping points at its sides
+	/// template is a blank placeholder built here: a 1 m box collider, a ProductController, a sizer, two snapping points at its
+	/// sides and the two stacking switches (may hold others: off; stands on others: on)
 	/// </summary>
 	public class LocalProductsBank : ProductsBankBase, IProductsBank
 	{
 		public const string SizerOptionId = "size";
 		public const string SnappingOptionId = "snapping";
+		public const string HostsOthersOptionId = "hostsOthers";
+		public const string StandsOnOthersOptionId = "standsOnOthers";
 		private const int ThumbnailSize = 64;
 
 		public event Action OnDownloadProgressChanged = () => { };
@@ -96,6 +99,9 @@ namespace IxvoNo.ProductsBank
 			snapping.NameKey = new LocalizationKeyKeeper("Snapping");
 			snapping.DefaultValue = true;
 			snapping.SnappingPoints = new List<Transform> { SnapPoint(template, "SnapLeft", -0.5f), SnapPoint(template, "SnapRight", 0.5f) };
+
+			template.AddComponent<ProductControllerOptionThingsJumpOnMeSwitcher>().ID = HostsOthersOptionId;
+			template.AddComponent<ProductControllerOptionIJumpOnThingsSwitcher>().ID = StandsOnOthersOptionId;
 
 			return controller;
 		}
