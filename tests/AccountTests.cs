@@ -1,0 +1,81 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>
+    /// the account screens as a user works them: login, password reset, first login, main menu, accounts list, logout
+    /// </summary>
+    [Collection(PlayerLoopCollection.Name)]
+    public class AccountTests
+    {
+        private const string Login = "LoginFull(Clone)/OneColumnPopup(Clone)/panel/";
+
+        private static void OpenLoginForm(ProgramRun run)
+        {
+            run.WaitForScreen("LinkButton(Clone)/button [button, interactable]");
+            run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
+            WaitUntilInteractable(run, Login + "TitledInput(Clone)#2/input");
+        }
+
+        private static void WaitUntilInteractable(ProgramRun run, string path)
+        {
+            run.WaitForScreen(screen => screen.Split('\n').Any(line => line.StartsWith(path + " ") && line.TrimEnd().EndsWith(", interactable]")));
+        }
+
+        [Fact]
+        public void LoginNeedsBothFieldsAndAWrongPasswordLeadsToTheResetMail()
+        {
+            using var run = new ProgramRun();
+            OpenLoginForm(run);
+
+            run.Ok("type " + Login + "TitledInput(Clone)/input " + ProgramRun.AdminEMail);
+            run.WaitForScreen("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]");
+            run.Ok("type " + Login + "TitledInput(Clone)#2/input wrong");
+            run.WaitForScreen("LoginFull(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+
+            string screen = run.WaitForScreen("TitledButton(Clone)/button [button, interactable]");
+            Assert.Contains("LoginFull(Clone)", screen);
+            run.WaitForScreen("ErrorMessage(Clone)/text(Clone) text=\"Unknown e-mail address or wrong password.\"");
+
+            run.Ok("click " + Login + "TitledButton(Clone)/button");
+            Assert.Contains("input=\"" + ProgramRun.AdminEMail + "\"", run.WaitForScreen("ResetPassword(Clone)/Accept(Clone)/button [button, interactable]"));
+            run.Ok("click ResetPassword(Clone)/Accept(Clone)/button");
+            WaitUntilInteractable(run, Login + "TitledInput(Clone)#2/input");
+
+            string mail = Directory.GetFiles(run.Outbox, "*", SearchOption.AllDirectories)
+                .Select(File.ReadAllText).Single(text => text.Contains("\"ResetPassword\""));
+            Assert.Contains(ProgramRun.AdminEMail, mail);
+        }
+
+        [Fact]
+        public void TheAdminSeesTheAccountsAndLogsOut()
+        {
+            using var run = new ProgramRun();
+            OpenLoginForm(run);
+            run.Ok("type " + Login + "TitledInput(Clone)/input " + ProgramRun.AdminEMail);
+            run.Ok("type " + Login + "TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
+            run.WaitForScreen("LoginFull(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+
+            // the first login on this device shows the tutorial, then the document
+            run.WaitForScreen("Tutorial(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/MenuButton [button, interactable]");
+            run.Ok("click Document(Clone)/MenuButton");
+
+            string menu = run.WaitForScreen("MainMenu(Clone)/Exit(Clone)/button [button, interactable]");
+            Assert.Contains("text=\"User accounts\"", menu);
+            WaitUntilInteractable(run, "MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#6/toggle");
+            run.Ok("click MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#6/toggle");
+            run.WaitForScreen("AccountsListElement(Clone)/captionText text=\"" + ProgramRun.AdminEMail + "\"");
+
+            run.Ok("click AccountsList(Clone)/MinimizableList(Clone)/menuButton");
+            run.WaitForScreen("MainMenu(Clone)/Exit(Clone)/button [button, interactable]");
+            run.Ok("click MainMenu(Clone)/Exit(Clone)/button");
+            run.WaitForScreen("LoginHalf(Clone)/OneColumnPopup(Clone)/panel/User(Clone)/nameText text=\"Administrator\"");
+        }
+    }
+}
