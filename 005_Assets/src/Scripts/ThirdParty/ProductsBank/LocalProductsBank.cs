@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxvoNo.Common.Promises;
 using IxvoNo.Data.Enums;
+using IxvoNo.DTS.Localization;
 using IxvoNo.RootInterfaces;
 using IxvoNo.SceneControllers;
 using UnityEngine;
@@ -10,12 +11,15 @@ namespace IxvoNo.ProductsBank
 {
 	/// <summary>
 	/// the products bank without asset bundles: the catalogue comes from the server (Data.Products, Data.Categories), and each product's
-	/// template is a blank placeholder built here: a 1 m box collider, a ProductController, a sizer and two snapping points at its sides
+	/// template is a blank placeholder built here: a 1 m box collider, a ProductController, a sizer, two snapping points at its
+	/// sides and the two stacking switches (may hold others: off; stands on others: on)
 	/// </summary>
 	public class LocalProductsBank : ProductsBankBase, IProductsBank
 	{
 		public const string SizerOptionId = "size";
 		public const string SnappingOptionId = "snapping";
+		public const string HostsOthersOptionId = "hostsOthers";
+		public const string StandsOnOthersOptionId = "standsOnOthers";
 		private const int ThumbnailSize = 64;
 
 		public event Action OnDownloadProgressChanged = () => { };
@@ -86,13 +90,18 @@ namespace IxvoNo.ProductsBank
 
 			var sizer = template.AddComponent<ProductControllerOptionSizer>();
 			sizer.ID = SizerOptionId;
+			sizer.NameKey = new LocalizationKeyKeeper("Size");
 			sizer.InitialSize = Vector3.one;
 			sizer.ScaleByX = sizer.ScaleByY = sizer.ScaleByZ = true;
 
 			var snapping = template.AddComponent<ProductControllerOptionSnappingSwitcher>();
 			snapping.ID = SnappingOptionId;
+			snapping.NameKey = new LocalizationKeyKeeper("Snapping");
 			snapping.DefaultValue = true;
 			snapping.SnappingPoints = new List<Transform> { SnapPoint(template, "SnapLeft", -0.5f), SnapPoint(template, "SnapRight", 0.5f) };
+
+			template.AddComponent<ProductControllerOptionThingsJumpOnMeSwitcher>().ID = HostsOthersOptionId;
+			template.AddComponent<ProductControllerOptionIJumpOnThingsSwitcher>().ID = StandsOnOthersOptionId;
 
 			return controller;
 		}
