@@ -56,6 +56,61 @@ namespace IxvoNo.Tests
             Assert.Contains("screenshot.png", mail);
         }
 
+        [Fact]
+        public void TheProductsReportInfoGoesOutToCsvAndComesBackFromIt()
+        {
+            using var run = new ProgramRun();
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/MenuButton");
+            string menu = run.WaitForScreen("buttonText text=\"PDF settings (database)\"");
+            string line = menu.Split('\n').First(l => l.Contains("buttonText text=\"PDF settings (database)\""));
+            string entry = line.Substring(0, line.IndexOf("/buttonText", StringComparison.Ordinal));
+            run.WaitForScreen(entry + "/toggle [off] [toggle, interactable]");
+            run.Ok("click " + entry + "/toggle");
+            run.WaitForScreen("SummaryReportSettingsBody(Clone)/DownloadCSVButton [button, interactable]");
+
+            string exported = Path.Combine(run.Folder, "products.csv");
+            run.Ok("file " + exported);
+            run.Ok("click SummaryReportSettingsBody(Clone)/DownloadCSVButton");
+            string[] rows = WaitForFile(run, exported).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("productId,categoryName,name,sizeMetric,sizeImperial,showInReport,price,weight,additionalNotes", rows[0].Trim());
+            Assert.Contains(rows, r => r.Contains(",Roll-up banner,"));
+
+            string edited = Path.Combine(run.Folder, "edited.csv");
+            string[] editedRows = rows.Select(r => r.Trim()).ToArray();
+            for (int i = 1; i < editedRows.Length; i++)
+            {
+                var id = editedRows[i].Substring(0, 36);
+                editedRows[i] = id + ",Stands,Product " + i + ",100 x 200 cm,\"3' 3\"\" x 6' 7\"\"\",true,149.5,4.2,\"note, with comma\"";
+            }
+            File.WriteAllLines(edited, editedRows);
+
+            run.Ok("file " + edited);
+            run.Ok("click SummaryReportSettingsBody(Clone)/UploadCSVButton");
+            run.WaitForScreen("ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button");
+            run.WaitForScreen(screen => !screen.Contains("ProductsReportInfoMeasurementUnitsEditorDialog"));
+
+            string again = Path.Combine(run.Folder, "again.csv");
+            run.WaitForScreen("SummaryReportSettingsBody(Clone)/DownloadCSVButton [button, interactable]");
+            run.Ok("file " + again);
+            run.Ok("click SummaryReportSettingsBody(Clone)/DownloadCSVButton");
+            string back = WaitForFile(run, again);
+            Assert.Contains(",Stands,Product 1,100 x 200 cm,\"3' 3\"\" x 6' 7\"\"\",true,149.5,4.2,\"note, with comma\"", back);
+        }
+
+        private static string WaitForFile(ProgramRun run, string path, double seconds = 30)
+        {
+            var start = DateTime.UtcNow;
+            while (!File.Exists(path) || new FileInfo(path).Length == 0)
+            {
+                Assert.True((DateTime.UtcNow - start).TotalSeconds < seconds, "no file " + path);
+                run.Do("wait 0.3");
+            }
+            return File.ReadAllText(path);
+        }
+
         internal static void OpenDocument(ProgramRun run)
         {
             if (!run.WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
