@@ -21,13 +21,10 @@ namespace IxvoNo.Tests
             run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
             run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
 
-            string mail = WaitForMail(run, "SummaryReport", 120);
+            string mail = WaitForMail(run, "SummaryReport", 60);
             Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
             Assert.Contains("image_0.png", mail);
             Assert.Single(Directory.GetFiles(run.Outbox, "image_0.png", SearchOption.AllDirectories));
-
-            // the renderer's fallback texture is logged as an error: LogKeeper mails it to the logger recipients
-            WaitForMail(run, "SystemLog", 30, "developers@ixvono.local");
         }
 
         [Fact]

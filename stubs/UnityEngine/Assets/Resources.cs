@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources/ folder beside the executable: ScriptableObjects from JSON, textures from PNG/JPG, TextAssets from text files.
+// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources/ folder beside the executable: ScriptableObjects from JSON, textures from PNG/JPG, render textures from their size in JSON, TextAssets from text files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,6 +41,13 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
                 so.name = Path.GetFileNameWithoutExtension(path);
                 return so;
+            }
+            if (typeof(RenderTexture).IsAssignableFrom(type))
+            {
+                string file = Find(basePath, new[] { ".json", ".renderTexture" });
+                if (file == null) return null;
+                var size = JsonUtility.FromJson<RenderTextureAsset>(File.ReadAllText(file));
+                return new RenderTexture(size.width, size.height, size.depth) { name = Path.GetFileNameWithoutExtension(path) };
             }
             if (typeof(Texture2D).IsAssignableFrom(type) || typeof(Sprite).IsAssignableFrom(type) || typeof(Texture).IsAssignableFrom(type))
             {
@@ -119,6 +126,14 @@ namespace UnityEngine
         {
             GC.Collect();
             return new AsyncOperation(true);
+        }
+
+        [Serializable]
+        private struct RenderTextureAsset
+        {
+            public int width;
+            public int height;
+            public int depth;
         }
     }
 }
