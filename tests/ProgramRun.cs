@@ -54,6 +54,8 @@ namespace IxvoNo.Tests
             host.StandardInput.WriteLine(command);
             if (command.Trim() == "screen")
                 return ReadUntil(line => line == "--- end of screen");
+            if (command.Trim() == "scene")
+                return ReadUntil(line => line == "--- end of scene");
             string answer = ReadUntil(line => line.StartsWith("ok ") || line.StartsWith("error:"));
             return answer.Substring(answer.LastIndexOf('\n', answer.Length - 2) + 1).Trim();
         }

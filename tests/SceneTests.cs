@@ -1,0 +1,145 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>
+    /// the product scene through the host: place a product from the products list, select it with the pointer, move it, delete
+    /// and undo, save the document and find the product where it was after a restart
+    /// </summary>
+    [Collection(PlayerLoopCollection.Name)]
+    public class SceneTests
+    {
+        private const string Place = "Document(Clone)/ChooseProductForPlaceButton";
+
+        private struct SceneProduct
+        {
+            public float X, Y, Z, ScreenX, ScreenY;
+            public bool Selected;
+        }
+
+        private static SceneProduct[] Products(ProgramRun run)
+        {
+            var found = Regex.Matches(run.Do("scene"),
+                @"^product .* position=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\) .* selected=(True|False) screen=\(([-\d.]+), ([-\d.]+)\)", RegexOptions.Multiline);
+            return found.Select(m => new SceneProduct
+            {
+                X = F(m.Groups[1].Value), Y = F(m.Groups[2].Value), Z = F(m.Groups[3].Value),
+                Selected = m.Groups[4].Value == "True",
+                ScreenX = F(m.Groups[5].Value), ScreenY = F(m.Groups[6].Value)
+            }).ToArray();
+        }
+
+        private static float F(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+        private static SceneProduct[] WaitForProducts(ProgramRun run, int count)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                var products = Products(run);
+                if (products.Length == count)
+                    return products;
+                run.Do("wait 0.2");
+            }
+            Assert.Fail("the scene never held " + count + " products:\n" + run.Do("scene"));
+            return null;
+        }
+
+        /// <summary>
+        /// signs in on whichever login form shows (the full one, or the remembered user's), once the server answers
+        /// </summary>
+        private static void LogIn(ProgramRun run)
+        {
+            const string input = "LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input";
+            const string Half = "LoginHalf(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input";
+            string screen = run.WaitForScreen(shown => shown.Contains(input + " input=\"\" placeholder=\"\" [input, interactable]")
+                || shown.Contains("LinkButton(Clone)/button [button, interactable]") || shown.Contains(Half + " input=\"\" placeholder=\"\" [input, interactable]"), 60);
+            if (screen.Contains(Half))
+            {
+                run.Ok("type " + Half + " " + ProgramRun.AdminPassword);
+                run.WaitForScreen("LoginHalf(Clone)/Accept(Clone)/button [button, interactable]");
+                run.Ok("click LoginHalf(Clone)/Accept(Clone)/button");
+                return;
+            }
+            if (!screen.Contains(input))
+            {
+                run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
+                run.WaitForScreen(input + " input=\"\" placeholder=\"\" [input, interactable]", 60);
+            }
+            run.Ok("type " + input + " " + ProgramRun.AdminEMail);
+            run.Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
+            run.WaitForScreen("LoginFull(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+        }
+
+        private static void OpenDocument(ProgramRun run)
+        {
+            string screen = run.WaitForScreen(shown => shown.Contains(Place + " [button, interactable]") || shown.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]"), 60);
+            if (!screen.Contains(Place + " [button, interactable]"))
+            {
+                run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+                run.WaitForScreen(Place + " [button, interactable]", 60);
+            }
+        }
+
+        private static void Pointer(ProgramRun run, float x0, float y0, float x1, float y1)
+        {
+            run.Ok(FormattableString.Invariant($"down ClickThrough(Clone) {x0:0} {y0:0}"));
+            for (int i = 1; i <= 4; i++)
+                run.Ok(FormattableString.Invariant($"drag ClickThrough(Clone) {x0 + (x1 - x0) * i / 4:0} {y0 + (y1 - y0) * i / 4:0}"));
+            run.Ok(FormattableString.Invariant($"up ClickThrough(Clone) {x1:0} {y1:0}"));
+            run.Do("wait 0.3");
+        }
+
+        [Fact]
+        public void APlacedProductIsSelectedMovedDeletedRestoredSavedAndReopened()
+        {
+            using var run = new ProgramRun();
+            LogIn(run);
+            OpenDocument(run);
+
+            run.Ok("click " + Place);
+            run.WaitForScreen("ProductsListElement(Clone)/ButtonOpen");
+            run.Ok("click ProductsListElement(Clone)/ButtonOpen");
+            var placed = WaitForProducts(run, 1)[0];
+            Assert.Equal(0f, placed.Y);
+
+            // a click on the product selects it: the options menu shows its size, the ring and handlers appear
+            Pointer(run, placed.ScreenX, placed.ScreenY, placed.ScreenX, placed.ScreenY);
+            Assert.True(Products(run)[0].Selected);
+            string scene = run.Do("scene");
+            Assert.Contains("rotation ring at", scene);
+            Assert.Contains("scale handler at", scene);
+
+            // dragging it moves it over the floor
+            Pointer(run, placed.ScreenX, placed.ScreenY, placed.ScreenX + 150, placed.ScreenY);
+            var moved = Products(run)[0];
+            Assert.True(System.Math.Abs(moved.X - placed.X) + System.Math.Abs(moved.Z - placed.Z) > 0.5f, run.Do("scene"));
+            Assert.Equal(0f, moved.Y);
+
+            // delete, then undo
+            run.Ok("key Delete");
+            WaitForProducts(run, 0);
+            run.Ok("key LeftControl+Z");
+            var restored = WaitForProducts(run, 1)[0];
+            Assert.Equal(moved.X, restored.X, 2);
+            Assert.Equal(moved.Z, restored.Z, 2);
+
+            // saved, it comes back after a restart where it was
+            run.Ok("click Document(Clone)/SaveButton(Clone)/button");
+            string data = System.IO.Path.Combine(run.Folder, "server", "data.json");
+            for (int i = 0; i < 100 && !(System.IO.File.Exists(data) && System.IO.File.ReadAllText(data).Contains("BaseProductId")); i++)
+                run.Do("wait 0.2");
+            Assert.Contains("BaseProductId", System.IO.File.ReadAllText(data));
+            run.Restart();
+            LogIn(run);
+            OpenDocument(run);
+            var reopened = WaitForProducts(run, 1)[0];
+            Assert.Equal(moved.X, reopened.X, 2);
+            Assert.Equal(moved.Z, reopened.Z, 2);
+        }
+    }
+}
