@@ -20,7 +20,15 @@ namespace IxvoNo.Host
                 sb.AppendLine($"product {product.name} id={product.ID} position={F(t.position)} rotationY={N(t.rotation.eulerAngles.y)} scale={F(t.localScale)} size={F(product.ColliderBounds.size)} selected={product.SelectionBoxShown} screen=({N(screen.x)}, {N(screen.y)})");
             }
             foreach (var ring in Object.FindObjectsOfType<RotationRing>())
-                sb.AppendLine($"rotation ring at {F(ring.transform.position)} screen={S(camera, ring.transform.position)}");
+            {
+                // the grip: a point of the ring just outside the product, on the camera's side
+                Vector3 towardsCamera = camera.GetCamera().transform.position - ring.transform.position;
+                towardsCamera.y = 0;
+                var area = ring.GetComponentInChildren<BoxCollider>();
+                float reach = area ? area.size.x * 0.5f - 0.25f : 0f;
+                Vector3 grip = ring.transform.position + towardsCamera.normalized * reach;
+                sb.AppendLine($"rotation ring at {F(ring.transform.position)} grip screen={S(camera, grip)}");
+            }
             foreach (var handler in Object.FindObjectsOfType<ScaleHandler>())
                 sb.AppendLine($"scale handler at {F(handler.transform.position)} axis={F(handler.Axis)} screen={S(camera, handler.transform.position)}");
             var cameraTransform = camera.GetCamera().transform;

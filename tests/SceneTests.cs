@@ -141,5 +141,48 @@ namespace IxvoNo.Tests
             Assert.Equal(moved.X, reopened.X, 2);
             Assert.Equal(moved.Z, reopened.Z, 2);
         }
+
+        [Fact]
+        public void TheRingTurnsTheHandlerResizesCopyPastesAndTheCameraSwitchesTo2D()
+        {
+            using var run = new ProgramRun();
+            LogIn(run);
+            OpenDocument(run);
+            run.Ok("click " + Place);
+            run.WaitForScreen("ProductsListElement(Clone)/ButtonOpen");
+            run.Ok("click ProductsListElement(Clone)/ButtonOpen");
+            var placed = WaitForProducts(run, 1)[0];
+            Pointer(run, placed.ScreenX, placed.ScreenY, placed.ScreenX, placed.ScreenY);
+
+            // dragging the ring sideways turns the product
+            var grip = Regex.Match(run.Do("scene"), @"rotation ring at .* grip screen=\(([-\d.]+), ([-\d.]+)\)");
+            Assert.True(grip.Success, run.Do("scene"));
+            Pointer(run, F(grip.Groups[1].Value), F(grip.Groups[2].Value), F(grip.Groups[1].Value) + 100, F(grip.Groups[2].Value));
+            var turned = Regex.Match(run.Do("scene"), @"^product .* rotationY=([-\d.]+)", RegexOptions.Multiline);
+            Assert.NotEqual(0f, F(turned.Groups[1].Value));
+
+            // dragging the top handler upwards makes the product taller
+            var top = Regex.Match(run.Do("scene"), @"scale handler at .* axis=\(0, 1, 0\) screen=\(([-\d.]+), ([-\d.]+)\)");
+            Assert.True(top.Success, run.Do("scene"));
+            Pointer(run, F(top.Groups[1].Value), F(top.Groups[2].Value), F(top.Groups[1].Value), F(top.Groups[2].Value) + 60);
+            var scale = Regex.Match(run.Do("scene"), @"^product .* scale=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)", RegexOptions.Multiline);
+            Assert.True(F(scale.Groups[2].Value) > 1.1f, run.Do("scene"));
+
+            // copy and paste: a second product one metre further
+            run.Ok("key LeftControl+C");
+            run.Ok("key LeftControl+V");
+            var both = WaitForProducts(run, 2);
+            run.Do("wait 0.5");
+            both = Products(run);
+            Assert.True(System.Math.Abs(System.Math.Abs(both[1].Z - both[0].Z) - 1f) < 0.01f, run.Do("scene"));
+
+            // the 2-D view looks down orthographically, the 3-D view comes back
+            run.Ok("click Document(Clone)/PerspectiveSwitchButton2D");
+            run.Do("wait 1");
+            Assert.Contains("view=ViewMode2D orthographic=True", run.Do("scene"));
+            run.Ok("click Document(Clone)/PerspectiveSwitchButton3D");
+            run.Do("wait 1");
+            Assert.Contains("view=ViewMode3D orthographic=False", run.Do("scene"));
+        }
     }
 }
