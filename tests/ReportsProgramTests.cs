@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace IxvoNo.Tests
+{
+    /// <summary>
+    /// issue 14 through the host: the document's PDF button, the screenshot editor, the summary report in the server's outbox
+    /// </summary>
+    [Collection(PlayerLoopCollection.Name)]
+    public class ReportsProgramTests
+    {
+        [Fact]
+        public void ThePdfButtonMailsTheSummaryReportWithTheImagesToTheUser()
+        {
+            using var run = new ProgramRun();
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+
+            string mail = WaitForMail(run, "SummaryReport", 120);
+            Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
+            Assert.Contains("image_0.png", mail);
+            Assert.Single(Directory.GetFiles(run.Outbox, "image_0.png", SearchOption.AllDirectories));
+
+            // the renderer's fallback texture is logged as an error: LogKeeper mails it to the logger recipients
+            WaitForMail(run, "SystemLog", 30, "developers@ixvono.local");
+        }
+
+        [Fact]
+        public void TheBugReportCanBeSentOnlyWithTextAndGoesToTheReportRecipients()
+        {
+            using var run = new ProgramRun();
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/ReportBugButton/button [button, interactable]");
+            run.Ok("click MainMenu(Clone)/ReportBugButton/button");
+            const string send = "ReportBug(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button";
+            run.WaitForScreen(send + " [button, not interactable]");
+            run.WaitForScreen("TitledInputMultiline(Clone)/input input=\"\" placeholder=\"\" [input, interactable]");
+
+            run.Ok("type TitledInputMultiline(Clone)/input The floor disappears when I zoom");
+            run.WaitForScreen(send + " [button, interactable]");
+            run.Ok("type TitledInputMultiline(Clone)/input ");
+            run.WaitForScreen(send + " [button, not interactable]");
+            run.Ok("type TitledInputMultiline(Clone)/input The floor disappears when I zoom");
+            run.WaitForScreen(send + " [button, interactable]");
+            run.Ok("click " + send);
+
+            string mail = WaitForMail(run, "SystemLog", 60, "The floor disappears when I zoom");
+            Assert.Contains("\"To\": \"support@ixvono.local\"", mail);
+            Assert.Contains("screenshot.png", mail);
+        }
+
+        internal static void OpenDocument(ProgramRun run)
+        {
+            if (!run.WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
+                run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
+            run.WaitForScreen(screen => screen.Contains("TitledInput(Clone)#2/input input=") && !screen.Contains("LoginFull(Clone) [hidden]")
+                                        && screen.Contains("TitledInput(Clone)#2/input input=\"\" placeholder=\"\" [input, interactable]"));
+            run.Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input " + ProgramRun.AdminEMail);
+            run.Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
+            run.WaitForScreen(screen => !screen.Contains("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]"));
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+            if (run.WaitForScreen(screen => screen.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]")
+                                            || screen.Contains("Document(Clone)/PDF(Clone)/button [button, interactable]")).Contains("Tutorial(Clone)/Accept"))
+                run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
+        }
+
+        internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
+        {
+            var start = DateTime.UtcNow;
+            while (true)
+            {
+                string mail = Mails(run, kind).FirstOrDefault(m => m.Contains(containing));
+                if (mail != null)
+                    return mail;
+                Assert.True((DateTime.UtcNow - start).TotalSeconds < seconds, "no " + kind + " mail with '" + containing + "' in the outbox");
+                run.Do("wait 0.5");
+            }
+        }
+
+        private static string[] Mails(ProgramRun run, string kind)
+        {
+            if (!Directory.Exists(run.Outbox))
+                return new string[0];
+            return Directory.GetDirectories(run.Outbox, "*-" + kind).OrderBy(d => d).Select(d => Path.Combine(d, "mail.json"))
+                .Where(File.Exists).Select(File.ReadAllText).ToArray();
+        }
+    }
+}
