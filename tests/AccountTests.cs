@@ -77,5 +77,38 @@ namespace IxvoNo.Tests
             run.Ok("click MainMenu(Clone)/Exit(Clone)/button");
             run.WaitForScreen("LoginHalf(Clone)/OneColumnPopup(Clone)/panel/User(Clone)/nameText text=\"Administrator\"");
         }
+
+        [Fact]
+        public void ANewUserSignsUpAndPicksALanguage()
+        {
+            using var run = new ProgramRun();
+            run.WaitForScreen("CenteredButton(Clone)/button [button, interactable]");
+            run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
+
+            const string user = "SignUp(Clone)/OneColumnPopup(Clone)/panel/HorizontalLayoutGroup/VerticalLayoutGroup#2/";
+            const string team = "SignUp(Clone)/OneColumnPopup(Clone)/panel/HorizontalLayoutGroup#2/VerticalLayoutGroup#2/";
+            WaitUntilInteractable(run, team + "TitledInput(Clone)/input");
+            run.Ok("type " + user + "TitledInput(Clone)/input Eve");
+            run.Ok("type " + user + "TitledInput(Clone)#2/input eve@example.com");
+            run.Ok("type " + user + "TitledInput(Clone)#3/input secret");
+            run.Ok("type " + team + "TitledInput(Clone)/input Eves");
+            run.WaitForScreen("SignUp(Clone)/Accept(Clone)/button [button, not interactable]");
+            run.Ok("click " + team + "ToggleIxvoNoVerticalLayoutNoBackground(Clone)/toggle");
+            run.WaitForScreen("SignUp(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click SignUp(Clone)/Accept(Clone)/button");
+
+            run.WaitForScreen("Tutorial(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/MenuButton [button, interactable]");
+            run.Ok("click Document(Clone)/MenuButton");
+            Assert.Contains("User(Clone)/nameText text=\"Eve\"", run.WaitForScreen("MainMenu(Clone)/SelectLanguageButton(Clone)/button [button, interactable]"));
+
+            run.Ok("click MainMenu(Clone)/SelectLanguageButton(Clone)/button");
+            Assert.Contains("text=\"Deutsch\"", run.WaitForScreen("ProductsListCategory(Clone)#2/button [button, interactable]"));
+            run.Ok("click LanguageSelector(Clone)/SelectorPopup(Clone)/panel/ProductsListCategory(Clone)#2/button");
+            run.WaitForScreen(screen => !screen.Contains("LanguageSelector(Clone)"));
+
+            run.WaitForScreen(screen => File.ReadAllText(run.Server.DataFile).Contains("\"Language\": 2"));
+        }
     }
 }
