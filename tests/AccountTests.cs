@@ -21,7 +21,7 @@ namespace IxvoNo.Tests
 
         private static void WaitUntilInteractable(ProgramRun run, string path)
         {
-            run.WaitForScreen(screen => screen.Split('\n').Any(line => line.StartsWith(path + " ") && line.TrimEnd().EndsWith(", interactable]")));
+            run.WaitForScreen(screen => screen.Split('\n').Any(line => (line.StartsWith(path + " ") || line.Contains("/" + path + " ")) && line.TrimEnd().EndsWith(", interactable]")));
         }
 
         [Fact]
@@ -109,6 +109,73 @@ namespace IxvoNo.Tests
             run.WaitForScreen(screen => !screen.Contains("LanguageSelector(Clone)"));
 
             run.WaitForScreen(screen => File.ReadAllText(run.Server.DataFile).Contains("\"Language\": 2"));
+        }
+    
+
+        [Fact]
+        public void TheAdminAddsAnAccountMergesItsTeamAndLogsInAsItsSpy()
+        {
+            using var run = new ProgramRun();
+            // the test tools setting that the login form reads for its spy field
+            string typedCache = Path.Combine(run.Folder, "client", "TypedCache");
+            Directory.CreateDirectory(typedCache);
+            File.WriteAllText(Path.Combine(typedCache, "IxvoNo.Configuration.TestTools.json"), "{\"enableSpyLogin\": true}");
+
+            OpenLoginForm(run);
+            run.Ok("type " + Login + "TitledInput(Clone)/input " + ProgramRun.AdminEMail);
+            run.Ok("type " + Login + "TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
+            run.WaitForScreen("LoginFull(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Tutorial(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/MenuButton [button, interactable]");
+            run.Ok("click Document(Clone)/MenuButton");
+
+            // a new account, with its own team
+            WaitUntilInteractable(run, "MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#6/toggle");
+            run.Ok("click MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#6/toggle");
+            WaitUntilInteractable(run, "NewAccountsListElement(Clone)/button");
+            run.Ok("click NewAccountsListElement(Clone)/button");
+            const string user = "SignUp(Clone)/OneColumnPopup(Clone)/panel/HorizontalLayoutGroup/VerticalLayoutGroup#2/";
+            const string team = "SignUp(Clone)/OneColumnPopup(Clone)/panel/HorizontalLayoutGroup#2/VerticalLayoutGroup#2/";
+            WaitUntilInteractable(run, team + "TitledInput(Clone)/input");
+            run.Ok("type " + user + "TitledInput(Clone)/input Carl");
+            run.Ok("type " + user + "TitledInput(Clone)#2/input carl@example.com");
+            run.Ok("type " + user + "TitledInput(Clone)#3/input secret");
+            run.Ok("type " + team + "TitledInput(Clone)/input Carls");
+            run.WaitForScreen("SignUp(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click SignUp(Clone)/Accept(Clone)/button");
+            run.WaitForScreen(screen => screen.Contains("captionText text=\"carl@example.com\"") && screen.Split('\n').Count(line => line == "AccountsList(Clone)") == 1);
+
+            // the teams: Carl's team dropped onto the other one, which is kept
+            run.Ok("click AccountsList(Clone)/MinimizableList(Clone)/menuButton");
+            WaitUntilInteractable(run, "MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#5/toggle");
+            run.Ok("click MainMenu(Clone)/layoutGroup/MainMenuButtonIndent0(Clone)#5/toggle");
+            string teams = run.WaitForScreen("captionText text=\"Carls\"");
+            string carls = teams.Split('\n').Single(line => line.Contains("captionText text=\"Carls\"")).Split(' ')[0].Replace("/captionText", "/button");
+            WaitUntilInteractable(run, carls);
+            run.Ok("down " + carls + " 960 540");
+            run.Ok("wait 1.5");
+            run.Ok("drag " + carls + " 961 541");
+            run.Ok("up " + carls + " 961 541");
+            string merge = run.WaitForScreen("MergeTeams(Clone)/Cancel(Clone)/button [button, interactable]");
+            Assert.Contains("CenteredButton(Clone)#2/buttonLabel1 text=\"IxvoNo\"", merge);
+            run.Ok("click MergeTeams(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)#2/button");
+            run.WaitForScreen(screen => !screen.Contains("MergeTeams(Clone)") && screen.Contains("captionText text=\"IxvoNo\"") && !screen.Contains("captionText text=\"Carls\""));
+
+            // logged out, then in again as the admin watching Carl
+            run.Ok("click TeamsList(Clone)/MinimizableList(Clone)/menuButton");
+            WaitUntilInteractable(run, "MainMenu(Clone)/Exit(Clone)/button");
+            run.Ok("click MainMenu(Clone)/Exit(Clone)/button");
+            WaitUntilInteractable(run, "LoginHalf(Clone)/Cancel(Clone)/button");
+            run.Ok("click LoginHalf(Clone)/Cancel(Clone)/button");
+            WaitUntilInteractable(run, Login + "TitledInput(Clone)#2/input");
+            run.Ok("type " + Login + "TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
+            run.Ok("type " + Login + "TitledInput(Clone)#3/input carl@example.com");
+            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/MenuButton [button, interactable]");
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/layoutGroup/User(Clone)/nameText text=\"Carl\"");
         }
     }
 }
