@@ -134,7 +134,7 @@ namespace IxvoNo.Common
                 " db" + IxvoNo.Root.Root.ClientConfig.GetServerConfig().databaseInstanceId +
                 "] [" + SystemInfo.operatingSystem +
                 "][x" + reportReason.EventCount.ToString() + "] " + reportReason.LogMessage;
-            var body = GenerateLog();
+            var body = GenerateLog(reportReason);
             var attachments = new FileWrapper[] { GetLogAsAttachment() };
 
             Action sendReport = null;
