@@ -31,6 +31,9 @@ namespace IxvoNo.Host
             }
             foreach (var handler in Object.FindObjectsOfType<ScaleHandler>())
                 sb.AppendLine($"scale handler at {F(handler.transform.position)} axis={F(handler.Axis)} screen={S(camera, handler.transform.position)}");
+            var floor = BelnoMex.Core.FloorController;
+            var floorObject = Object.FindObjectOfType<SceneFloorController>();
+            sb.AppendLine($"floor size={F(floor.GetFloorSize())} enabled={floor.GetFloorEnabled()} material={floor.GetFloorMaterial()} shown={floorObject != null}");
             var cameraTransform = camera.GetCamera().transform;
             sb.AppendLine($"camera at {F(cameraTransform.position)} rotation={F(cameraTransform.rotation.eulerAngles)} view={camera.CurrentViewMode} orthographic={camera.GetCamera().orthographic}");
             sb.Append("--- end of scene");

@@ -184,5 +184,20 @@ namespace IxvoNo.Tests
             run.Do("wait 1");
             Assert.Contains("view=ViewMode3D orthographic=False", run.Do("scene"));
         }
+
+        [Fact]
+        public void TheDocumentOptionsResizeTheFloor()
+        {
+            using var run = new ProgramRun();
+            LogIn(run);
+            OpenDocument(run);
+            Assert.Contains("floor size=(5, 5, 5) enabled=True", run.Do("scene"));
+            run.Ok("click Document(Clone)/DocumentOptionsButton");
+            run.WaitForScreen("Dimensions(Clone)/inputXroot/inputX input=\"5\" [input, interactable]");
+            run.Ok("type Dimensions(Clone)/inputXroot/inputX 8");
+            run.Do("wait 0.5");
+            Assert.Contains("floor size=(8, 5, 5) enabled=True", run.Do("scene"));
+            Assert.Contains("shown=True", run.Do("scene"));
+        }
     }
 }
