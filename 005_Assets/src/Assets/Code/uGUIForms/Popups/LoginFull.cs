@@ -333,7 +333,6 @@ namespace IxvoNo.uGUIForms
             else
             {
                 ResetControls();
-                onNeedToShowException(ex);
             }
         }
 

@@ -232,7 +232,6 @@ namespace IxvoNo.uGUIForms
             else
             {
                 ResetControls();
-                onNeedToShowException(ex);
             }
         }
         void HandleUserNotFound()

@@ -332,10 +332,7 @@ namespace IxvoNo.uGUIForms
                     {
                         Root.Root.Profile.Authentication.Login(userData.EMail, userData.NewPassword, false)
                             .Done(onLoginSuccess)
-                            .Fail(onException)
-                            .Fail(ex => {
-                                Core_old.GetUIRoot().ShowErrorPopup(ex);
-                            });
+                            .Fail(onException);
                     }
                     else
                     {
