@@ -72,7 +72,7 @@ namespace IxvoNo.Tests
             run.Ok("click SummaryReportSettingsBody(Clone)/DownloadCSVButton");
             string[] rows = WaitForFile(run, exported).Split('\n', StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("productId,categoryName,name,sizeMetric,sizeImperial,showInReport,price,weight,additionalNotes", rows[0].Trim());
-            Assert.Contains(rows, r => r.Contains(",Roll-up banner,"));
+            Assert.Contains(rows, r => r.Contains(",Graphics and lighting,Roll-up banner,"));
 
             string edited = Path.Combine(run.Folder, "edited.csv");
             string[] editedRows = rows.Select(r => r.Trim()).ToArray();

@@ -30,8 +30,11 @@ namespace IxvoNo.Common
                 .Done(productsList =>
                 {
                     var config = new SummaryReportConfig();
+                    var categories = new CategoriesList();
                     Root.Root.Data.Products.GetSummaryReportConfig()
                         .Done(c => config = c)
+                        .Always(() => Root.Root.Data.Categories.GetGlobal()
+                        .Done(c => categories = c)
                         .Always(() =>
                         {
                             var products = productsList.products ?? new List<ProductsList.ProductInfo>();
@@ -39,13 +42,16 @@ namespace IxvoNo.Common
                             foreach (var product in products)
                             {
                                 if (!config.TryGetProductById(product.id, out var row))
-                                    row = new SummaryReportConfig.ProductConfig { productId = product.id, name = product.name, showInReport = true };
+                                    row = new SummaryReportConfig.ProductConfig
+                                    {
+                                        productId = product.id, categoryName = CategoryOf(categories, product.id), name = product.name, showInReport = true
+                                    };
                                 rows.Add(row);
                             }
                             Root.Root.FileSystemIO.SaveUserFile(ToCSV(rows), DefaultFileName, FileExtension)
                                 .Done(() => deferred.Resolve())
                                 .Fail(ex => deferred.Reject(ex));
-                        });
+                        }));
                 })
                 .Fail(ex =>
                 {
@@ -93,6 +99,12 @@ namespace IxvoNo.Common
                 })
                 .Fail(ex => deferred.Reject(ex));
             return deferred;
+        }
+
+        private static string CategoryOf(CategoriesList categories, Guid productId)
+        {
+            var category = categories.categories?.Find(c => c.products != null && Array.Exists(c.products, p => p == productId));
+            return category?.name ?? "";
         }
 
         private static string ToCSV(List<SummaryReportConfig.ProductConfig> rows)
