@@ -28,6 +28,40 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void WithThePdfModeOffTheTeamGetsThePlainScreenshotMail()
+        {
+            using var run = new ProgramRun();
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/MenuButton");
+            string menu = run.WaitForScreen("buttonText text=\"PDF settings (template)\"");
+            string line = menu.Split('\n').First(l => l.Contains("buttonText text=\"PDF settings (template)\""));
+            string entry = line.Substring(0, line.IndexOf("/buttonText", StringComparison.Ordinal));
+            run.WaitForScreen(entry + "/toggle [off] [toggle, interactable]");
+            run.Ok("click " + entry + "/toggle");
+            run.WaitForScreen("SummaryReportSettingsBody(Clone)/Page1Toggle [on] [toggle, interactable]");
+            run.Ok("click SummaryReportSettingsManager(Clone)/ToggleIxvoNoFloat(Clone)/toggle");
+            run.WaitForScreen("SummaryReportSettingsBody(Clone)/Page1Toggle [off]");
+
+            run.Ok("click SummaryReportSettingsManager(Clone)/MinimizableList(Clone)/menuButton");
+            menu = run.WaitForScreen("buttonText text=\"Current document\"");
+            line = menu.Split('\n').First(l => l.Contains("buttonText text=\"Current document\""));
+            entry = line.Substring(0, line.IndexOf("/buttonText", StringComparison.Ordinal));
+            run.WaitForScreen(entry + "/toggle [off] [toggle, interactable]");
+            run.Ok("click " + entry + "/toggle");
+            run.WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+
+            string mail = WaitForMail(run, "Screenshot", 60);
+            Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
+            Assert.Contains(".png", mail);
+            Assert.Empty(Mails(run, "SummaryReport"));
+        }
+
+        [Fact]
         public void TheBugReportCanBeSentOnlyWithTextAndGoesToTheReportRecipients()
         {
             using var run = new ProgramRun();
