@@ -177,5 +177,21 @@ namespace IxvoNo.Tests
             run.Ok("click Document(Clone)/MenuButton");
             run.WaitForScreen("MainMenu(Clone)/layoutGroup/User(Clone)/nameText text=\"Carl\"");
         }
+
+        [Fact]
+        public void AboutOpensFromTheVersionLabelAndTheServerStatusShowsALostConnection()
+        {
+            using var run = new ProgramRun();
+            run.WaitForScreen("SignUpSignIn(Clone)/TextLabel(Clone)/LabelHiddenButton [button, interactable]");
+            run.Ok("click SignUpSignIn(Clone)/TextLabel(Clone)/LabelHiddenButton");
+            run.WaitForScreen("About(Clone)/Cancel(Clone)/button [button, interactable]");
+            run.Ok("click About(Clone)/Cancel(Clone)/button");
+            run.WaitForScreen("SignUpSignIn(Clone)/TextLabel(Clone)/LabelHiddenButton [button, interactable]");
+
+            run.StopServer();
+            run.WaitForScreen(screen => screen.Contains("SignUpSignIn(Clone)/ServerStatus(Clone)\n") && !screen.Contains("LabelHiddenButton [button, interactable]"));
+            run.StartServer();
+            run.WaitForScreen("SignUpSignIn(Clone)/ServerStatus(Clone) [hidden]", 60);
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace IxvoNo.Tests
         private readonly BlockingCollection<string> output = new BlockingCollection<string>();
         private readonly StringBuilder log = new StringBuilder();
         private Process host;
+        private int port;
 
         /// <param name="folder">an earlier run's folder: the same server data and client data</param>
         /// <param name="arguments">the host's command line</param>
@@ -44,6 +45,20 @@ namespace IxvoNo.Tests
         {
             Quit();
             Start(arguments);
+        }
+
+        /// <summary>
+        /// the server goes away; StartServer brings it back on the same port and data
+        /// </summary>
+        public void StopServer()
+        {
+            port = Server.Port;
+            Server.Stop();
+        }
+
+        public void StartServer()
+        {
+            Server = ServerHost.Start(port, Path.Combine(Folder, "server", "data.json"));
         }
 
         /// <summary>
