@@ -148,6 +148,8 @@ namespace IxvoNo.uGUIForms
                     yield return null;
                 }
             }
+            if (!instantElementsSpawnPromiseResolved)
+                instantElementsSpawnPromise.Resolve();
         }
 
         private bool EmptyListElementIsVisibleForUser()
