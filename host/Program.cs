@@ -15,6 +15,8 @@ namespace IxvoNo.Host
         public static int Main(string[] args)
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
+            // the page address a web build is opened at (its query names e.g. the docid a doc viewer shows)
+            if (args.Length > 0) Application.absoluteURL = args[0];
             SceneManager.BuildScene = SceneBuilder.BuildScene;
             SceneBuilder.BuildScene();
 

@@ -191,8 +191,7 @@ namespace IxvoNo.NodeSystem {
 			// start node flow
 			if (Core_old.GetConfiguration().DocViewerMode)
 				StartDocViewer(nodeState);
-			else
-				StartNormal(nodeUI);
+			StartNormal(nodeUI);
 
 			StartSelfTest(true);
 		}

@@ -1646,6 +1646,8 @@ namespace IxvoNo.NodeSystem.Nodes
 
         private void OpenRecentDocument()
         {
+            if (Core_old.GetConfiguration().DocViewerMode)
+                return; // the doc viewer opens its docid document once logged in
             if (Root.Root.LocalCache.Typed.TryLoad<TestTools>(out var testTools)
                 && testTools.openSpecificDocument)
             {
