@@ -5,7 +5,8 @@ using UnityEngine;
 
 namespace IxvoNo.Host
 {
-    // Describes the 3-D scene: each product (position, turn about Y, scale, selection, where it is on the screen),
+    // Describes the 3-D scene: each product (position, turn about Y, scale, selection, where it is on the screen, its options' values
+    // and the textures on it),
     // the editing widgets and the camera.
     public static class SceneQuery
     {
@@ -18,6 +19,11 @@ namespace IxvoNo.Host
                 var t = product.transform;
                 Vector3 screen = camera.GetCamera().WorldToScreenPoint(product.ColliderBounds.center);
                 sb.AppendLine($"product {product.name} id={product.ID} position={F(t.position)} rotationY={N(t.rotation.eulerAngles.y)} scale={F(t.localScale)} size={F(product.ColliderBounds.size)} selected={product.SelectionBoxShown} screen=({N(screen.x)}, {N(screen.y)})");
+                foreach (var option in product.AllOptions)
+                    sb.AppendLine($"  option {option.ID} {option.GetType().Name.Replace("ProductControllerOption", "")}={option.Value}");
+                foreach (var renderer in product.GetComponentsInChildren<MeshRenderer>())
+                    if (renderer.sharedMaterial != null && renderer.sharedMaterial.mainTexture != null)
+                        sb.AppendLine($"  texture {renderer.name} {renderer.sharedMaterial.mainTexture.width}x{renderer.sharedMaterial.mainTexture.height}");
             }
             foreach (var ring in Object.FindObjectsOfType<RotationRing>())
             {
