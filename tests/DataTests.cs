@@ -437,7 +437,7 @@ namespace IxvoNo.Tests
             {
                 world.LoginAsAdmin();
                 var all = world.Wait(Data.Products.GetAll());
-                Assert.Equal(6, all.products.Count);
+                Assert.Equal(9, all.products.Count);
                 Guid counter = all.products.Single(p => p.name == "Reception counter").id;
                 Assert.Equal("Reception counter", world.Wait(Data.Products.GetById(counter)).name);
                 Assert.IsType<NotFoundException>(world.WaitFail(Data.Products.GetById(Guid.NewGuid())));

@@ -21,7 +21,7 @@ namespace IxvoNo.Tests
 
                 world.RunUntil(() => passed.HasValue);
                 Assert.True(passed.Value, report);
-                Assert.Contains("OK   products list: 6 products", report);
+                Assert.Contains("OK   products list: 9 products", report);
                 Assert.Contains("self-test passed", report);
                 world.RunUntil(() => bot == null);
             }
