@@ -96,6 +96,14 @@ namespace IxvoNo.Tests
             // a change is saved by the autosave (every minute) without a click
             PlaceProduct(run);
             WaitForServer(run, documents => documents.Values.Sum() == 2, 90);
+
+            // and the menu button saves before the menu opens
+            Click(run, "Document(Clone)/ChooseProductForPlaceButton");
+            run.WaitForScreen("ProductsListElement(Clone)#2/ButtonOpen [selectable, interactable]");
+            run.Ok("click ProductsListElement(Clone)#2/ButtonOpen");
+            WaitForScene(run, scene => scene.Contains("product Wall panel 50 cm"));
+            Click(run, "Document(Clone)/MenuButton");
+            WaitForServer(run, documents => documents.Values.Sum() == 3);
         }
 
         [Fact]
