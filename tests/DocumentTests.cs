@@ -44,14 +44,22 @@ namespace IxvoNo.Tests
             run.Ok("type " + Options + "TitledInput(Clone)/input Stand A");
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
+            // accepting the options saved the named document
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
             PlaceProduct(run);
             Click(run, "Document(Clone)/SaveButton(Clone)/button");
-            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 2);
 
             run.Restart();
             LogInAgain(run);
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
             WaitForScene(run, scene => scene.Contains("product Wall panel 100 cm"));
+
+            // reopened as it was saved: nothing to save
+            Click(run, "Document(Clone)/SaveButton(Clone)/button");
+            run.WaitForScreen("Document(Clone)/SaveButton(Clone)/button [button, interactable]");
+            run.Ok("wait 2");
+            Assert.Equal(2, ServerDocuments(run)["Stand A"]);
         }
 
         [Fact]
