@@ -16,7 +16,7 @@ namespace IxvoNo.Host
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             // the page address a web build is opened at (its query names e.g. the docid a doc viewer shows)
-            if (args.Length > 0) Application.absoluteURL = args[0];
+            Application.absoluteURL = Array.Find(args, arg => arg.Contains("://")) ?? "";
             SceneManager.BuildScene = SceneBuilder.BuildScene;
             SceneBuilder.BuildScene();
 
