@@ -44,14 +44,22 @@ namespace IxvoNo.Tests
             run.Ok("type " + Options + "TitledInput(Clone)/input Stand A");
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
+            // accepting the options saved the named document
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
             PlaceProduct(run);
             Click(run, "Document(Clone)/SaveButton(Clone)/button");
-            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 2);
 
             run.Restart();
             LogInAgain(run);
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
             WaitForScene(run, scene => scene.Contains("product Wall panel 100 cm"));
+
+            // reopened as it was saved: nothing to save
+            Click(run, "Document(Clone)/SaveButton(Clone)/button");
+            run.WaitForScreen("Document(Clone)/SaveButton(Clone)/button [button, interactable]");
+            run.Ok("wait 2");
+            Assert.Equal(2, ServerDocuments(run)["Stand A"]);
         }
 
         [Fact]
@@ -96,6 +104,14 @@ namespace IxvoNo.Tests
             // a change is saved by the autosave (every minute) without a click
             PlaceProduct(run);
             WaitForServer(run, documents => documents.Values.Sum() == 2, 90);
+
+            // and the menu button saves before the menu opens
+            Click(run, "Document(Clone)/ChooseProductForPlaceButton");
+            run.WaitForScreen("ProductsListElement(Clone)#2/ButtonOpen [selectable, interactable]");
+            run.Ok("click ProductsListElement(Clone)#2/ButtonOpen");
+            WaitForScene(run, scene => scene.Contains("product Wall panel 50 cm"));
+            Click(run, "Document(Clone)/MenuButton");
+            WaitForServer(run, documents => documents.Values.Sum() == 3);
         }
 
         [Fact]
