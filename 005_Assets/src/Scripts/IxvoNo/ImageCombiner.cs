@@ -141,7 +141,7 @@ namespace IxvoNo.Utility
             elementsCache.Sort();
             elementsCache.ForEach(x =>
             {
-                string textureIdString = x.textureId.ToString();
+                string textureIdString = ((Guid)x.textureId).ToString();
                 if (elementsTextureCache.ContainsKey(textureIdString) && elementsTextureCache[textureIdString])
                 {
                     DrawElement(elementsTextureCache[textureIdString], x.rotation, x.position, x.size);
