@@ -75,8 +75,16 @@ namespace IxvoNo.Tests
             run.Ok("click " + Menu + "ArtboardButton(Clone)/button");
             run.WaitForScreen("Artboard(Clone)/headerText text=\"Roll-up banner\"");
             run.WaitForScreen("Artboard(Clone)/addButton [button, interactable]");
-            run.Ok("file " + image);
+
+            // a file that can't be read: the message says so (its file goes to the developers), OK asks for another file
+            string unreadable = Path.Combine(run.Folder, "photo.jpg");
+            File.WriteAllText(unreadable, "not a picture");
+            run.Ok("file " + unreadable);
             run.Ok("click Artboard(Clone)/addButton");
+            run.WaitForScreen("MessageOK(Clone)/OneColumnPopup(Clone)/panel/DialogueText(Clone)/label text=\"The image could not be read.\"");
+            Assert.Contains("photo.jpg", ReportsProgramTests.WaitForMail(run, "SystemLog", 30, "Image failed to decompress"));
+            run.Ok("file " + image);
+            run.Ok("click MessageOK(Clone)/OneColumnPopup(Clone)/panel/DottedButton(Clone)/button");
             run.WaitForScreen("Artboard(Clone)/workArea/Decal(Clone)");
             run.WaitForScreen("Artboard(Clone)/Accept(Clone)/button [button, interactable]");
             run.Ok("click Artboard(Clone)/Accept(Clone)/button");
