@@ -91,11 +91,13 @@ namespace IxvoNo.Tests
             run.WaitForScreen(screen => !screen.Contains("Artboard(Clone)/Accept"));
             CloseMenu(run);
 
-            // the element on the banner, its image on the server, the banner's texture composed at the artboard's size
+            // the element on the banner, its image on the server, the banner's texture composed at the artboard's size, its back a
+            // copy down-scaled 64 times (to the smallest texture, 16 pixels)
             var element = new Regex(@"option banner BannerMulti=.*""textureId"":\{""value"":""([-0-9a-f]+)"".*""size"":\{""x"":64\.0,""y"":32\.0\}");
             string scene = WaitForScene(run, shown => element.IsMatch(shown));
             string imageId = element.Match(scene).Groups[1].Value;
             Assert.Contains("texture BannerSurface 512x1024", scene);
+            Assert.Contains("texture BannerBack 16x16", scene);
             Assert.Contains(imageId, WaitForData(run, imageId));
 
             Save(run);

@@ -215,7 +215,8 @@ namespace IxvoNo.ProductsBank
 							bannerRenderer = curved ? template.transform.Find("Panels").GetComponent<MeshRenderer>() : Part(template.transform, "BannerSurface", true).GetComponent<MeshRenderer>(),
 							artboardResolution = curved ? new Vector2(256, 256) : new Vector2(512, 1024),
 							ArtboardWidthScaledWith = curved ? ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.AxisX : ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.None,
-							ArtboardHeightScaledWith = curved ? ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.AxisY : ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.None
+							ArtboardHeightScaledWith = curved ? ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.AxisY : ProductControllerOptionBannerMulti.BannerInfo.ScaleMode.None,
+							mirrors = curved ? null : new List<ProductControllerOptionBannerMulti.BannerArtboardImageMirror> { BackMirror(template) }
 						}
 					};
 					break;
@@ -223,6 +224,19 @@ namespace IxvoNo.ProductsBank
 					Debug.LogError("unknown product option " + option);
 					break;
 			}
+		}
+
+		/// <summary>
+		/// the banner's back side, which shows a down-scaled copy of the artwork (its fields are private: set as the inspector would)
+		/// </summary>
+		private static ProductControllerOptionBannerMulti.BannerArtboardImageMirror BackMirror(GameObject template)
+		{
+			var mirror = new ProductControllerOptionBannerMulti.BannerArtboardImageMirror();
+			void Set(string field, object value) => typeof(ProductControllerOptionBannerMulti.BannerArtboardImageMirror)
+				.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mirror, value);
+			Set("renderer", Part(template.transform, "BannerBack", true).GetComponent<MeshRenderer>());
+			Set("textureName", "_MainTex");
+			return mirror;
 		}
 
 		/// <summary>
