@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using IxvoNo.Server;
+using IxvoNo.Server.Model;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace IxvoNo.Tests
@@ -83,6 +86,21 @@ namespace IxvoNo.Tests
         }
 
         public string WaitForScreen(string text, double seconds = 30) => WaitForScreen(screen => screen.Contains(text), seconds);
+
+        /// <summary>
+        /// reads the server's data file until it shows what is awaited; that data
+        /// </summary>
+        public ServerData WaitForData(Func<ServerData, bool> condition, double seconds = 30)
+        {
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                var data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(Server.DataFile));
+                if (condition(data)) return data;
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for the server's data\n--- log:\n" + Tail());
+                Thread.Sleep(300);
+            }
+        }
 
         /// <summary>
         /// from the start to the main menu, logged in with the login form as the given user
