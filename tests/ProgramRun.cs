@@ -28,6 +28,7 @@ namespace IxvoNo.Tests
         private readonly BlockingCollection<string> output = new BlockingCollection<string>();
         private readonly StringBuilder log = new StringBuilder();
         private Process host;
+        private int port;
 
         /// <param name="folder">an earlier run's folder: the same server data and client data</param>
         /// <param name="arguments">the host's command line</param>
@@ -50,6 +51,20 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>
+        /// the server goes away; StartServer brings it back on the same port and data
+        /// </summary>
+        public void StopServer()
+        {
+            port = Server.Port;
+            Server.Stop();
+        }
+
+        public void StartServer()
+        {
+            Server = ServerHost.Start(port, Path.Combine(Folder, "server", "data.json"));
+        }
+
+        /// <summary>
         /// carries out one typed command; its answer line (ok … or error: …), or the whole screen
         /// </summary>
         public string Do(string command)
@@ -57,6 +72,8 @@ namespace IxvoNo.Tests
             host.StandardInput.WriteLine(command);
             if (command.Trim() == "screen")
                 return ReadUntil(line => line == "--- end of screen");
+            if (command.Trim() == "scene")
+                return ReadUntil(line => line == "--- end of scene");
             string answer = ReadUntil(line => line.StartsWith("ok ") || line.StartsWith("error:"));
             return answer.Substring(answer.LastIndexOf('\n', answer.Length - 2) + 1).Trim();
         }
