@@ -47,8 +47,8 @@ namespace IxvoNo.Tests
             Accept(run);
             run.WaitForData(d => !User(d, "bob@ixvono.local").IsLocked);
 
-            string element = Owner(run.WaitForScreen("captionText text=\"bob@ixvono.local\""), "/captionText text=\"bob@ixvono.local\"");
-            run.Ok("click AccountsList(Clone)/Delete(Clone)/button");
+            ClickWhenAlone(run, "AccountsList(Clone)/Delete(Clone)/button");
+            string element = Owner(WaitForList(run, "AccountsList", "captionText text=\"bob@ixvono.local\""), "/captionText text=\"bob@ixvono.local\"");
             run.Ok("click " + element + "/button");
             Confirm(run, "MessageConfirmUserDelete");
             run.WaitForData(d => User(d, "bob@ixvono.local").IsRemoved);
@@ -67,7 +67,7 @@ namespace IxvoNo.Tests
             Accept(run);
             Guid alpha = run.WaitForData(d => d.Teams.Any(t => t.Name == "Alpha")).Teams.Single(t => t.Name == "Alpha").Id;
 
-            string screen = run.WaitForScreen("captionText text=\"Alpha\"");
+            string screen = WaitForList(run, "TeamsList", "captionText text=\"Alpha\"");
             run.Ok("click " + Owner(screen, "/captionText text=\"Alpha\"") + "/teamSettingsButton");
             run.WaitForScreen(Fields + "TitledInput(Clone)/input input=\"Alpha\"");
             run.Ok("type " + Fields + "TitledInput(Clone)/input Alpha Two");
@@ -75,8 +75,8 @@ namespace IxvoNo.Tests
             Accept(run);
             run.WaitForData(d => d.Teams.Single(t => t.Id == alpha) is var t && t.Name == "Alpha Two" && t.LogoId != Guid.Empty);
 
-            screen = run.WaitForScreen("captionText text=\"Alpha Two\"");
-            run.Ok("click TeamsList(Clone)/Delete(Clone)/button");
+            ClickWhenAlone(run, "TeamsList(Clone)/Delete(Clone)/button");
+            screen = WaitForList(run, "TeamsList", "captionText text=\"Alpha Two\"");
             run.Ok("click " + Owner(screen, "/captionText text=\"Alpha Two\"") + "/button");
             Confirm(run, "MessageConfirmTeamDelete");
             run.WaitForData(d => d.Teams.All(t => t.Id != alpha));
@@ -120,8 +120,8 @@ namespace IxvoNo.Tests
             ServerData data = run.WaitForData(d => d.Users.Any(u => u.EMail == "carol@ixvono.local"));
             Assert.Equal(User(data, ProgramRun.AdminEMail).TeamId, User(data, "carol@ixvono.local").TeamId);
 
-            string screen = run.WaitForScreen("captionText text=\"Carol\"");
-            run.Ok("click TeammatesList(Clone)/Delete(Clone)/button");
+            ClickWhenAlone(run, "TeammatesList(Clone)/Delete(Clone)/button");
+            string screen = WaitForList(run, "TeammatesList", "captionText text=\"Carol\"");
             run.Ok("click " + Owner(screen, "/captionText text=\"Carol\"") + "/button");
             Confirm(run, "MessageConfirmUserDelete");
             run.WaitForData(d => User(d, "carol@ixvono.local") is var u && u.IsRemoved && u.TeamId == Guid.Empty);
@@ -159,13 +159,26 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>
-        /// clicks the menu button once the form is alone (a form shown again replaces the old one only after its fade); the menu's screen
+        /// clicks a list's button once the list is alone (a form shown again replaces the old one only after its fade)
         /// </summary>
+        private static void ClickWhenAlone(ProgramRun run, string button)
+        {
+            run.WaitForScreen(s => s.Split('\n').Count(l => l.StartsWith(button + " ")) == 1 && s.Contains(button + " [button, interactable]"));
+            run.Ok("click " + button);
+        }
+
+        /// <summary>
+        /// the screen once the list is alone and shows the text
+        /// </summary>
+        private static string WaitForList(ProgramRun run, string list, string text)
+        {
+            return run.WaitForScreen(s => s.Split('\n').Count(l => l.StartsWith(list + "(Clone)/MinimizableList(Clone)/menuButton ")) == 1
+                                          && s.Contains(text) && !s.Contains("SignUp(Clone)/"));
+        }
+
         private static string OpenMenu(ProgramRun run, string menuButton)
         {
-            run.WaitForScreen(s => s.Split('\n').Count(l => l.StartsWith(menuButton + " [button, interactable]")) == 1
-                                   && s.Split('\n').Count(l => l.StartsWith(menuButton + " ")) == 1);
-            run.Ok("click " + menuButton);
+            ClickWhenAlone(run, menuButton);
             return run.WaitForScreen("MainMenu(Clone)/Exit(Clone)/button [button, interactable]");
         }
 
@@ -200,7 +213,7 @@ namespace IxvoNo.Tests
 
         private static void EditAccount(ProgramRun run, string eMail, string name)
         {
-            string screen = run.WaitForScreen(s => s.Contains("captionText text=\"" + eMail + "\"") && !s.Contains("SignUp(Clone)/"));
+            string screen = WaitForList(run, "AccountsList", "captionText text=\"" + eMail + "\"");
             run.Ok("click " + Owner(screen, "/captionText text=\"" + eMail + "\"") + "/button");
             run.WaitForScreen(Fields + "TitledInput(Clone)/input input=\"" + name + "\"");
         }
