@@ -120,18 +120,22 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>
-        /// from the start to the main menu, logged in with the login form as the given user
+        /// from the start to the document, logged in with the login form as the given user (past the tutorial on a first login)
         /// </summary>
         public void LogIn(string eMail = AdminEMail, string password = AdminPassword)
         {
             if (!WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
                 Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
-            WaitForScreen("TitledInput(Clone)#2/input");
+            WaitForScreen(screen => !screen.Contains("LoginFull(Clone) [hidden]")
+                                    && screen.Contains("TitledInput(Clone)#2/input input=\"\" placeholder=\"\" [input, interactable]"));
             Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input " + eMail);
             Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + password);
             WaitForScreen(screen => !screen.Contains("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]"));
             Ok("click LoginFull(Clone)/Accept(Clone)/button");
-            WaitForScreen("MainMenu");
+            if (WaitForScreen(screen => screen.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]")
+                                        || screen.Contains("Document(Clone)/PDF(Clone)/button [button, interactable]")).Contains("Tutorial(Clone)/Accept"))
+                Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
         }
 
         public void Dispose()

@@ -142,21 +142,24 @@ namespace IxvoNo.Tests
             return File.ReadAllText(path);
         }
 
-        internal static void OpenDocument(ProgramRun run)
+        [Fact]
+        public void ANoteSentFromTheMailboxComesBackAsANotificationAndLeavesTheInbox()
         {
-            if (!run.WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
-                run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
-            run.WaitForScreen(screen => screen.Contains("TitledInput(Clone)#2/input input=") && !screen.Contains("LoginFull(Clone) [hidden]")
-                                        && screen.Contains("TitledInput(Clone)#2/input input=\"\" placeholder=\"\" [input, interactable]"));
-            run.Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input " + ProgramRun.AdminEMail);
-            run.Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
-            run.WaitForScreen(screen => !screen.Contains("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]"));
-            run.Ok("click LoginFull(Clone)/Accept(Clone)/button");
-            if (run.WaitForScreen(screen => screen.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]")
-                                            || screen.Contains("Document(Clone)/PDF(Clone)/button [button, interactable]")).Contains("Tutorial(Clone)/Accept"))
-                run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
-            run.WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
+            using var run = new ProgramRun();
+            run.LogIn();
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/RadioButton(Clone)/buttons0 [button, interactable]");
+            run.Ok("click MainMenu(Clone)/RadioButton(Clone)/buttons0");
+            run.WaitForScreen("MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button [button, interactable]");
+            run.Ok("type MailBox(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input Order the lamps");
+            run.Ok("click MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
+
+            // the next PING says there is mail: the message is shown, then deleted from the inbox
+            run.WaitForScreen("InfoMessage(Clone)/text(Clone) text=\"Order the lamps\"", 60);
+            run.WaitForData(data => data.Messages.Count == 0);
         }
+
+        internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
         {
