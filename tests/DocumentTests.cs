@@ -34,6 +34,32 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void TheListSearchMatchesTheNameOrTheId()
+        {
+            using var run = new ProgramRun();
+            LogInToDocument(run);
+            NameDocument(run, "Stand A");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.ContainsKey("Stand A"));
+            OpenMyDocuments(run);
+            Click(run, List + "NewDocumentsListElement(Clone)/button");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.ContainsKey("Stand A") && documents.ContainsKey(""));
+
+            OpenMyDocuments(run);
+            run.WaitForScreen(List + "DocumentsListElement(Clone)#2/captionText");
+            run.Ok("type " + List + "SearchPanel(Clone)/input stand a");
+            string screen = run.WaitForScreen(s => !s.Contains(List + "DocumentsListElement(Clone)#2/"));
+            Assert.Contains(List + "DocumentsListElement(Clone)/captionText text=\"Stand A\"", screen);
+
+            using var data = JsonDocument.Parse(File.ReadAllText(run.Server.DataFile));
+            string unnamedId = data.RootElement.GetProperty("Documents").EnumerateArray()
+                .Single(d => d.GetProperty("Name").GetString() == "").GetProperty("Id").GetString();
+            run.Ok("type " + List + "SearchPanel(Clone)/input " + unnamedId.Substring(0, 8));
+            run.WaitForScreen(List + "DocumentsListElement(Clone)/captionText text=\"Current state\"");
+        }
+
+        [Fact]
         public void ANewDocumentOpensAndReopensAfterARestartWithWhatItHeld()
         {
             using var run = new ProgramRun();
