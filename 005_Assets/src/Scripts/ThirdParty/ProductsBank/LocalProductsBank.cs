@@ -121,7 +121,11 @@ namespace IxvoNo.ProductsBank
 					partialSizer.NameKey = new LocalizationKeyKeeper("Size");
 					partialSizer.InitialSize = Vector3.one;
 					partialSizer.AxisXSettings = partialSizer.AxisYSettings = new ProductControllerOptionPartialSizer.AxisSettings { Scale = true };
-					partialSizer.TransformToScale = Body(template).transform;
+					partialSizer.TransformToScale = template.transform;
+					partialSizer.Exclusions = new[]
+					{
+						new ProductControllerOptionPartialSizer.Exclusion { exclusionTransform = Part(template.transform, "Plinth", true), axisApplyFilter = AxisUsed.X | AxisUsed.Z }
+					};
 					break;
 				case "SnappingSwitcher":
 					var snapping = template.AddComponent<ProductControllerOptionSnappingSwitcher>();
