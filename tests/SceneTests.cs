@@ -199,5 +199,93 @@ namespace IxvoNo.Tests
             Assert.Contains("floor size=(8, 5, 5) enabled=True", run.Do("scene"));
             Assert.Contains("shown=True", run.Do("scene"));
         }
+        private static void Click(ProgramRun run, float x, float y)
+        {
+            run.Ok(FormattableString.Invariant($"down ClickThrough(Clone) {x:0} {y:0}"));
+            run.Ok(FormattableString.Invariant($"up ClickThrough(Clone) {x:0} {y:0}"));
+            run.Do("wait 0.5");
+        }
+
+        private static string Camera(ProgramRun run) => Regex.Match(run.Do("scene"), @"^camera at .*$", RegexOptions.Multiline).Value;
+
+        private static void PlaceProduct(ProgramRun run)
+        {
+            run.Ok("click " + Place);
+            run.WaitForScreen("ProductsListElement(Clone)/ButtonOpen");
+            run.Ok("click ProductsListElement(Clone)/ButtonOpen");
+        }
+
+        [Fact]
+        public void SelectAllGroupsUngroupsAndDeletesTheSelection()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            PlaceProduct(run);
+            var placed = WaitForProducts(run, 1)[0];
+            Pointer(run, placed.ScreenX, placed.ScreenY, placed.ScreenX, placed.ScreenY);
+
+            // duplicate: copy and paste
+            run.Ok("key LeftControl+C");
+            run.Ok("key LeftControl+V");
+            WaitForProducts(run, 2);
+            run.Do("wait 0.5");
+            var two = Products(run);
+
+            // a click on empty space clears the selection, Ctrl+A selects both
+            Click(run, 100, 100);
+            Assert.DoesNotContain(Products(run), p => p.Selected);
+            run.Ok("key LeftControl+A");
+            run.Do("wait 0.3");
+            Assert.All(Products(run), p => Assert.True(p.Selected));
+
+            // grouped, a click on one selects both; ungrouped, only the one clicked
+            run.Ok("key LeftControl+G");
+            Click(run, 100, 100);
+            Pointer(run, two[0].ScreenX, two[0].ScreenY, two[0].ScreenX, two[0].ScreenY);
+            Assert.All(Products(run), p => Assert.True(p.Selected));
+            run.Ok("key LeftControl+G");
+            Click(run, 100, 100);
+            Pointer(run, two[0].ScreenX, two[0].ScreenY, two[0].ScreenX, two[0].ScreenY);
+            Assert.Single(Products(run), p => p.Selected);
+
+            // delete of the whole selection
+            run.Ok("key LeftControl+A");
+            run.Ok("key Delete");
+            WaitForProducts(run, 0);
+        }
+
+        [Fact]
+        public void TheCameraOrbitsZoomsAndFocusesOnAProduct()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            string start = Camera(run);
+
+            // a drag on empty space turns the camera about the scene
+            Pointer(run, 100, 100, 300, 100);
+            string orbited = Camera(run);
+            Assert.NotEqual(start, orbited);
+            Assert.NotEqual(Regex.Match(start, @"rotation=\([^)]*\)").Value, Regex.Match(orbited, @"rotation=\([^)]*\)").Value);
+
+            // scrolling brings it nearer
+            run.Ok("scroll ClickThrough(Clone) 5");
+            run.Do("wait 1");
+            string zoomed = Camera(run);
+            Assert.NotEqual(orbited, zoomed);
+            Assert.Equal(Regex.Match(orbited, @"rotation=\([^)]*\)").Value, Regex.Match(zoomed, @"rotation=\([^)]*\)").Value);
+
+            // a double click on a product looks at it
+            PlaceProduct(run);
+            var placed = WaitForProducts(run, 1)[0];
+            for (int i = 0; i < 2; i++)
+            {
+                run.Ok(FormattableString.Invariant($"down ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
+                run.Ok(FormattableString.Invariant($"up ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
+            }
+            run.Do("wait 1.5");
+            Assert.NotEqual(zoomed, Camera(run));
+            var focused = Products(run)[0];
+            Assert.True(System.Math.Abs(focused.ScreenX - 960) < 200 && System.Math.Abs(focused.ScreenY - 540) < 200, run.Do("scene"));
+        }
     }
 }
