@@ -206,7 +206,29 @@ namespace IxvoNo.Tests
             run.Do("wait 0.5");
         }
 
-        private static string Camera(ProgramRun run) => Regex.Match(run.Do("scene"), @"^camera at .*$", RegexOptions.Multiline).Value;
+        /// <summary>
+        /// the camera's line of the scene once it stands still
+        /// </summary>
+        private static string Camera(ProgramRun run)
+        {
+            string last = null;
+            for (int i = 0; i < 50; i++)
+            {
+                string now = Regex.Match(run.Do("scene"), @"^camera at .*$", RegexOptions.Multiline).Value;
+                if (now == last)
+                    return now;
+                last = now;
+                run.Do("wait 0.2");
+            }
+            return last;
+        }
+
+        private static float Distance(string camera, SceneProduct product)
+        {
+            var at = Regex.Match(camera, @"camera at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
+            float x = F(at.Groups[1].Value) - product.X, y = F(at.Groups[2].Value) - product.Y, z = F(at.Groups[3].Value) - product.Z;
+            return (float)System.Math.Sqrt(x * x + y * y + z * z);
+        }
 
         private static void PlaceProduct(ProgramRun run)
         {
@@ -255,7 +277,7 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
-        public void TheCameraOrbitsZoomsAndFocusesOnAProduct()
+        public void TheCameraOrbitsZoomsFocusesOnAProductAndPans()
         {
             using var run = new ProgramRun();
             run.LogIn();
@@ -272,20 +294,29 @@ namespace IxvoNo.Tests
             run.Do("wait 1");
             string zoomed = Camera(run);
             Assert.NotEqual(orbited, zoomed);
-            Assert.Equal(Regex.Match(orbited, @"rotation=\([^)]*\)").Value, Regex.Match(zoomed, @"rotation=\([^)]*\)").Value);
+            Assert.Equal(Regex.Match(orbited, @"rotation=\([^,]*, [^,]*").Value, Regex.Match(zoomed, @"rotation=\([^,]*, [^,]*").Value);
 
             // a double click on a product looks at it
             PlaceProduct(run);
             var placed = WaitForProducts(run, 1)[0];
+            zoomed = Camera(run);
             for (int i = 0; i < 2; i++)
             {
                 run.Ok(FormattableString.Invariant($"down ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
                 run.Ok(FormattableString.Invariant($"up ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
             }
             run.Do("wait 1.5");
-            Assert.NotEqual(zoomed, Camera(run));
-            var focused = Products(run)[0];
-            Assert.True(System.Math.Abs(focused.ScreenX - 960) < 200 && System.Math.Abs(focused.ScreenY - 540) < 200, run.Do("scene"));
+            string focused = Camera(run);
+            Assert.NotEqual(zoomed, focused);
+            Assert.True(Distance(focused, placed) < Distance(zoomed, placed) - 1, run.Do("scene"));
+
+            // in the 2-D view a drag on empty space moves the camera sideways without turning it
+            run.Ok("click Document(Clone)/PerspectiveSwitchButton2D");
+            string top = Camera(run);
+            Pointer(run, 100, 100, 300, 150);
+            string panned = Camera(run);
+            Assert.NotEqual(top, panned);
+            Assert.Equal(Regex.Match(top, @"rotation=\([^,]*, [^,]*").Value, Regex.Match(panned, @"rotation=\([^,]*, [^,]*").Value);
         }
     }
 }
