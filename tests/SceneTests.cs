@@ -318,5 +318,34 @@ namespace IxvoNo.Tests
             Assert.NotEqual(top, panned);
             Assert.Equal(Regex.Match(top, @"rotation=\([^,]*, [^,]*").Value, Regex.Match(panned, @"rotation=\([^,]*, [^,]*").Value);
         }
+        [Fact]
+        public void AProductDroppedBesideAnotherSnapsToIt()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            PlaceProduct(run);
+            var a = WaitForProducts(run, 1)[0];
+            Click(run, a.ScreenX, a.ScreenY);
+
+            // where one metre further along X is on the screen: twice the way to the handler at the product's right side
+            var right = Regex.Matches(run.Do("scene"), @"scale handler at \(([-\d.]+), [-\d.]+, [-\d.]+\) axis=\(1, 0, 0\) screen=\(([-\d.]+), ([-\d.]+)\)")
+                .First(m => F(m.Groups[1].Value) > a.X);
+            float targetX = a.ScreenX + 2 * (F(right.Groups[2].Value) - a.ScreenX), targetY = a.ScreenY + 2 * (F(right.Groups[3].Value) - a.ScreenY);
+
+            // a copy one metre behind, dropped about one metre beside the first, snaps side to side
+            run.Ok("key LeftControl+C");
+            run.Ok("key LeftControl+V");
+            WaitForProducts(run, 2);
+            run.Do("wait 0.5");
+            // dragged towards that place until it lands there (a drag turns pixels into metres as at the view's centre)
+            var snapped = Products(run);
+            for (int i = 0; i < 6 && System.Math.Abs(System.Math.Abs(snapped[1].X - snapped[0].X) - 1) > 0.001f; i++)
+            {
+                Pointer(run, snapped[1].ScreenX, snapped[1].ScreenY, targetX, targetY);
+                snapped = Products(run);
+            }
+            Assert.Equal(1f, System.Math.Abs(snapped[1].X - snapped[0].X), 3);
+            Assert.Equal(snapped[0].Z, snapped[1].Z, 3);
+        }
     }
 }
