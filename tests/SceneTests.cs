@@ -347,5 +347,38 @@ namespace IxvoNo.Tests
             Assert.Equal(1f, System.Math.Abs(snapped[1].X - snapped[0].X), 3);
             Assert.Equal(snapped[0].Z, snapped[1].Z, 3);
         }
+        private static string OpenFullDocumentOptions(ProgramRun run)
+        {
+            run.Ok("click Document(Clone)/DocumentOptionsButton");
+            run.WaitForScreen("SmallButtonsFooterHandler(Clone)/fullMenuButton [button, interactable]");
+            run.Ok("click SmallButtonsFooterHandler(Clone)/fullMenuButton");
+            run.WaitForScreen("MaterialSelector(Clone)/itemsContainer/FloorWood [button, interactable]");
+            run.Do("wait 0.5");
+            return run.Do("screen");
+        }
+
+        [Fact]
+        public void TheFloorMaterialAndBrightnessAreKeptInTheDocument()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            Assert.Contains("fullLayoutGroup/Slider(Clone)/valueText text=\"100%\"", OpenFullDocumentOptions(run));
+            run.Ok("click MaterialSelector(Clone)/itemsContainer/FloorWood");
+            run.Ok("click fullLayoutGroup/Slider(Clone)/slider");
+            run.Do("wait 0.5");
+            Assert.Contains("floor size=(5, 5, 5) enabled=True material=FloorWood", run.Do("scene"));
+            string brightness = Regex.Match(run.Do("screen"), @"fullLayoutGroup/Slider\(Clone\)/valueText text=""[^""]*""").Value;
+            Assert.DoesNotContain("100%", brightness);
+
+            run.Ok("click OptionsMenu(Clone)/Accept(Clone)/button");
+            run.WaitForScreen("Document(Clone)/SaveButton(Clone)/button [button, interactable]");
+            run.Ok("click Document(Clone)/SaveButton(Clone)/button");
+            run.WaitForData(data => Newtonsoft.Json.JsonConvert.SerializeObject(data).Contains("FloorWood"));
+            run.Restart();
+            LogIn(run);
+            OpenDocument(run);
+            Assert.Contains(brightness, OpenFullDocumentOptions(run));
+            Assert.Contains("material=FloorWood", run.Do("scene"));
+        }
     }
 }
