@@ -344,8 +344,8 @@ namespace IxvoNo.Tests
                 Pointer(run, snapped[1].ScreenX, snapped[1].ScreenY, targetX, targetY);
                 snapped = Products(run);
             }
-            Assert.Equal(1f, System.Math.Abs(snapped[1].X - snapped[0].X), 3);
-            Assert.Equal(snapped[0].Z, snapped[1].Z, 3);
+            Assert.True(System.Math.Abs(System.Math.Abs(snapped[1].X - snapped[0].X) - 1) < 0.001f && System.Math.Abs(snapped[1].Z - snapped[0].Z) < 0.001f,
+                run.Do("scene"));
         }
         private static string OpenFullDocumentOptions(ProgramRun run)
         {
