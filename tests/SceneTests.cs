@@ -327,9 +327,9 @@ namespace IxvoNo.Tests
             var a = WaitForProducts(run, 1)[0];
             Click(run, a.ScreenX, a.ScreenY);
 
-            // where one metre further along X is on the screen: twice the way to the handler at the product's right side
+            // where one metre along X towards the middle is on the screen: twice the way to the handler at that side
             var right = Regex.Matches(run.Do("scene"), @"scale handler at \(([-\d.]+), [-\d.]+, [-\d.]+\) axis=\(1, 0, 0\) screen=\(([-\d.]+), ([-\d.]+)\)")
-                .First(m => F(m.Groups[1].Value) > a.X);
+                .First(m => (F(m.Groups[1].Value) > a.X) == (a.X < 0));
             float targetX = a.ScreenX + 2 * (F(right.Groups[2].Value) - a.ScreenX), targetY = a.ScreenY + 2 * (F(right.Groups[3].Value) - a.ScreenY);
 
             // a copy one metre behind, dropped about one metre beside the first, snaps side to side
