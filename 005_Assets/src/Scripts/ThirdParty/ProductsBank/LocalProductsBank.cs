@@ -190,6 +190,7 @@ namespace IxvoNo.ProductsBank
 					bended.StripElement = Part(template.transform, "Strip", true);
 					bended.StripElementsCount = 3;
 					bended.StripElementHeight = 0.1f;
+					FitCollider(collider, bended.MeshLength, bended.MeshHeight);
 					break;
 				case "BendedMeshWithTubes":
 					var tubes = template.AddComponent<ProductControllerOptionBendedMeshWithTubes>();
@@ -207,6 +208,7 @@ namespace IxvoNo.ProductsBank
 					tubes.MeshFilterForBottomTubeMesh = Part(template.transform, "BottomTube", true).GetComponent<MeshFilter>();
 					tubes.LeftEdgeTransform = Part(template.transform, "LeftEdge", false);
 					tubes.RightEdgeTransform = Part(template.transform, "RightEdge", false);
+					FitCollider(collider, tubes.MeshLength, tubes.MeshHeightDefault1);
 					break;
 				case "BannerMulti":
 					var banner = template.AddComponent<ProductControllerOptionBannerMulti>();
@@ -241,6 +243,15 @@ namespace IxvoNo.ProductsBank
 			Set("renderer", Part(template.transform, "BannerBack", true).GetComponent<MeshRenderer>());
 			Set("textureName", "_MainTex");
 			return mirror;
+		}
+
+		/// <summary>
+		/// the product's box around its unbent panel
+		/// </summary>
+		private static void FitCollider(BoxCollider collider, float length, float height)
+		{
+			collider.size = new Vector3(length, height, 0.1f);
+			collider.center = new Vector3(0, height * 0.5f, 0);
 		}
 
 		/// <summary>
