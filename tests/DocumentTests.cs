@@ -34,6 +34,32 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void TheListSearchMatchesTheNameOrTheId()
+        {
+            using var run = new ProgramRun();
+            LogInToDocument(run);
+            NameDocument(run, "Stand A");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.ContainsKey("Stand A"));
+            OpenMyDocuments(run);
+            Click(run, List + "NewDocumentsListElement(Clone)/button");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.ContainsKey("Stand A") && documents.ContainsKey(""));
+
+            OpenMyDocuments(run);
+            run.WaitForScreen(List + "DocumentsListElement(Clone)#2/captionText");
+            run.Ok("type " + List + "SearchPanel(Clone)/input stand a");
+            string screen = run.WaitForScreen(s => !s.Contains(List + "DocumentsListElement(Clone)#2/"));
+            Assert.Contains(List + "DocumentsListElement(Clone)/captionText text=\"Stand A\"", screen);
+
+            using var data = JsonDocument.Parse(File.ReadAllText(run.Server.DataFile));
+            string unnamedId = data.RootElement.GetProperty("Documents").EnumerateArray()
+                .Single(d => d.GetProperty("Name").GetString() == "").GetProperty("Id").GetString();
+            run.Ok("type " + List + "SearchPanel(Clone)/input " + unnamedId.Substring(0, 8));
+            run.WaitForScreen(List + "DocumentsListElement(Clone)/captionText text=\"Current state\"");
+        }
+
+        [Fact]
         public void ANewDocumentOpensAndReopensAfterARestartWithWhatItHeld()
         {
             using var run = new ProgramRun();
@@ -44,14 +70,22 @@ namespace IxvoNo.Tests
             run.Ok("type " + Options + "TitledInput(Clone)/input Stand A");
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
+            // accepting the options saved the named document
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
             PlaceProduct(run);
             Click(run, "Document(Clone)/SaveButton(Clone)/button");
-            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 2);
 
             run.Restart();
             LogInAgain(run);
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
             WaitForScene(run, scene => scene.Contains("product Wall panel 100 cm"));
+
+            // reopened as it was saved: nothing to save
+            Click(run, "Document(Clone)/SaveButton(Clone)/button");
+            run.WaitForScreen("Document(Clone)/SaveButton(Clone)/button [button, interactable]");
+            run.Ok("wait 2");
+            Assert.Equal(2, ServerDocuments(run)["Stand A"]);
         }
 
         [Fact]
@@ -96,6 +130,14 @@ namespace IxvoNo.Tests
             // a change is saved by the autosave (every minute) without a click
             PlaceProduct(run);
             WaitForServer(run, documents => documents.Values.Sum() == 2, 90);
+
+            // and the menu button saves before the menu opens
+            Click(run, "Document(Clone)/ChooseProductForPlaceButton");
+            run.WaitForScreen("ProductsListElement(Clone)#2/ButtonOpen [selectable, interactable]");
+            run.Ok("click ProductsListElement(Clone)#2/ButtonOpen");
+            WaitForScene(run, scene => scene.Contains("product Wall panel 50 cm"));
+            Click(run, "Document(Clone)/MenuButton");
+            WaitForServer(run, documents => documents.Values.Sum() == 3);
         }
 
         [Fact]

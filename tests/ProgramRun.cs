@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using IxvoNo.Server;
+using IxvoNo.Server.Model;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace IxvoNo.Tests
@@ -102,18 +105,37 @@ namespace IxvoNo.Tests
         public string WaitForScreen(string text, double seconds = 30) => WaitForScreen(screen => screen.Contains(text), seconds);
 
         /// <summary>
-        /// from the start to the main menu, logged in with the login form as the given user
+        /// reads the server's data file until it shows what is awaited; that data
+        /// </summary>
+        public ServerData WaitForData(Func<ServerData, bool> condition, double seconds = 30)
+        {
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                var data = JsonConvert.DeserializeObject<ServerData>(File.ReadAllText(Server.DataFile));
+                if (condition(data)) return data;
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for the server's data\n--- log:\n" + Tail());
+                Thread.Sleep(300);
+            }
+        }
+
+        /// <summary>
+        /// from the start to the document, logged in with the login form as the given user (past the tutorial on a first login)
         /// </summary>
         public void LogIn(string eMail = AdminEMail, string password = AdminPassword)
         {
             if (!WaitForScreen(screen => screen.Contains("LoginFull") || screen.Contains("LinkButton(Clone)/button [button, interactable]")).Contains("LoginFull"))
                 Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
-            WaitForScreen("TitledInput(Clone)#2/input");
+            WaitForScreen(screen => !screen.Contains("LoginFull(Clone) [hidden]")
+                                    && screen.Contains("TitledInput(Clone)#2/input input=\"\" placeholder=\"\" [input, interactable]"));
             Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input " + eMail);
             Ok("type LoginFull(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)#2/input " + password);
             WaitForScreen(screen => !screen.Contains("LoginFull(Clone)/Accept(Clone)/button [button, not interactable]"));
             Ok("click LoginFull(Clone)/Accept(Clone)/button");
-            WaitForScreen("MainMenu");
+            if (WaitForScreen(screen => screen.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]")
+                                        || screen.Contains("Document(Clone)/PDF(Clone)/button [button, interactable]")).Contains("Tutorial(Clone)/Accept"))
+                Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            WaitForScreen("Document(Clone)/PDF(Clone)/button [button, interactable]");
         }
 
         public void Dispose()
