@@ -20,17 +20,20 @@ namespace IxvoNo.Tests
             using var run = new ProgramRun();
             ReportsProgramTests.OpenDocument(run);
 
-            // size, a preset colour and a material
+            // a material chosen and then cancelled goes back to the one before
             OpenFullMenu(run, Place(run, "Reception counter"));
+            ChooseMaterial(run, 2, "White gloss");
+            Assert.Contains("option material MaterialSwitcher=MaterialWhiteGloss", run.Do("scene"));
+            run.Ok("click OptionsMenu(Clone)/Cancel(Clone)/button");
+            WaitForScene(run, scene => scene.Contains("option material MaterialSwitcher=MaterialOak"));
+
+            // size, a preset colour and a material
+            OpenFullMenu(run, ScreenOf(run, "Reception counter"));
             run.Ok("type " + Menu + "Dimensions(Clone)/inputXroot/inputX 2");
             run.Ok("click " + Menu + "ProductOptionColor(Clone)/Button");
             run.WaitForScreen("ColorSelector(Clone)/SelectorPopup(Clone)/panel/ProductOptionColor(Clone)#3/Button [button, interactable]");
             run.Ok("click ColorSelector(Clone)/SelectorPopup(Clone)/panel/ProductOptionColor(Clone)#3/Button");
-            run.WaitForScreen(Menu + "SimpleButtonTripleValue(Clone)/button [button, interactable]");
-            run.Ok("click " + Menu + "SimpleButtonTripleValue(Clone)/button");
-            run.WaitForScreen("OptionsListPopup(Clone)/SelectorPopup(Clone)/panel/ProductsListCategory(Clone)#3/label text=\"Black\"");
-            run.Ok("click OptionsListPopup(Clone)/SelectorPopup(Clone)/panel/ProductsListCategory(Clone)#3/button");
-            run.WaitForScreen(Menu + "SimpleButtonTripleValue(Clone)/buttonLabel3 text=\"Black\"");
+            ChooseMaterial(run, 3, "Black");
             CloseMenu(run);
 
             // a bend, and a colour from the picker (dragging right on the palette adds saturation to the white)
@@ -132,6 +135,16 @@ namespace IxvoNo.Tests
             var place = Regex.Match(WaitForScene(run, scene => scene.Contains("product " + name + "(Clone)")),
                 "^product " + Regex.Escape(name) + @"\(Clone\) .* screen=\(([-\d.]+), ([-\d.]+)\)", RegexOptions.Multiline);
             return place.Groups[1].Value + " " + place.Groups[2].Value;
+        }
+
+        private static void ChooseMaterial(ProgramRun run, int index, string name)
+        {
+            string item = "OptionsListPopup(Clone)/SelectorPopup(Clone)/panel/ProductsListCategory(Clone)#" + index;
+            run.WaitForScreen(Menu + "SimpleButtonTripleValue(Clone)/button [button, interactable]");
+            run.Ok("click " + Menu + "SimpleButtonTripleValue(Clone)/button");
+            run.WaitForScreen(item + "/label text=\"" + name + "\"");
+            run.Ok("click " + item + "/button");
+            run.WaitForScreen(Menu + "SimpleButtonTripleValue(Clone)/buttonLabel3 text=\"" + name + "\"");
         }
 
         /// <summary>
