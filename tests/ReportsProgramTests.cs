@@ -159,6 +159,28 @@ namespace IxvoNo.Tests
             run.WaitForData(data => data.Messages.Count == 0);
         }
 
+        [Fact]
+        public void AfterTheReportTheRequestQuoteDialogueMailsTheQuoteToTheQuoteRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data =>
+            {
+                foreach (var database in data.Databases.Values)
+                    database.PrivateSettings["Request_Quote_URL"] = "quotes@ixvono.local";
+            });
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+            WaitForMail(run, "SummaryReport", 60);
+
+            run.WaitForScreen("/yes [button, interactable]", 30);
+            run.Ok("click Dialogue(Clone)/answersContainer/yes");
+            string quote = WaitForMail(run, "SummaryReport", 30, "quotes@ixvono.local");
+            Assert.Contains("\"To\": \"quotes@ixvono.local\"", quote);
+        }
+
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")

@@ -55,6 +55,16 @@ namespace IxvoNo.Server
         /// <summary>Folder whose files GET_FILE serves.</summary>
         public string FilesFolder => store.FilesFolder;
 
+        /// <summary>Changes the stored data as an administrator would (tests), and saves it.</summary>
+        public void Change(Action<Model.ServerData> change)
+        {
+            lock (store.Gate)
+            {
+                change(store.Data);
+                store.Save();
+            }
+        }
+
         public void Start()
         {
             if (listener != null)
