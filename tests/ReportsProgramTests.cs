@@ -181,6 +181,25 @@ namespace IxvoNo.Tests
             Assert.Contains("\"To\": \"quotes@ixvono.local\"", quote);
         }
 
+        [Fact]
+        public void AnImageThatCannotBeReadIsMailedToTheImageReadFailRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data => data.SharedSettings["ImageReadFail_Mails"] = "images@ixvono.local");
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            string broken = Path.Combine(run.Folder, "broken.jpg");
+            File.WriteAllText(broken, "not a picture");
+            run.Ok("file " + broken);
+            run.Ok("click ScreenshotEditor(Clone)/addButton");
+
+            string mail = WaitForMail(run, "SystemLog", 30, "Image failed to decompress");
+            Assert.Contains("\"To\": \"images@ixvono.local\"", mail);
+            Assert.Contains("broken.jpg", mail);
+        }
+
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
