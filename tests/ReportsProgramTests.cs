@@ -200,6 +200,24 @@ namespace IxvoNo.Tests
             Assert.Contains("broken.jpg", mail);
         }
 
+        [Fact]
+        public void AnErrorTheProgramLogsIsMailedToTheLoggerRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data => data.SharedSettings["LoggerRecipients"] = "logs@ixvono.local");
+            OpenDocument(run);
+
+            // the seed has no Preferences_PDF_projections_to_include: the report logs the failed look-up (and goes on)
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+
+            string mail = WaitForMail(run, "SystemLog", 60, "logs@ixvono.local");
+            Assert.Contains("\"To\": \"logs@ixvono.local\"", mail);
+            Assert.Contains("[x1] NotFoundException", mail);
+            Assert.Contains("ConsoleLog.txt", mail);
+        }
+
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
