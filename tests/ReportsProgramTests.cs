@@ -218,6 +218,51 @@ namespace IxvoNo.Tests
             Assert.Contains("ConsoleLog.txt", mail);
         }
 
+        [Fact]
+        public void ANewerVersionOnTheServerIsDownloadedAndTheRestartDialogShows()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var web = new System.Net.HttpListener();
+            web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            web.Start();
+            int downloads = 0;
+            web.BeginGetContext(OnRequest, null);
+            void OnRequest(IAsyncResult ar)
+            {
+                System.Net.HttpListenerContext context;
+                try { context = web.EndGetContext(ar); } catch (Exception) { return; }
+                if (context.Request.Url.AbsolutePath == "/installer.exe")
+                    System.Threading.Interlocked.Increment(ref downloads);
+                var bytes = new byte[] { 1, 2, 3, 4 };
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+                try { web.BeginGetContext(OnRequest, null); } catch (Exception) { }
+            }
+
+            using var run = new ProgramRun();
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Resources", "IxvoNo", "Common", "BuildConfig.json")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            string config = File.ReadAllText(Path.Combine(dir, "Resources", "IxvoNo", "Common", "BuildConfig.json"))
+                .Replace("\"AutoUpdateClient\": false,", "\"AutoUpdateClient\": true, \"SettingsKeyForWindowsVersionAvailableCheck\": \"WindowsVersion\", \"SettingsKeyForWindowsVersionDownloadLink\": \"WindowsDownload\",");
+            Directory.CreateDirectory(Path.Combine(run.Folder, "resources", "IxvoNo", "Common"));
+            File.WriteAllText(Path.Combine(run.Folder, "resources", "IxvoNo", "Common", "BuildConfig.json"), config);
+            run.Server.Change(data =>
+            {
+                data.SharedSettings["WindowsVersion"] = "99.0.0";
+                data.SharedSettings["WindowsDownload"] = "http://127.0.0.1:" + port + "/installer.exe";
+            });
+            run.Restart();
+
+            string screen = run.WaitForScreen("WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)/button [button, interactable]", 30);
+            Assert.Contains("appShouldBeRestartedText text=\"A new version is ready: restart the application.\"", screen);
+            Assert.Equal(1, downloads);
+            Assert.DoesNotContain("LoginFull", screen);
+        }
+
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
