@@ -221,28 +221,64 @@ namespace IxvoNo.Tests
         [Fact]
         public void ANewerVersionOnTheServerIsDownloadedAndTheRestartDialogShows()
         {
+            int downloads = 0;
+            using var web = ServeInstaller(out int port, () => System.Threading.Interlocked.Increment(ref downloads), null);
+            using var run = new ProgramRun();
+            PublishNewVersion(run, port);
+
+            string screen = run.WaitForScreen("WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)/button [button, interactable]", 30);
+            Assert.Contains("appShouldBeRestartedText text=\"A new version is ready: restart the application.\"", screen);
+            Assert.Equal(1, downloads);
+            Assert.DoesNotContain("LoginFull", screen);
+        }
+
+        [Fact]
+        public void ADownloadGoingOnWhenTheConnectionIsLostShowsTheBusyIndicator()
+        {
+            int downloads = 0;
+            using var release = new System.Threading.ManualResetEvent(false);
+            using var web = ServeInstaller(out int port, () => System.Threading.Interlocked.Increment(ref downloads), release);
+            using var run = new ProgramRun();
+            PublishNewVersion(run, port);
+            run.WaitForScreen(screen => downloads == 1 && screen.Contains("BusyIndicator(Clone) [hidden]"));
+
+            run.StopServer();
+            run.WaitForScreen("BusyIndicator(Clone)\n");
+            run.WaitForScreen("BusyIndicator(Clone)/TextLabel(Clone)/BusyAnimation(Clone)/spinner\n");
+            release.Set();
+            run.StartServer();
+            run.WaitForScreen("BusyIndicator(Clone) [hidden]", 60);
+        }
+
+        // a tiny web site that serves an installer (after release, when given)
+        private static System.Net.HttpListener ServeInstaller(out int port, Action onRequest, System.Threading.WaitHandle release)
+        {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            using var web = new System.Net.HttpListener();
+            var web = new System.Net.HttpListener();
             web.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.Start();
-            int downloads = 0;
-            web.BeginGetContext(OnRequest, null);
             void OnRequest(IAsyncResult ar)
             {
                 System.Net.HttpListenerContext context;
                 try { context = web.EndGetContext(ar); } catch (Exception) { return; }
+                try { web.BeginGetContext(OnRequest, null); } catch (Exception) { }
                 if (context.Request.Url.AbsolutePath == "/installer.exe")
-                    System.Threading.Interlocked.Increment(ref downloads);
+                    onRequest();
+                release?.WaitOne(60000);
                 var bytes = new byte[] { 1, 2, 3, 4 };
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
-                try { web.BeginGetContext(OnRequest, null); } catch (Exception) { }
             }
+            web.BeginGetContext(OnRequest, null);
+            return web;
+        }
 
-            using var run = new ProgramRun();
+        // the build checks for updates; the server's shared settings name a newer version and the installer's address
+        private static void PublishNewVersion(ProgramRun run, int port)
+        {
             string dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "Resources", "IxvoNo", "Common", "BuildConfig.json")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
@@ -256,11 +292,6 @@ namespace IxvoNo.Tests
                 data.SharedSettings["WindowsDownload"] = "http://127.0.0.1:" + port + "/installer.exe";
             });
             run.Restart();
-
-            string screen = run.WaitForScreen("WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)/button [button, interactable]", 30);
-            Assert.Contains("appShouldBeRestartedText text=\"A new version is ready: restart the application.\"", screen);
-            Assert.Equal(1, downloads);
-            Assert.DoesNotContain("LoginFull", screen);
         }
 
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
