@@ -159,6 +159,141 @@ namespace IxvoNo.Tests
             run.WaitForData(data => data.Messages.Count == 0);
         }
 
+        [Fact]
+        public void AfterTheReportTheRequestQuoteDialogueMailsTheQuoteToTheQuoteRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data =>
+            {
+                foreach (var database in data.Databases.Values)
+                    database.PrivateSettings["Request_Quote_URL"] = "quotes@ixvono.local";
+            });
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+            WaitForMail(run, "SummaryReport", 60);
+
+            run.WaitForScreen("/yes [button, interactable]", 30);
+            run.Ok("click Dialogue(Clone)/answersContainer/yes");
+            string quote = WaitForMail(run, "SummaryReport", 30, "quotes@ixvono.local");
+            Assert.Contains("\"To\": \"quotes@ixvono.local\"", quote);
+        }
+
+        [Fact]
+        public void AnImageThatCannotBeReadIsMailedToTheImageReadFailRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data => data.SharedSettings["ImageReadFail_Mails"] = "images@ixvono.local");
+            OpenDocument(run);
+
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            string broken = Path.Combine(run.Folder, "broken.jpg");
+            File.WriteAllText(broken, "not a picture");
+            run.Ok("file " + broken);
+            run.Ok("click ScreenshotEditor(Clone)/addButton");
+
+            string mail = WaitForMail(run, "SystemLog", 30, "Image failed to decompress");
+            Assert.Contains("\"To\": \"images@ixvono.local\"", mail);
+            Assert.Contains("broken.jpg", mail);
+        }
+
+        [Fact]
+        public void AnErrorTheProgramLogsIsMailedToTheLoggerRecipients()
+        {
+            using var run = new ProgramRun();
+            run.Server.Change(data => data.SharedSettings["LoggerRecipients"] = "logs@ixvono.local");
+            OpenDocument(run);
+
+            // the seed has no Preferences_PDF_projections_to_include: the report logs the failed look-up (and goes on)
+            run.Ok("click Document(Clone)/PDF(Clone)/button");
+            run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
+            run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
+
+            string mail = WaitForMail(run, "SystemLog", 60, "logs@ixvono.local");
+            Assert.Contains("\"To\": \"logs@ixvono.local\"", mail);
+            Assert.Contains("[x1] NotFoundException", mail);
+            Assert.Contains("ConsoleLog.txt", mail);
+        }
+
+        [Fact]
+        public void ANewerVersionOnTheServerIsDownloadedAndTheRestartDialogShows()
+        {
+            int downloads = 0;
+            using var web = ServeInstaller(out int port, () => System.Threading.Interlocked.Increment(ref downloads), null);
+            using var run = new ProgramRun();
+            PublishNewVersion(run, port);
+
+            string screen = run.WaitForScreen("WelcomeScreen(Clone)/ButtonIxvoNoRestartFloat(Clone)/button [button, interactable]", 30);
+            Assert.Contains("appShouldBeRestartedText text=\"A new version is ready: restart the application.\"", screen);
+            Assert.Equal(1, downloads);
+            Assert.DoesNotContain("LoginFull", screen);
+        }
+
+        [Fact]
+        public void ADownloadGoingOnWhenTheConnectionIsLostShowsTheBusyIndicator()
+        {
+            int downloads = 0;
+            using var release = new System.Threading.ManualResetEvent(false);
+            using var web = ServeInstaller(out int port, () => System.Threading.Interlocked.Increment(ref downloads), release);
+            using var run = new ProgramRun();
+            PublishNewVersion(run, port);
+            run.WaitForScreen(screen => downloads == 1 && screen.Contains("BusyIndicator(Clone) [hidden]"));
+
+            run.StopServer();
+            run.WaitForScreen("BusyIndicator(Clone)\n");
+            run.WaitForScreen("BusyIndicator(Clone)/TextLabel(Clone)/BusyAnimation(Clone)/spinner\n");
+            release.Set();
+            run.StartServer();
+            run.WaitForScreen("BusyIndicator(Clone) [hidden]", 60);
+        }
+
+        // a tiny web site that serves an installer (after release, when given)
+        private static System.Net.HttpListener ServeInstaller(out int port, Action onRequest, System.Threading.WaitHandle release)
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var web = new System.Net.HttpListener();
+            web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            web.Start();
+            void OnRequest(IAsyncResult ar)
+            {
+                System.Net.HttpListenerContext context;
+                try { context = web.EndGetContext(ar); } catch (Exception) { return; }
+                try { web.BeginGetContext(OnRequest, null); } catch (Exception) { }
+                if (context.Request.Url.AbsolutePath == "/installer.exe")
+                    onRequest();
+                release?.WaitOne(60000);
+                var bytes = new byte[] { 1, 2, 3, 4 };
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            web.BeginGetContext(OnRequest, null);
+            return web;
+        }
+
+        // the build checks for updates; the server's shared settings name a newer version and the installer's address
+        private static void PublishNewVersion(ProgramRun run, int port)
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Resources", "IxvoNo", "Common", "BuildConfig.json")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            string config = File.ReadAllText(Path.Combine(dir, "Resources", "IxvoNo", "Common", "BuildConfig.json"))
+                .Replace("\"AutoUpdateClient\": false,", "\"AutoUpdateClient\": true, \"SettingsKeyForWindowsVersionAvailableCheck\": \"WindowsVersion\", \"SettingsKeyForWindowsVersionDownloadLink\": \"WindowsDownload\",");
+            Directory.CreateDirectory(Path.Combine(run.Folder, "resources", "IxvoNo", "Common"));
+            File.WriteAllText(Path.Combine(run.Folder, "resources", "IxvoNo", "Common", "BuildConfig.json"), config);
+            run.Server.Change(data =>
+            {
+                data.SharedSettings["WindowsVersion"] = "99.0.0";
+                data.SharedSettings["WindowsDownload"] = "http://127.0.0.1:" + port + "/installer.exe";
+            });
+            run.Restart();
+        }
+
         internal static void OpenDocument(ProgramRun run) => run.LogIn();
 
         internal static string WaitForMail(ProgramRun run, string kind, double seconds = 30, string containing = "")
