@@ -217,16 +217,7 @@ namespace IxvoNo.Tests
         /// </summary>
         private static void LogInToDocument(ProgramRun run)
         {
-            const string Login = "LoginFull(Clone)/OneColumnPopup(Clone)/panel/";
-            run.WaitForScreen("LinkButton(Clone)/button [button, interactable]");
-            run.Ok("click SignUpSignIn(Clone)/OneColumnPopup(Clone)/panel/LinkButton(Clone)/button");
-            WaitUntilInteractable(run, Login + "TitledInput(Clone)#2/input");
-            run.Ok("type " + Login + "TitledInput(Clone)/input " + ProgramRun.AdminEMail);
-            run.Ok("type " + Login + "TitledInput(Clone)#2/input " + ProgramRun.AdminPassword);
-            Click(run, "LoginFull(Clone)/Accept(Clone)/button");
-            string screen = run.WaitForScreen(s => s.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]") || s.Contains("Document(Clone)/MenuButton [button, interactable]"));
-            if (screen.Contains("Tutorial(Clone)/Accept(Clone)/button [button, interactable]"))
-                run.Ok("click Tutorial(Clone)/Accept(Clone)/button");
+            run.LogIn();
             run.WaitForScreen("Document(Clone)/MenuButton [button, interactable]");
         }
 
