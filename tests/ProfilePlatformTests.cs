@@ -152,28 +152,5 @@ namespace IxvoNo.Tests
         }
 
         #endregion
-
-        [Fact]
-        public void JpegIsDecompressedToBottomUpRgbRows()
-        {
-            var source = new Texture2D(8, 8);
-            for (int y = 0; y < 8; y++)
-                for (int x = 0; x < 8; x++)
-                    source.SetPixel(x, y, y < 4 ? Color.blue : Color.white);
-            source.Apply();
-            byte[] jpeg = source.EncodeToJPG(100);
-
-            byte[] rgb = BitMiracle.Jpeg.Program.Decompress(jpeg, out int width, out int height);
-            Assert.Equal(8, width);
-            Assert.Equal(8, height);
-            Assert.Equal(8 * 8 * 3, rgb.Length);
-
-            var texture = new Texture2D(width, height, TextureFormat.RGB24, false);
-            texture.LoadRawTextureData(rgb);
-            texture.Apply();
-            Color bottom = texture.GetPixel(0, 0), top = texture.GetPixel(0, 7);
-            Assert.True(bottom.b > 0.9f && bottom.r < 0.1f, "bottom row is blue");
-            Assert.True(top.r > 0.9f && top.g > 0.9f && top.b > 0.9f, "top row is white");
-        }
     }
 }

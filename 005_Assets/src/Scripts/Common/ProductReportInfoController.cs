@@ -181,6 +181,8 @@ namespace IxvoNo.Common
             var record = new List<string>();
             var field = new StringBuilder();
             bool quoted = false;
+            string headerLine = text.Split('\n')[0];
+            char separator = headerLine.Split(';').Length > headerLine.Split(',').Length ? ';' : ',';
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
@@ -191,7 +193,7 @@ namespace IxvoNo.Common
                     else field.Append(c);
                 }
                 else if (c == '"' && field.Length == 0) quoted = true;
-                else if (c == ',' || c == ';') { record.Add(field.ToString()); field.Clear(); }
+                else if (c == separator) { record.Add(field.ToString()); field.Clear(); }
                 else if (c == '\r') { }
                 else if (c == '\n') { record.Add(field.ToString()); field.Clear(); records.Add(record); record = new List<string>(); }
                 else field.Append(c);

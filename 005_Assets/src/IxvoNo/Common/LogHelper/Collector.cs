@@ -5,7 +5,7 @@ using UnityEngine;
 namespace IxvoNo.Common.LogHelper
 {
     /// <summary>
-    /// writes the program's log through Debug and keeps its errors for LogKeeper's reports
+    /// writes the program's log through Debug and keeps every message logged (as Unity hands them) for LogKeeper
     /// </summary>
     public static class Collector
     {
@@ -18,22 +18,18 @@ namespace IxvoNo.Common.LogHelper
 
         private static readonly Queue<Record> records = new Queue<Record>();
 
+        static Collector()
+        {
+            Application.logMessageReceivedThreaded += Keep;
+        }
+
         public static void LogInfo(object context, string message) => Debug.Log(Format(context, message));
 
         public static void LogWarning(object context, string message) => Debug.LogWarning(Format(context, message));
 
-        public static void LogError(object context, string message)
-        {
-            string text = Format(context, message);
-            Debug.LogError(text);
-            Keep(text, Environment.StackTrace, LogType.Error);
-        }
+        public static void LogError(object context, string message) => Debug.LogError(Format(context, message));
 
-        public static void LogException(Exception ex)
-        {
-            Debug.LogException(ex);
-            Keep($"{ex.GetType().Name}: {ex.Message}", ex.StackTrace, LogType.Exception);
-        }
+        public static void LogException(Exception ex) => Debug.LogException(ex);
 
         public static bool TryRead(out Record record)
         {
