@@ -73,19 +73,28 @@ namespace IxvoNo.Tests
             // accepting the options saved the named document
             WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1);
             PlaceProduct(run);
+            // and a curved wall, whose banner option holds an empty list
+            Click(run, "Document(Clone)/ChooseProductForPlaceButton");
+            run.WaitForScreen(screen => screen.Split('\n').Count(line => line.EndsWith("ProductsListElement(Clone)#3/Name text=\"Curved wall\"")) == 1);
+            run.Ok("click ProductsListElement(Clone)#3/ButtonOpen");
+            WaitForScene(run, scene => scene.Contains("product Curved wall"));
             Click(run, "Document(Clone)/SaveButton(Clone)/button");
             WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 2);
 
             run.Restart();
             LogInAgain(run);
             run.WaitForScreen("Document(Clone)/DocumentNameText text=\"Stand A\"");
-            WaitForScene(run, scene => scene.Contains("product Wall panel 100 cm"));
+            WaitForScene(run, scene => scene.Contains("product Wall panel 100 cm") && scene.Contains("product Curved wall"));
 
-            // reopened as it was saved: nothing to save
+            // reopened as it was saved: nothing to save; a change saved after it is the one new revision
             Click(run, "Document(Clone)/SaveButton(Clone)/button");
             run.WaitForScreen("Document(Clone)/SaveButton(Clone)/button [button, interactable]");
-            run.Ok("wait 2");
-            Assert.Equal(2, ServerDocuments(run)["Stand A"]);
+            Click(run, "Document(Clone)/DocumentOptionsButton");
+            run.WaitForScreen("Dimensions(Clone)/inputXroot/inputX input=\"5\" [input, interactable]");
+            run.Ok("type Dimensions(Clone)/inputXroot/inputX 8");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            run.WaitForData(data => Newtonsoft.Json.JsonConvert.SerializeObject(data).Contains("FloorSize\\\":{\\\"x\\\":8.0"));
+            Assert.Equal(3, ServerDocuments(run)["Stand A"]);
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace IxvoNo.Tests
                 world.Wait(Authentication.Logout(false));
                 Assert.False(Profile.UserExists.Value);
                 Assert.Equal(ConnectionState.Inited, RootOf.ServerConnector.State.Value);
-                Assert.Null(Authentication.GetSavedPassword());
+                Assert.Equal("", Authentication.GetSavedPassword());
                 Assert.Equal(DataWorld.AdminEMail, world.Wait(Authentication.GetLastLoggedUserInfo()).eMail);
 
                 world.Wait(Authentication.Login(DataWorld.AdminEMail, DataWorld.AdminPassword, true));

@@ -116,34 +116,31 @@ namespace IxvoNo.Tests
                 editedRows[i] = id + ",Stands,Product " + i + ",100 x 200 cm,\"3' 3\"\" x 6' 7\"\"\",true,149.5,4.2,\"note, with comma\"";
             }
             File.WriteAllLines(edited, editedRows);
-
-            run.Ok("file " + edited);
-            run.Ok("click SummaryReportSettingsBody(Clone)/UploadCSVButton");
-            run.WaitForScreen("ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button [button, interactable]");
-            run.Ok("click ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button");
-            run.WaitForScreen(screen => !screen.Contains("ProductsReportInfoMeasurementUnitsEditorDialog"));
-
-            string again = Path.Combine(run.Folder, "again.csv");
-            run.WaitForScreen("SummaryReportSettingsBody(Clone)/DownloadCSVButton [button, interactable]");
-            run.Ok("file " + again);
-            run.Ok("click SummaryReportSettingsBody(Clone)/DownloadCSVButton");
-            string back = WaitForFile(run, again);
-            Assert.Contains(",Stands,Product 1,100 x 200 cm,\"3' 3\"\" x 6' 7\"\"\",true,149.5,4.2,\"note, with comma\"", back);
+            Assert.Contains(",Stands,Product 1,100 x 200 cm,\"3' 3\"\" x 6' 7\"\"\",true,149.5,4.2,\"note, with comma\"", UploadAndDownload(run, edited, "again.csv"));
 
             // a spreadsheet's file: ';' between the fields (as its header line has them) and decimal commas
             string semicolons = Path.Combine(run.Folder, "semicolons.csv");
             File.WriteAllLines(semicolons, new[] { editedRows[0].Replace(',', ';'),
                 editedRows[1].Substring(0, 36) + ";Walls;Panel;1 x 2 m;3' x 6';true;89,5;6,3;corner piece" });
-            run.Ok("file " + semicolons);
+            Assert.Contains(",Walls,Panel,1 x 2 m,3' x 6',true,89.5,6.3,corner piece", UploadAndDownload(run, semicolons, "third.csv"));
+        }
+
+        /// <summary>
+        /// uploads the products report info file, then downloads it again to the name given; what came back
+        /// </summary>
+        private static string UploadAndDownload(ProgramRun run, string uploaded, string downloaded)
+        {
+            run.Ok("file " + uploaded);
             run.Ok("click SummaryReportSettingsBody(Clone)/UploadCSVButton");
             run.WaitForScreen("ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button [button, interactable]");
             run.Ok("click ProductsReportInfoMeasurementUnitsEditorDialog(Clone)/Accept(Clone)/button");
             run.WaitForScreen(screen => !screen.Contains("ProductsReportInfoMeasurementUnitsEditorDialog"));
-            string third = Path.Combine(run.Folder, "third.csv");
+
+            string again = Path.Combine(run.Folder, downloaded);
             run.WaitForScreen("SummaryReportSettingsBody(Clone)/DownloadCSVButton [button, interactable]");
-            run.Ok("file " + third);
+            run.Ok("file " + again);
             run.Ok("click SummaryReportSettingsBody(Clone)/DownloadCSVButton");
-            Assert.Contains(",Walls,Panel,1 x 2 m,3' x 6',true,89.5,6.3,corner piece", WaitForFile(run, third));
+            return WaitForFile(run, again);
         }
 
         private static string WaitForFile(ProgramRun run, string path, double seconds = 30)
@@ -219,28 +216,27 @@ namespace IxvoNo.Tests
         public void AnErrorTheProgramLogsIsMailedToTheLoggerRecipients()
         {
             using var run = new ProgramRun();
-            run.Server.Change(data => data.SharedSettings["LoggerRecipients"] = "logs@ixvono.local");
+            run.Server.Change(data =>
+            {
+                data.SharedSettings["LoggerRecipients"] = "logs@ixvono.local";
+                foreach (var database in data.Databases.Values)
+                    database.PrivateSettings.Remove("RotateTopdownViewAroundYInDegrees");
+            });
             OpenDocument(run);
 
             // the seed has no Preferences_PDF_projections_to_include: the report logs the failed look-up (and goes on);
-            // a file in the outbox's place fails the report's mail, which ImagesSender writes with Debug.LogError
-            Directory.CreateDirectory(run.Outbox);
-            Directory.Move(run.Outbox, run.Outbox + ".kept");
-            File.WriteAllText(run.Outbox, "");
+            // its projections write the missing RotateTopdownViewAroundYInDegrees with Debug.LogError
             run.Ok("click Document(Clone)/PDF(Clone)/button");
             run.WaitForScreen("ScreenshotEditor(Clone)/Accept(Clone)/button [button, interactable]");
             run.Ok("click ScreenshotEditor(Clone)/Accept(Clone)/button");
-            run.WaitForScreen("MessageOK(Clone)/OneColumnPopup(Clone)/panel/DialogueText(Clone)/label text=\"An unexpected error occurred.\"", 60);
-            File.Delete(run.Outbox);
-            Directory.Move(run.Outbox + ".kept", run.Outbox);
 
-            string mail = WaitForMail(run, "SystemLog", 60, "NotFoundException");
+            string mail = WaitForMail(run, "SystemLog", 60, "[x1] IxvoNo.DTS.Exceptions.NotFoundException");
             Assert.Contains("\"To\": \"logs@ixvono.local\"", mail);
-            WaitForMail(run, "SystemLog", 60, "error sending screenshot: server error ERROR_SENDING_EMAIL");
-            string folder = Directory.GetDirectories(run.Outbox, "*-SystemLog").First(d => File.ReadAllText(Path.Combine(d, "mail.json")).Contains("error sending screenshot"));
+            WaitForMail(run, "SystemLog", 60, "receive RotateTopdownViewAroundYInDegrees");
+            string folder = Directory.GetDirectories(run.Outbox, "*-SystemLog").First(d => File.ReadAllText(Path.Combine(d, "mail.json")).Contains("RotateTopdown"));
             string log = File.ReadAllText(Path.Combine(folder, "ConsoleLog.txt"));
             Assert.Contains("[Log] [ServerConnector] connecting to server...", log);
-            Assert.Contains("[Error] error sending screenshot", log);
+            Assert.Contains("[Error] can't receive RotateTopdownViewAroundYInDegrees", log);
         }
 
         [Fact]

@@ -168,6 +168,14 @@ namespace IxvoNo.Tests
             var scale = Regex.Match(run.Do("scene"), @"^product .* scale=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)", RegexOptions.Multiline);
             Assert.True(F(scale.Groups[2].Value) > 1.1f, run.Do("scene"));
 
+            // the handler stands on top of the taller product: a second pull there resizes again, the product stays
+            top = Regex.Match(run.Do("scene"), @"scale handler at .* axis=\(0, 1, 0\) screen=\(([-\d.]+), ([-\d.]+)\)");
+            var before = Products(run)[0];
+            Pointer(run, F(top.Groups[1].Value), F(top.Groups[2].Value), F(top.Groups[1].Value), F(top.Groups[2].Value) + 60);
+            var again = Regex.Match(run.Do("scene"), @"^product .* scale=\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)", RegexOptions.Multiline);
+            Assert.True(F(again.Groups[2].Value) > F(scale.Groups[2].Value) + 0.1f, run.Do("scene"));
+            Assert.Equal(before.X, Products(run)[0].X, 3);
+
             // copy and paste: a second product one metre further
             run.Ok("key LeftControl+C");
             run.Ok("key LeftControl+V");
@@ -176,13 +184,20 @@ namespace IxvoNo.Tests
             both = Products(run);
             Assert.True(System.Math.Abs(System.Math.Abs(both[1].Z - both[0].Z) - 1f) < 0.01f, run.Do("scene"));
 
+            // the copy is a product of its own: moved, Ctrl+Z puts it back where it was pasted
+            var copy = both.Single(p => p.Selected);
+            Pointer(run, copy.ScreenX, copy.ScreenY, copy.ScreenX + 150, copy.ScreenY);
+            Assert.DoesNotContain(Products(run), p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f);
+            run.Ok("key LeftControl+Z");
+            for (int i = 0; i < 100 && !Products(run).Any(p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f); i++)
+                run.Do("wait 0.2");
+            Assert.Contains(WaitForProducts(run, 2), p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f);
+
             // the 2-D view looks down orthographically, the 3-D view comes back
             run.Ok("click Document(Clone)/PerspectiveSwitchButton2D");
-            run.Do("wait 1");
-            Assert.Contains("view=ViewMode2D orthographic=True", run.Do("scene"));
+            Assert.Contains("orthographic=True", WaitForCamera(run, "view=ViewMode2D"));
             run.Ok("click Document(Clone)/PerspectiveSwitchButton3D");
-            run.Do("wait 1");
-            Assert.Contains("view=ViewMode3D orthographic=False", run.Do("scene"));
+            Assert.Contains("orthographic=False", WaitForCamera(run, "view=ViewMode3D"));
         }
 
         [Fact]
@@ -223,12 +238,22 @@ namespace IxvoNo.Tests
             return last;
         }
 
-        private static float Distance(string camera, SceneProduct product)
+        /// <summary>
+        /// the camera's line once it stands still showing what is awaited
+        /// </summary>
+        private static string WaitForCamera(ProgramRun run, string shown)
         {
-            var at = Regex.Match(camera, @"camera at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-            float x = F(at.Groups[1].Value) - product.X, y = F(at.Groups[2].Value) - product.Y, z = F(at.Groups[3].Value) - product.Z;
-            return (float)System.Math.Sqrt(x * x + y * y + z * z);
+            string camera = Camera(run);
+            for (int i = 0; i < 100 && !camera.Contains(shown); i++)
+            {
+                run.Do("wait 0.2");
+                camera = Camera(run);
+            }
+            Assert.Contains(shown, camera);
+            return camera;
         }
+
+        private static float TurnY(string camera) => F(Regex.Match(camera, @"rotation=\([-\d.]+, ([-\d.]+),").Groups[1].Value);
 
         private static void PlaceProduct(ProgramRun run)
         {
@@ -283,11 +308,12 @@ namespace IxvoNo.Tests
             run.LogIn();
             string start = Camera(run);
 
-            // a drag on empty space turns the camera about the scene
+            // a drag on empty space turns the camera about the scene: the screen's width (1920) is half a turn
             Pointer(run, 100, 100, 300, 100);
             string orbited = Camera(run);
             Assert.NotEqual(start, orbited);
-            Assert.NotEqual(Regex.Match(start, @"rotation=\([^)]*\)").Value, Regex.Match(orbited, @"rotation=\([^)]*\)").Value);
+            float turned = (TurnY(orbited) - TurnY(start) + 360) % 360;
+            Assert.True(System.Math.Abs(turned - 200f / 1920 * 180) < 1, start + "\n" + orbited);
 
             // scrolling brings it nearer
             run.Ok("scroll ClickThrough(Clone) 5");
@@ -305,14 +331,14 @@ namespace IxvoNo.Tests
                 run.Ok(FormattableString.Invariant($"down ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
                 run.Ok(FormattableString.Invariant($"up ClickThrough(Clone) {placed.ScreenX:0} {placed.ScreenY:0}"));
             }
-            run.Do("wait 1.5");
             string focused = Camera(run);
             Assert.NotEqual(zoomed, focused);
-            Assert.True(Distance(focused, placed) < Distance(zoomed, placed) - 1, run.Do("scene"));
+            var seen = Products(run)[0];
+            Assert.True(System.Math.Abs(seen.ScreenX - 960) < 96 && System.Math.Abs(seen.ScreenY - 540) < 54, run.Do("scene"));
 
             // in the 2-D view a drag on empty space moves the camera sideways without turning it
             run.Ok("click Document(Clone)/PerspectiveSwitchButton2D");
-            string top = Camera(run);
+            string top = WaitForCamera(run, "view=ViewMode2D");
             Pointer(run, 100, 100, 300, 150);
             string panned = Camera(run);
             Assert.NotEqual(top, panned);

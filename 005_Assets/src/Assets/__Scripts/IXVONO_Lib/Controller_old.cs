@@ -56,7 +56,8 @@ namespace IxvoNo.CameraController
             base.Update();
             
             SetKeyboardZoomDeltaValue(navigationCommandZ.Value * keyboardMaxZoomSpeed, documentDimensions);
-            RotateOrPan(new Vector2(navigationCommandX.Value, navigationCommandY.Value) * Time.deltaTime * keyboardMaxPanSpeed * -1f, true);
+            if (navigationCommandX.Value != 0 || navigationCommandY.Value != 0)
+                RotateOrPan(new Vector2(navigationCommandX.Value, navigationCommandY.Value) * Time.deltaTime * keyboardMaxPanSpeed * -1f, true);
         }
 
         public Camera GetCamera()

@@ -67,7 +67,7 @@ namespace IxvoNo.Data
         public const float CameraScreenFocusCenterChangeSpeed = 1f;
         public const float CameraZoomWithKeyboardAcceleration = 1f;
         public const float HeightOfCameraRotationCenter = 1f;
-        public const float MouseRotateSensitivity = 180f;
+        public const float MouseRotateSensitivity = 1f;
         public const float MouseScrollSensitivity = 0.1f;
         public const float RotationRingSensivity = 0.5f;
     }

@@ -247,6 +247,7 @@ namespace IxvoNo.NodeSystem.Nodes
 							UndoHistory.RememberState();
 
 							int groupId = GetNextFreeGroupID();
+							clipboardContent.products.ForEach(product => product.Id = Guid.NewGuid());
 
 							SpawnProducts(clipboardContent.products, groupId).Done
 							(
@@ -254,6 +255,7 @@ namespace IxvoNo.NodeSystem.Nodes
 								{
 									CreateSelectionBoxForGroupId(groupId, false);
 									selectedGroup.SetPosition(selectedGroup.center + Vector3.forward);
+									UndoHistory.RememberState();
 								}
 							);
 
@@ -831,6 +833,7 @@ namespace IxvoNo.NodeSystem.Nodes
 			else if (currentInputMode == InputModes.ScalingSelectedGroup)
 			{
 				CreateRotationRing(selectedGroup);
+				CreateScaleHandlers(selectedGroup);
 			}
 
 			currentInputMode = InputModes.None;
