@@ -186,12 +186,13 @@ namespace IxvoNo.Tests
 
             // the copy is a product of its own: moved, Ctrl+Z puts it back where it was pasted
             var copy = both.Single(p => p.Selected);
+            bool whereCopyWasPasted(SceneProduct p) => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f;
             Pointer(run, copy.ScreenX, copy.ScreenY, copy.ScreenX + 150, copy.ScreenY);
-            Assert.DoesNotContain(Products(run), p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f);
+            Assert.DoesNotContain(Products(run), whereCopyWasPasted);
             run.Ok("key LeftControl+Z");
-            for (int i = 0; i < 100 && !Products(run).Any(p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f); i++)
+            for (int i = 0; i < 100 && !Products(run).Any(whereCopyWasPasted); i++)
                 run.Do("wait 0.2");
-            Assert.Contains(WaitForProducts(run, 2), p => System.Math.Abs(p.X - copy.X) + System.Math.Abs(p.Z - copy.Z) < 0.01f);
+            Assert.Contains(WaitForProducts(run, 2), whereCopyWasPasted);
 
             // the 2-D view looks down orthographically, the 3-D view comes back
             run.Ok("click Document(Clone)/PerspectiveSwitchButton2D");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using IxvoNo.Common.Promises;
 using IxvoNo.DTS;
@@ -181,7 +182,7 @@ namespace IxvoNo.Common
             var record = new List<string>();
             var field = new StringBuilder();
             bool quoted = false;
-            string headerLine = text.Split('\n')[0];
+            string headerLine = new StringReader(text).ReadLine() ?? "";
             char separator = headerLine.Split(';').Length > headerLine.Split(',').Length ? ';' : ',';
             for (int i = 0; i < text.Length; i++)
             {
