@@ -131,15 +131,20 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
-        public void LastLoggedUserIsKeptOnDiskWithAStablePasswordHash()
+        public void LastLoggedUserIsKeptOnDiskWithASaltedPasswordHash()
         {
             using (var world = new DataWorld())
             {
                 world.LoginAsAdmin();
                 string json = File.ReadAllText(LastLoggedUserFile());
-                // the first four bytes of SHA-256("admin"), little-endian: the same in every run of the program
-                Assert.Contains("\"passwordHash\":-445224564", json);
                 Assert.Contains(DataWorld.AdminId.ToString(), json);
+                Assert.DoesNotContain("-445224564", json);
+
+                // each login salts the hash anew: the same password is kept as another hash
+                world.Wait(Authentication.Logout(false));
+                world.LoginAsAdmin();
+                Assert.NotEqual(JsonUtility.FromJson<IxvoNo.Profile.LastLoggedUserInfo>(json).passwordHash,
+                    JsonUtility.FromJson<IxvoNo.Profile.LastLoggedUserInfo>(File.ReadAllText(LastLoggedUserFile())).passwordHash);
             }
         }
 
@@ -239,7 +244,7 @@ namespace IxvoNo.Tests
                 world.StopServer();
                 // as an earlier process of the program left it
                 File.WriteAllText(LastLoggedUserFile(),
-                    "{\"userId\":{\"value\":\"" + DataWorld.AdminId + "\"},\"teamId\":{\"value\":\"" + DataWorld.AdminTeamId + "\"},\"password\":{\"encoded\":null},\"passwordHash\":-445224564}");
+                    "{\"userId\":{\"value\":\"" + DataWorld.AdminId + "\"},\"teamId\":{\"value\":\"" + DataWorld.AdminTeamId + "\"},\"password\":{\"encoded\":null},\"passwordHash\":\"AAECAwQFBgcICQoLDA0ODw==:H9mc6gfY3sk+lDDUrbjAAEWY54DG5AUzPIkIf802b9o=\"}");
 
                 using (var again = new DataWorld(world.Folder, startServer: false, port: world.Port))
                 {

@@ -90,16 +90,16 @@ namespace IxvoNo.FileSystemIO.Implementation
 
 		public IPromise SaveFile(byte[] fileBody, string filePath, bool allowOverwrite)
 		{
-			if (File.Exists(filePath))
-			{
-				if (allowOverwrite)
-					File.Delete(filePath);
-				else
-					return Deferred.Rejected(new IOException($"file already exists: {filePath}"));
-			}
-
 			try
 			{
+				if (File.Exists(filePath))
+				{
+					if (allowOverwrite)
+						File.Delete(filePath);
+					else
+						return Deferred.Rejected(new IOException($"file already exists: {filePath}"));
+				}
+
 				File.WriteAllBytes(filePath, fileBody);
 
 				return Deferred.Resolved();

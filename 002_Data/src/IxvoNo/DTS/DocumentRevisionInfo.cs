@@ -18,6 +18,7 @@ namespace IxvoNo.DTS
             this.id = id;
             this.authorId = authorId;
             dataSerialized = JsonUtility.ToJson(data);
+            isDefaultRevision = false;
         }
 
         public RevisionData Data => JsonUtility.FromJson<RevisionData>(dataSerialized);

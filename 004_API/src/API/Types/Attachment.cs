@@ -54,7 +54,7 @@ namespace IxvoNo.API.Types
             {
                 case ImageFormat.jpg:
                 {
-                    this.body = image.ToBytesJPEG(jpegCompressionQuality);
+                    this.body = image == null ? null : image.ToBytesJPEG(jpegCompressionQuality);
                     break;
                 }
                 case ImageFormat.png:

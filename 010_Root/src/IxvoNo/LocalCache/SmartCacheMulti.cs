@@ -72,7 +72,11 @@ namespace IxvoNo.LocalCache
 
         public void Delete(string key)
         {
-            memory.Remove(key);
+            T value;
+            if (memory.Remove(key, out value) && destructor != null)
+            {
+                destructor(value);
+            }
             files.Delete(GetFileName(key));
         }
 

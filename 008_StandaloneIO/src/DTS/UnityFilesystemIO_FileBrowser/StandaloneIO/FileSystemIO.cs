@@ -56,7 +56,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
                 try
                 {
                     Texture2D texture = new Texture2D(2, 2);
-                    texture.LoadImage(bytes);
+                    bool loaded = texture.LoadImage(bytes);
 
                     // use BitMiracle
                     if (texture.width == 8 && texture.height == 8)
@@ -69,10 +69,11 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
                             texture = new Texture2D(width, height, TextureFormat.RGB24, false);
                             texture.LoadRawTextureData(bytes);
                             texture.Apply();
+                            loaded = true;
                         }
                     }
 
-                    if (texture)
+                    if (loaded)
                     {
                         texture.name = System.IO.Path.GetFileName(filePath);
                         deferred.Resolve(texture);

@@ -205,7 +205,7 @@ namespace IxvoNo.Profile
                     teamId = _loginResult.teamId,
                     userId = _loginResult.userId,
                     password = rememberPassword ? password : null,
-                    passwordHash = GetPasswordHash(password)
+                    passwordHash = GetPasswordHash(password, RandomNumberGenerator.GetBytes(16))
                 };
                 localCacheTyped.Save(lastLoggedUserInfo);
                 result.Resolve(_loginResult);
@@ -236,7 +236,7 @@ namespace IxvoNo.Profile
             {
                 return Deferred<LoginResult>.Rejected(new DisconnectException());
             }
-            else if (userInfo.passwordHash != GetPasswordHash(password))
+            else if (!CheckPasswordHash(password, userInfo.passwordHash))
             {
                 return Deferred<LoginResult>.Rejected(new NotFoundException());
             }
@@ -301,10 +301,20 @@ namespace IxvoNo.Profile
             }
         }
 
-        // string.GetHashCode differs from run to run on .NET: the offline login compares a hash kept on disk
-        static int GetPasswordHash(string password)
+        // the offline login compares a hash kept on disk: salted and slow, so that it can't be brute-forced; "salt:key" in base64
+        static string GetPasswordHash(string password, byte[] salt)
         {
-            return BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(password)), 0);
+            byte[] key = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(key);
+        }
+
+        static bool CheckPasswordHash(string password, string passwordHash)
+        {
+            int separator = passwordHash == null ? -1 : passwordHash.IndexOf(':');
+            if (separator < 0)
+                return false;
+            string expected = GetPasswordHash(password, Convert.FromBase64String(passwordHash.Substring(0, separator)));
+            return CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(expected), Encoding.ASCII.GetBytes(passwordHash));
         }
 
         IPromise WaitLoginUnlock()

@@ -12,6 +12,6 @@ namespace IxvoNo.Profile
         public GuidSerializable userId;
         public GuidSerializable teamId;
         public StringEncoded password;
-        public int passwordHash;
+        public string passwordHash;
     }
 }
