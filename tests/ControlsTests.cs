@@ -91,5 +91,29 @@ namespace IxvoNo.Tests
             Assert.Equal("7.25", field.text);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void ANotificationResetWhileShownReleasesItsLockAndLeavesOnlyItsTemplate()
+        {
+            using var world = new DataWorld();
+            var go = new GameObject("InfoMessage", typeof(RectTransform));
+            go.SetActive(false);
+            var message = go.AddComponent<IxvoNo.uGUIForms.Controls.InfoMessage>();
+            message.text = new GameObject("text", typeof(RectTransform)).AddComponent<Text>();
+            message.text.transform.SetParent(go.transform);
+            message.disableListWhenIdle = new GameObject[0];
+            bool locked = false;
+            message.Initialize(() => !locked && (locked = true), () => locked = false);
+            go.SetActive(true);
+
+            message.Show("first");
+            message.Show("second");
+            world.RunUntil(() => locked);
+            message.ResetControl();
+            world.RunUntil(() => !locked, 10);
+            Assert.Single(go.GetComponentsInChildren<Text>(true));
+            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(((Component)IxvoNo.Core_old.GetLocalization()).gameObject);
+        }
     }
 }

@@ -101,9 +101,16 @@ namespace IxvoNo.uGUIForms.Controls
 					yield return null;
 				}
 
+				if (notificationsQueue.Count == 0)
+				{
+					releaseLock();
+					continue;
+				}
+
 				SetContentEnabled(true);
 
-				notificationsQueue[0].gameObject.SetActive(true);
+				var shown = notificationsQueue[0];
+				shown.gameObject.SetActive(true);
 
 				float startTime = Time.time;
 
@@ -140,8 +147,9 @@ namespace IxvoNo.uGUIForms.Controls
 
 				SetContentEnabled(false);
 
-				Destroy(notificationsQueue[0].gameObject);
-				notificationsQueue.RemoveAt(0);
+				if (shown)
+					Destroy(shown.gameObject);
+				notificationsQueue.Remove(shown);
 
 				releaseLock();
 			}
@@ -157,6 +165,10 @@ namespace IxvoNo.uGUIForms.Controls
 		
 		public override void ResetControl()
 		{
+			for (int i = 0; i < notificationsQueue.Count; i++)
+			{
+				Destroy(notificationsQueue[i].gameObject);
+			}
 			notificationsQueue.Clear();
 		}
 	}
