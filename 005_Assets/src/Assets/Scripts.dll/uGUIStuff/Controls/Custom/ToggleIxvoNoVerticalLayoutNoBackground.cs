@@ -5,7 +5,7 @@ using IxvoNo.DTS.Localization;
 using IxvoNo.Attributes.LocalResources;
 
 namespace IxvoNo.UI.Controls {
-
+    [IxvoNo.Attributes.LocalResources.ResourcesPath("UI/Controls/ToggleIxvoNoVerticalLayoutNoBackground")]
     public class ToggleIxvoNoVerticalLayoutNoBackground : ToggleIxvoNo {
     }
 }
