@@ -32,6 +32,7 @@ namespace IxvoNo.uGUIForms
         private List<ProductsListElement> productElements = new List<ProductsListElement>();
         private string categoryFilter;
         private string nameFilter;
+        private int filterRun;
 
         public override UILayers myUILayer
         {
@@ -118,6 +119,7 @@ namespace IxvoNo.uGUIForms
 
             categoryFilter = newCategoryFilter;
             nameFilter = newNameFilter;
+            int run = ++filterRun;
             onCategoryFilterChanged(categoryFilter);
             onNameFilterChanged(nameFilter);
 
@@ -158,7 +160,7 @@ namespace IxvoNo.uGUIForms
                     Guid productId = category.products[j];
                     Root.Root.Data.Products.GetById(productId).Done(productInfo =>
                     {
-                        if(this == false) return;
+                        if(this == false || run != filterRun) return;
                         if (string.IsNullOrEmpty(nameFilter) == false)
                         {
                             if(productInfo.name.ToLower().Contains(nameFilter.ToLower()) == false)
