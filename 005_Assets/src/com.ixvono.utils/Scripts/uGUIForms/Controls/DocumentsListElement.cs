@@ -134,7 +134,7 @@ namespace IxvoNo.uGUIForms.Controls
 			{
 				if (this && docID == doc.id)
 				{
-					Root.Root.Data.Images.Get(revision.Data.PreviewImageId).Done(img=> { SetMainImage(img.texture); });
+					Root.Root.Data.Images.Get(revision.Data.PreviewImageId).Done(img=> { if (this && docID == doc.id) SetMainImage(img.texture); });
 
 					if(string.IsNullOrEmpty(revision.Data.Name))
 						SetLabel(LocalizationKey.ThisMomentDocument);

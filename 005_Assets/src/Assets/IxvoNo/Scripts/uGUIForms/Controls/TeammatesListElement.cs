@@ -43,7 +43,7 @@ namespace IxvoNo.uGUIForms.Controls {
 
         void UpdateContent(UserInfo userData) {
             SetLabel(userData.displayName);
-            Root.Root.Data.Images.Get(userData.avatarId).Done(img => SetMainImage(img.texture)).Fail(()=> SetMainImage(Root.Root.GlobalConfig.genericUserAvatar));
+            Root.Root.Data.Images.Get(userData.avatarId).Done(img => { if (this && userId == userData.id) SetMainImage(img.texture); }).Fail(()=> { if (this && userId == userData.id) SetMainImage(Root.Root.GlobalConfig.genericUserAvatar); });
         }
     }
 }
