@@ -117,6 +117,7 @@ namespace IxvoNo.UI.Forms {
 
             videoPlayer.source = VideoSource.VideoClip;
             videoPlayer.clip = clip;
+            videoPlayer.Prepare();
 
             StartCoroutine(PlayWhenReady(videoPlayer));
 
