@@ -23,6 +23,7 @@ namespace IxvoNo.uGUIForms
     {
         private Canvas _canvas;
         private ShowHideController _showHideController;
+        private int panelMoveRun;
 
         public static StateNode stateController;
         public Canvas Canvas => _canvas ? _canvas : _canvas = GetComponentInChildren<Canvas>();
@@ -83,9 +84,13 @@ namespace IxvoNo.uGUIForms
             var startTime = Time.time;
             var endTime = startTime + transitionTime;
             var startValue = panel.anchoredPosition;
+            var run = ++panelMoveRun;
 
             while (true)
             {
+                if (run != panelMoveRun)
+                    yield break;
+
                 if (Time.time >= endTime)
                 {
                     panel.anchoredPosition = target;
