@@ -63,6 +63,8 @@ namespace IxvoNo.uGUIForms
 		private bool someProductIsSelected;
 		private Vector2? clickThroughInterfaceButtonPressPosition;
 		private Action onGroupHandlerPickedAutoAction;
+		private IInputSystem inputSystem;
+		private Action<PointerEventTypes, PointerEventData> onPointerEvent;
 
 		public override UILayers myUILayer => UILayers.Document;
 
@@ -182,7 +184,8 @@ namespace IxvoNo.uGUIForms
 				Destroy(ChooseProductForPlaceButton.gameObject);
 			}
 			
-			Core_old.InputSystem.OnPointerEvent +=  (type, evnt) =>
+			inputSystem = Core_old.InputSystem;
+			inputSystem.OnPointerEvent += onPointerEvent = (type, evnt) =>
 			{
 				switch (type)
 				{
@@ -280,6 +283,7 @@ namespace IxvoNo.uGUIForms
 		{
 			this.uiRoot.OnOptionsMenuStateChanged -= SetMenuButtonEnabledState;
 			Root.Root.Profile.UserDocuments.DocumentLock.OnValueChanged -= UpdateDocumentLockStatus;
+			inputSystem.OnPointerEvent -= onPointerEvent;
 			base.OnDestroy();
 		}
 
