@@ -204,7 +204,8 @@ namespace IxvoNo.uGUIForms
             .Done(() => { onLoginSuccess(); })
             .Fail((ex) =>
             {
-                EnableDisableControls();
+                if (this)
+                    EnableDisableControls();
                 OnException(ex);
             })
             .Fail((ex) =>
