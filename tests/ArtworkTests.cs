@@ -1,7 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using IxvoNo.DTS.Products;
+using IxvoNo.Utility;
 using Xunit;
+using Image = IxvoNo.DTS.Image;
+using RootOf = IxvoNo.Root.Root;
 
 namespace IxvoNo.Tests
 {
@@ -112,6 +117,34 @@ namespace IxvoNo.Tests
             run.WaitForScreen(Menu + "ArtboardButton(Clone)/button [button, interactable]");
             run.Ok("click " + Menu + "ArtboardButton(Clone)/button");
             run.WaitForScreen("Artboard(Clone)/workArea/Decal(Clone)");
+        }
+
+        [Fact]
+        public void ABannerDrawnAgainWhileItsImageLoadsIsReadyOnceTheImageIsIn()
+        {
+            using var world = new DataWorld();
+            world.LoginAsAdmin();
+            var image = Image.Create(new UnityEngine.Texture2D(4, 4));
+            world.Wait(RootOf.Data.Images.Post(image));
+            world.RunUntil(() => !RootOf.ServerConnector.HasDeferredData.Value);
+            world.CloseClient();
+
+            // a client without the image in its cache: its load from the server is under way when the banner is drawn again
+            using var again = new DataWorld(world.Folder + "-second", startServer: false, port: world.Port);
+            again.LoginAsAdmin();
+            var local = Image.Create(new UnityEngine.Texture2D(4, 4));
+            RootOf.Data.Images.CacheLocal(local);
+            bool loaded = false;
+            RootOf.Data.Images.Get(image.id).Done(_ => loaded = true);
+            var combiner = new ImageCombiner(new UnityEngine.Vector2Int(64, 64), ImageCombiner.CombineMode.ArtboardSurface);
+            combiner.Update(null, new[] { new ArtboardElement { textureId = image.id } }, true, () => { });
+            var readyWithImage = new List<bool>();
+            combiner.Update(null, new[] { new ArtboardElement { textureId = image.id }, new ArtboardElement { textureId = local.id } }, false,
+                () => readyWithImage.Add(loaded));
+            again.RunUntil(() => loaded);
+            UnityEngine.PlayerLoop.RunFrames(2);
+            Assert.Equal(new[] { true }, readyWithImage);
+            again.CloseClient();
         }
 
         /// <summary>

@@ -27,6 +27,8 @@ namespace IxvoNo.Utility
         private Vector2 combinedImageScale;
         private Texture backgroundTexture;
         private int pendingTexturesCount;
+        private HashSet<string> loadingTextures = new HashSet<string>();
+        private int updateVersion;
         private Action onDrawCompleted;
         private bool artboardEditorActivated;
 
@@ -98,20 +100,28 @@ namespace IxvoNo.Utility
                 elementsTextureCache = new Dictionary<string, Texture2D>();
             }
 
+            int version = ++updateVersion;
             pendingTexturesCount = elementsCache.Count;
             List<ArtboardElement> cacheCopy = new List<ArtboardElement>(elementsCache);
             cacheCopy.ForEach((element) =>
             {
                 Guid textureId = (Guid)element.textureId;
                 string textureIdString = textureId.ToString();
-                if (!elementsTextureCache.ContainsKey(textureIdString))
+                if (!elementsTextureCache.ContainsKey(textureIdString) || loadingTextures.Contains(textureIdString))
                 {
                     elementsTextureCache[textureIdString] = null;
+                    loadingTextures.Add(textureIdString);
                     Root.Root.Data.Images.Get(textureId).Done((img) =>
                     {
                         elementsTextureCache[textureIdString] = img.texture;
                     }).Always(() =>
                     {
+                        loadingTextures.Remove(textureIdString);
+                        if (version != updateVersion)
+                        {
+                            return;
+                        }
+
                         if (elementsTextureCache[textureIdString] == null)
                         {
                             LogHelper.Collector.LogError(this, "artboard image can't be loaded: " + textureIdString);
@@ -189,7 +199,11 @@ namespace IxvoNo.Utility
             {
                 CombinedImage.DiscardContents(true, true);
                 CombinedImage.Release();
+                UnityEngine.Object.Destroy(CombinedImage);
             }
+            UnityEngine.Object.Destroy(materialDrawer);
+            UnityEngine.Object.Destroy(materialCleaner);
+            updateVersion++;
         }
 
         private void DrawElement(Texture texture, float rotationAngle, Vector2 anchoredPosition, Vector2 sizeDelta)
