@@ -72,7 +72,8 @@ namespace IxvoNo.NodeSystem.Nodes
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
-			inputSystem.OnPointerEvent -= OnInputEvent;
+			if (inputSystem != null)
+				inputSystem.OnPointerEvent -= OnInputEvent;
 		}
 
 		private void Update()
@@ -1093,7 +1094,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
 		public void OnSceneFloorArtboardNeeded(Action<ProductControllerOptionBannerMulti> callback)
 		{
-			callback(sceneFloorController.ArtboardController);
+			Timers.WaitForTrue(() => sceneFloorController != null).Done(() => callback(sceneFloorController.ArtboardController));
 		}
 
 		public void OnSceneFloorMaterialSelectorNeeded(Action<ProductControllerOptionMaterialSwitcher> callback)
