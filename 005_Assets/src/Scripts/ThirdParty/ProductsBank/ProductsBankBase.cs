@@ -89,7 +89,7 @@ namespace IxvoNo.ProductsBank
 				LoadProductThumbnail(productId)
 					.Done(thumbnail =>
 					{
-						cachedThumbnails.Add(productIDstring, thumbnail);
+						cachedThumbnails[productIDstring] = thumbnail;
 						deferred.Resolve(thumbnail);
 					})
 					.Fail(() =>
