@@ -97,6 +97,8 @@ namespace IxvoNo.SceneControllers
             {
                 ArtboardController.ExecuteWhenValueSetted(() =>
                 {
+                    foreach (var meshGO in new[] { floorGO, shadowGO, gridGO })
+                        Destroy(meshGO.GetComponent<MeshFilter>().sharedMesh);
                     floorGO.GetComponent<MeshFilter>().mesh = GenerateMeshFloor(sceneDimensions);
                     shadowGO.GetComponent<MeshFilter>().mesh = GenerateMeshShadow(sceneDimensions);
                     gridGO.GetComponent<MeshFilter>().mesh = GenerateMeshGrid(sceneDimensions, gridSize);
@@ -110,6 +112,8 @@ namespace IxvoNo.SceneControllers
         {
             if (floorGO)
             {
+                foreach (var meshGO in new[] { floorGO, shadowGO, gridGO })
+                    Destroy(meshGO.GetComponent<MeshFilter>().sharedMesh);
                 floorGO = null;
                 shadowGO = null;
                 gridGO = null;
