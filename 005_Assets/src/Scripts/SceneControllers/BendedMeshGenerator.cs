@@ -81,9 +81,15 @@ namespace IxvoNo.SceneControllers
 		public static void UpdateTubesMesh(BendMode mode, MeshFilter topTube, MeshFilter bottomTube, float height1, float height2, float length, float bend, float radius)
 		{
 			if (bottomTube != null)
+			{
+				Object.Destroy(bottomTube.mesh);
 				bottomTube.mesh = TubeMesh(mode, length, bend, radius, t => 0f);
+			}
 			if (topTube != null)
+			{
+				Object.Destroy(topTube.mesh);
 				topTube.mesh = TubeMesh(mode, length, bend, radius, t => Mathf.Lerp(height1, height2, t));
+			}
 		}
 
 		private static Mesh TubeMesh(BendMode mode, float length, float bend, float radius, System.Func<float, float> heightAt)
