@@ -17,6 +17,7 @@ namespace IxvoNo.Network
         public float? CurrentDownloadProgress { get; private set; }
 
         private int downloadsInProgress;
+        private float progressSum;
 
         public IPromise<byte[]> DownloadFileBinary(string fileURL, Action<float> progressCallback = null)
         {
@@ -35,20 +36,24 @@ namespace IxvoNo.Network
         private IEnumerator Download(string fileURL, Action<float> progressCallback, Action<UnityWebRequest> onDone, Action<Exception> onFail)
         {
             downloadsInProgress++;
-            SetProgress(0f);
+            SetProgress(progressSum / downloadsInProgress);
+            float progress = 0f;
             using (var request = UnityWebRequest.Get(fileURL))
             {
                 var operation = request.SendWebRequest();
                 while (!operation.isDone)
                 {
                     progressCallback?.Invoke(request.downloadProgress);
-                    SetProgress(request.downloadProgress);
+                    progressSum += request.downloadProgress - progress;
+                    progress = request.downloadProgress;
+                    SetProgress(progressSum / downloadsInProgress);
                     yield return null;
                 }
                 progressCallback?.Invoke(1f);
 
                 downloadsInProgress--;
-                SetProgress(downloadsInProgress > 0 ? (float?)0f : null);
+                progressSum -= progress;
+                SetProgress(downloadsInProgress > 0 ? (float?)(progressSum / downloadsInProgress) : null);
 
                 if (request.result == UnityWebRequest.Result.Success)
                     onDone(request);
