@@ -71,6 +71,29 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void CurvedPanelsOfMoreThan65535VerticesAreBakedWith32BitIndices()
+        {
+            var panels = new UnityEngine.GameObject("Panels");
+            panels.AddComponent<UnityEngine.MeshFilter>();
+            var baker = panels.AddComponent<IxvoNo.Graphics.MeshBaker>();
+            for (int i = 0; i < 2; i++)
+            {
+                var panel = new UnityEngine.GameObject("Panel");
+                panel.transform.SetParent(panels.transform, false);
+                panel.AddComponent<UnityEngine.MeshFilter>().sharedMesh = new UnityEngine.Mesh
+                {
+                    vertices = new UnityEngine.Vector3[40000],
+                    triangles = new[] { 0, 1, 39999 }
+                };
+            }
+            baker.Bake(panels.transform);
+            var baked = panels.GetComponent<UnityEngine.MeshFilter>().sharedMesh;
+            Assert.Equal(UnityEngine.Rendering.IndexFormat.UInt32, baked.indexFormat);
+            Assert.Equal(79999, baked.triangles.Max());
+            UnityEngine.Object.Destroy(panels);
+        }
+
+        [Fact]
         public void AnImageFromDiskOnAProductBannerIsUploadedComposedAndKept()
         {
             using var run = new ProgramRun();
