@@ -26,7 +26,8 @@ namespace BelnoMex.Scene.Floor
         {
             SetFloorSize(Core_old.GetConfiguration().GetDefaultDocumentDimensions());
             SetFloorEnabled(true);
-            this.floorMaterialsOnDemand = GetComponent<FloorMaterialsOnDemand>() ?? gameObject.AddComponent<FloorMaterialsOnDemand>();
+            this.floorMaterialsOnDemand = GetComponent<FloorMaterialsOnDemand>();
+            if (this.floorMaterialsOnDemand == null) this.floorMaterialsOnDemand = gameObject.AddComponent<FloorMaterialsOnDemand>();
         }
 
         public bool GetFloorEnabled()

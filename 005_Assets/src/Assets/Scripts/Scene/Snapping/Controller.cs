@@ -27,8 +27,10 @@ namespace BelnoMex.Scene.Snapping
 
 		private void Awake()
 		{
-			anchorCollection = (gameObject.GetComponent<AnchorCollection>() ?? gameObject.AddComponent<AnchorCollection>());
-			clampsTracker = (gameObject.GetComponent<ClampsTracker>() ?? gameObject.AddComponent<ClampsTracker>());
+			anchorCollection = gameObject.GetComponent<AnchorCollection>();
+			if (anchorCollection == null) anchorCollection = gameObject.AddComponent<AnchorCollection>();
+			clampsTracker = gameObject.GetComponent<ClampsTracker>();
+			if (clampsTracker == null) clampsTracker = gameObject.AddComponent<ClampsTracker>();
 		}
 		
 		private void LateUpdate()
