@@ -168,7 +168,7 @@ namespace IxvoNo.CameraController
         private IEnumerator WaitForSceneAndEndOfFrame(System.Action onDone)
         {
             var reflectionProbeManager = GetComponent<ReflectionProbeManager>();
-            if (reflectionProbeManager is null)
+            if (reflectionProbeManager == null)
                 reflectionProbeManager = gameObject.AddComponent<ReflectionProbeManager>();
 
             var reflectionProbesReady = false;
@@ -341,8 +341,9 @@ namespace IxvoNo.CameraController
                 promise.Done(tex =>
                 {
                     BelnoMex.ImageTools.Blender.Blend(tex, settings.overlay)
-                        .Done(tex2 => promiseComposite.Resolve(tex2));
-                });
+                        .Done(tex2 => promiseComposite.Resolve(tex2))
+                        .Fail(ex => promiseComposite.Reject(ex));
+                }).Fail(ex => promiseComposite.Reject(ex));
 
                 return promiseComposite;
             }
