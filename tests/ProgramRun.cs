@@ -24,6 +24,11 @@ namespace IxvoNo.Tests
         public ServerHost Server { get; private set; }
         public string Outbox => Server.OutboxFolder;
 
+        /// <summary>
+        /// what the program has printed so far: its answers and its log
+        /// </summary>
+        public string Log { get { lock (log) return log.ToString(); } }
+
         private readonly bool ownsFolder;
         private readonly BlockingCollection<string> output = new BlockingCollection<string>();
         private readonly StringBuilder log = new StringBuilder();

@@ -300,6 +300,11 @@ namespace IxvoNo.Tests
             run.Ok("key LeftControl+A");
             run.Ok("key Delete");
             WaitForProducts(run, 0);
+
+            // Ctrl+A on the emptied scene selects nothing, and fails nowhere
+            run.Ok("key LeftControl+A");
+            run.Do("wait 0.3");
+            Assert.DoesNotContain("ProductsGroup", run.Log);
         }
 
         [Fact]

@@ -206,7 +206,8 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 
 		public void CreateRotationRing(RotationRing rotationRingPrefab)
 		{
-			products[0].SceneInstance.CreateRotationRing(rotationRingPrefab, center);
+			if (products.Count > 0)
+				products[0].SceneInstance.CreateRotationRing(rotationRingPrefab, center);
 		}
 
 		public void DestroyRotationRing()
@@ -219,7 +220,8 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 
 		public void CreateScaleHandlers(ScaleHandler scaleHandlerPrefab)
 		{
-			products[0].SceneInstance.CreateScaleHandlers(scaleHandlerPrefab);
+			if (products.Count > 0)
+				products[0].SceneInstance.CreateScaleHandlers(scaleHandlerPrefab);
 		}
 
 		public void DestroyScaleHandler()
@@ -347,7 +349,8 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 			{
 				center += products[i].SceneInstance.transform.position;
 			}
-			center /= products.Count;
+			if (products.Count > 0)
+				center /= products.Count;
 		}
 
 		private void RecalculateBounds()
@@ -367,7 +370,7 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 				}
 			}
 
-			bounds = newBounds.Value;
+			bounds = newBounds.GetValueOrDefault();
 		}
 
 		private void RecalculateRotationOffsets()
