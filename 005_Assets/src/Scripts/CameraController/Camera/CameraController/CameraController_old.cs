@@ -408,6 +408,7 @@ namespace IxvoNo.CameraController
         #region Misc
         public void ResetCamera()
         {
+            this.myCamera.fieldOfView = this.initCameraFOV;
             this.SetCam(true);
         }
         #endregion
