@@ -135,7 +135,7 @@ namespace IxvoNo.SceneControllers
 				target = transform;
 			Vector3 localJoint = jointPoint.HasValue ? target.InverseTransformPoint(jointPoint.Value) : Vector3.zero;
 			target.localScale = scale;
-			if (jointPoint.HasValue && target == transform)
+			if (jointPoint.HasValue)
 				transform.position += jointPoint.Value - target.TransformPoint(localJoint);
 			if (isMain)
 				foreach (var option in AllOptions)

@@ -157,7 +157,8 @@ namespace IxvoNo.SceneControllers
 		protected override void SetValue(string newValue)
 		{
 			Vector3 vectorValue;
-			ValueVecor3Size = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue : InitialSize;
+			ValueVecor3Size = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue
+				: InitialSize - new Vector3(AxisXSettings.InternalValueOffset, AxisYSettings.InternalValueOffset, AxisZSettings.InternalValueOffset);
 		}
 
 		public void ApplyDeltaScale(Vector3 absoluteScaleDelta, Vector3? jointPoint)
