@@ -202,6 +202,38 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void APartResizedFromAJointPointKeepsItAndAnEmptySizeResetsToTheInitialSize()
+        {
+            var product = new UnityEngine.GameObject("Product");
+            try
+            {
+                var controller = product.AddComponent<SceneControllers.ProductController>();
+                var part = new UnityEngine.GameObject("Part").transform;
+                part.SetParent(product.transform, false);
+                part.localPosition = new UnityEngine.Vector3(1, 0, 0);
+
+                // a part scaled from a joint point keeps that point where it was
+                var joint = new UnityEngine.Vector3(0.5f, 0, 0);
+                var localJoint = part.InverseTransformPoint(joint);
+                controller.ApplyNewScale(part, false, new UnityEngine.Vector3(2, 1, 1), joint);
+                Assert.Equal(0f, (part.TransformPoint(localJoint) - joint).magnitude, 3);
+
+                // an empty stored size gives the part its initial size, whatever the axis' value offset
+                var sizer = product.AddComponent<SceneControllers.ProductControllerOptionPartialSizer>();
+                sizer.InitialSize = UnityEngine.Vector3.one;
+                sizer.AxisXSettings = new SceneControllers.ProductControllerOptionPartialSizer.AxisSettings { Scale = true, InternalValueOffset = 0.5f };
+                sizer.TransformToScale = part;
+                sizer.Value = "";
+                UnityEngine.PlayerLoop.RunFrame();
+                Assert.Equal(UnityEngine.Vector3.one, part.localScale);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(product);
+            }
+        }
+
+        [Fact]
         public void TheDocumentOptionsResizeTheFloor()
         {
             using var run = new ProgramRun();
@@ -349,6 +381,26 @@ namespace IxvoNo.Tests
             string panned = Camera(run);
             Assert.NotEqual(top, panned);
             Assert.Equal(Regex.Match(top, @"rotation=\([^,]*, [^,]*").Value, Regex.Match(panned, @"rotation=\([^,]*, [^,]*").Value);
+        }
+
+        [Fact]
+        public void ACameraResetOnANarrowScreenKeepsTheFieldOfView()
+        {
+            UnityEngine.Screen.SetResolution(1000, 1000, false);
+            var go = new UnityEngine.GameObject("Camera", typeof(UnityEngine.Camera));
+            try
+            {
+                var controller = go.AddComponent<CameraController.CameraController_old>();
+                controller.ResetCamera();
+                float fieldOfView = go.GetComponent<UnityEngine.Camera>().fieldOfView;
+                controller.ResetCamera();
+                Assert.Equal(fieldOfView, go.GetComponent<UnityEngine.Camera>().fieldOfView, 3);
+            }
+            finally
+            {
+                UnityEngine.Screen.SetResolution(1920, 1080, false);
+                UnityEngine.Object.DestroyImmediate(go);
+            }
         }
         [Fact]
         public void AProductDroppedBesideAnotherSnapsToIt()
