@@ -712,7 +712,7 @@ namespace IxvoNo.uGUIForms
                                         callbacks => UIController.Show<OptionsListPopup>(win =>
                                         {
                                             win.Init(optionSelector.GetListOfItems());
-                                            win.SetCurrentOption(currentOptionSelected.GetLocalizationKey());
+                                            win.SetCurrentOption(optionSelector.ValueTextKey.GetLocalizationKey());
                                             win.OnOptionSelected += option2 =>
                                             {
                                                 optionSelector.ValueTextKey = option2.nameKey;
