@@ -61,7 +61,7 @@ namespace BelnoMex.UI.WindowParts.Width270
                 slider.SetValueWithoutNotify(value);
             }
             UpdateValueText();
-            OnValueChange?.Invoke(value, true);
+            OnValueChange?.Invoke(slider.value, true);
         }
 
         private void UpdateValueText()
