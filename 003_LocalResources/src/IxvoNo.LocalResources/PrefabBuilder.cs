@@ -190,6 +190,7 @@ namespace IxvoNo.LocalResources
 				{
 					placeholderTexture = new Texture2D(2, 2) { name = "Placeholder" };
 					placeholderTexture.SetPixels(new[] { Color.white, Color.white, Color.white, Color.white });
+					placeholderTexture.Apply();
 				}
 				return placeholderTexture;
 			}
