@@ -169,6 +169,44 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void ADocumentThatCannotLoadStaysLockedButTheUserLogsOutAndOpensAnother()
+        {
+            using var run = new ProgramRun();
+            LogInToDocument(run);
+            NameDocument(run, "Stand A");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.ContainsKey("Stand A"));
+            OpenMyDocuments(run);
+            Click(run, List + "NewDocumentsListElement(Clone)/button");
+            run.WaitForScreen(Options + "TitledInput(Clone)/input input=\"\"");
+            run.Ok("type " + Options + "TitledInput(Clone)/input Stand B");
+            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
+            WaitForServer(run, documents => documents.GetValueOrDefault("Stand A") == 1 && documents.GetValueOrDefault("Stand B") == 1);
+
+            // Stand B's preview image is gone from the server: the last document no longer loads and stays locked
+            run.StopServer();
+            string file = File.ReadAllText(run.Server.DataFile);
+            int standB = file.LastIndexOf("PreviewImageId");
+            File.WriteAllText(run.Server.DataFile, file.Substring(0, standB) + new System.Text.RegularExpressions.Regex("[0-9a-f]{8}(-[0-9a-f]{4}){3}-[0-9a-f]{12}")
+                .Replace(file.Substring(standB), Guid.NewGuid().ToString(), 1));
+            run.StartServer();
+            run.Restart();
+            LogInAgain(run);
+            run.WaitForScreen("Document(Clone)/DocumentLocker\n");
+
+            Click(run, "Document(Clone)/MenuButton");
+            Click(run, "MainMenu(Clone)/Exit(Clone)/button");
+            LogInAgain(run);
+            run.WaitForScreen("Document(Clone)/DocumentLocker\n");
+
+            OpenMyDocuments(run);
+            run.WaitForScreen(List + "DocumentsListElement(Clone)#2/captionText");
+            string stand = run.WaitForScreen("captionText text=\"Stand A\"").Split('\n').First(line => line.Contains("captionText text=\"Stand A\""));
+            run.Ok("click " + stand.Substring(0, stand.IndexOf("/captionText")) + "/button");
+            run.WaitForScreen(screen => screen.Contains("Document(Clone)/DocumentNameText text=\"Stand A\"") && !screen.Contains("Document(Clone)/DocumentLocker\n"));
+        }
+
+        [Fact]
         public void TheDocumentOptionsAreKeptInTheSavedDocument()
         {
             using var run = new ProgramRun();

@@ -618,12 +618,13 @@ namespace IxvoNo.NodeSystem.Nodes
                 onMenuButton: () => uGUI_MainMenu(),
                 onOpenDocument: (docID, callbacks) =>
                 {
-                    SaveCurrentDocument().Done(() =>
+                    // a locked document is still loading: it has nothing to save
+                    (Root.Root.Profile.UserDocuments.DocumentLock.Value ? Deferred.Resolved() : SaveCurrentDocument()).Done(() =>
                     {
                         StateController.SetNewCurrentDocument(docID,
                             checkForUnsavedChanges: false,
                             onError: () => OpenNullDocument(null));
-                    });
+                    }).Fail(() => callbacks.ProcessedAndReturnToThisForm());
                 },
                 onDeleteDocument: (docID, avatarUI, callbacks) =>
                 {
@@ -1720,7 +1721,7 @@ namespace IxvoNo.NodeSystem.Nodes
             TeamInfo team = default;
             if (Root.Root.Profile.TryGetCurrents(out user, out team))
             {
-                SaveCurrentDocument().Done(() =>
+                SaveCurrentDocument().Always(() =>
                 {
                     Root.Root.Profile.Authentication.Logout(forgetUser)
                         .Always(() =>
