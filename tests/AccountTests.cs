@@ -110,6 +110,22 @@ namespace IxvoNo.Tests
 
             run.WaitForScreen(screen => File.ReadAllText(run.Server.DataFile).Contains("\"Language\": 2"));
         }
+
+        [Fact]
+        public void AWorkingLanguageIsKeptWhenTheUsersLanguageFailsToLoad()
+        {
+            using var run = new ProgramRun();
+            // the admin's language (German) names a language pack that the server lacks
+            run.StopServer();
+            File.WriteAllText(run.Server.DataFile, File.ReadAllText(run.Server.DataFile).Replace("\"Language\": 1,", "\"Language\": 2,")
+                .Replace("{\\\"Language\\\":2,\\\"LanguagePackNames\\\":[\\\"en\\\"]}", "{\\\"Language\\\":2,\\\"LanguagePackNames\\\":[\\\"de\\\"]}"));
+            run.StartServer();
+            run.Restart();
+
+            run.LogIn();
+            run.Ok("click Document(Clone)/MenuButton");
+            Assert.Contains("text=\"User accounts\"", run.WaitForScreen("MainMenu(Clone)/Exit(Clone)/button [button, interactable]"));
+        }
     
 
         [Fact]

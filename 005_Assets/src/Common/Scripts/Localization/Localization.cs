@@ -123,6 +123,9 @@ namespace IxvoNo.Localization
 
             deferred.Fail(() =>
             {
+                // a localization that works is kept until a later load succeeds
+                if (currentLanguage != Language.Undefined)
+                    return;
                 currentLanguage = Language.Undefined;
                 currentLocalizationData = null;
             });
