@@ -68,6 +68,21 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void TheMultiServerClientConfigGivesTheBuildSettings()
+        {
+            var rootObject = new GameObject("Root");
+            rootObject.AddComponent<Root.Factory.Factory>();
+            var root = rootObject.AddComponent<Root.Root>();
+            typeof(Root.Root).GetField("clientConfig", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(root, ScriptableObject.CreateInstance<BuildConfigMultiServer>());
+
+            var configuration = ScriptableObject.CreateInstance<Common.Configuration>();
+            Assert.Equal(new Vector3(5, 5, 5), configuration.GetDefaultDocumentDimensions());
+            Assert.False(configuration.DocViewerMode);
+            Object.DestroyImmediate(rootObject);
+        }
+
+        [Fact]
         public void InputManagerReportsCommandsModesAndAxes()
         {
             var input = new GameObject("InputManager").AddComponent<InputManager.InputManager>();

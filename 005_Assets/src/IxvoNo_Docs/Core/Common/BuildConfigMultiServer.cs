@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace IxvoNo.Common
 {
-    public class BuildConfigMultiServer : ClientConfig
+    public class BuildConfigMultiServer : BuildConfig
     {
 
        
