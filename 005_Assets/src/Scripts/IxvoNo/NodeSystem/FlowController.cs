@@ -150,7 +150,7 @@ namespace IxvoNo.NodeSystem {
 			};
 
 			nodeUI.onStartSelfTest = () => {
-				_StartSelfTest(false);
+				StartSelfTest(false);
 			};
 
 			nodeSceneController.RotationRingPrefab = RotationRingPrefab;

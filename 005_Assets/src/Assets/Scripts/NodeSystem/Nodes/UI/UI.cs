@@ -143,6 +143,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
             serverConnector.NewMailAvailable.OnValueChanged -= NewMailAvailable_OnValueChanged;
             Root.Root.Profile.Authentication.OnAutoLoginFailed -= AutoLoginFailed;
+            Root.Root.InputManager.OnCommand -= HandleCommand;
         }
 
         public void ApplyDataBankAndLocalizator()
@@ -287,7 +288,7 @@ namespace IxvoNo.NodeSystem.Nodes
             IPromise Q = P;
             if (onInitPromise != null)
                 Q = Q.Then(() => onInitPromise(newForm));
-            Q.Done(ShowAfterInitialization);
+            Q.Done(ShowAfterInitialization).Fail(ex => UnityEngine.Object.Destroy(newForm.gameObject));
             P.Resolve();
         }
 
@@ -1152,6 +1153,7 @@ namespace IxvoNo.NodeSystem.Nodes
                 })
                 .Fail((ex) =>
                 {
+                    ShowErrorPopup(ex);
                     HideForm<ProductsList>();
                 });
         }

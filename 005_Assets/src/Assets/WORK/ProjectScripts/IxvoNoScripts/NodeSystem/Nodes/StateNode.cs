@@ -89,6 +89,7 @@ namespace IxvoNo.NodeSystem.Nodes
                         CheckUnsavedDocumentChanges();
 
                     currentDocument = doc;
+                    currentDocumentRevision = null;
 
                     Core_old.GetRevisionByDocId(documentId)
                         .Done(revision =>
