@@ -916,6 +916,8 @@ namespace IxvoNo.NodeSystem.Nodes
                             f.UpdateInfoText(StateController.SaveTimeStampUTC);
                         }
                     });
+
+                    onDone?.Invoke();
                 });
         }
 
