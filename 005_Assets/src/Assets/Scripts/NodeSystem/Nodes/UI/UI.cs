@@ -143,6 +143,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
             serverConnector.NewMailAvailable.OnValueChanged -= NewMailAvailable_OnValueChanged;
             Root.Root.Profile.Authentication.OnAutoLoginFailed -= AutoLoginFailed;
+            Root.Root.InputManager.OnCommand -= HandleCommand;
         }
 
         public void ApplyDataBankAndLocalizator()
@@ -287,7 +288,7 @@ namespace IxvoNo.NodeSystem.Nodes
             IPromise Q = P;
             if (onInitPromise != null)
                 Q = Q.Then(() => onInitPromise(newForm));
-            Q.Done(ShowAfterInitialization);
+            Q.Done(ShowAfterInitialization).Fail(ex => UnityEngine.Object.Destroy(newForm.gameObject));
             P.Resolve();
         }
 
@@ -618,12 +619,13 @@ namespace IxvoNo.NodeSystem.Nodes
                 onMenuButton: () => uGUI_MainMenu(),
                 onOpenDocument: (docID, callbacks) =>
                 {
-                    SaveCurrentDocument().Done(() =>
+                    // a locked document is still loading: it has nothing to save
+                    (Root.Root.Profile.UserDocuments.DocumentLock.Value ? Deferred.Resolved() : SaveCurrentDocument()).Done(() =>
                     {
                         StateController.SetNewCurrentDocument(docID,
                             checkForUnsavedChanges: false,
                             onError: () => OpenNullDocument(null));
-                    });
+                    }).Fail(() => callbacks.ProcessedAndReturnToThisForm());
                 },
                 onDeleteDocument: (docID, avatarUI, callbacks) =>
                 {
@@ -914,6 +916,8 @@ namespace IxvoNo.NodeSystem.Nodes
                             f.UpdateInfoText(StateController.SaveTimeStampUTC);
                         }
                     });
+
+                    onDone?.Invoke();
                 });
         }
 
@@ -1151,6 +1155,7 @@ namespace IxvoNo.NodeSystem.Nodes
                 })
                 .Fail((ex) =>
                 {
+                    ShowErrorPopup(ex);
                     HideForm<ProductsList>();
                 });
         }
@@ -1720,7 +1725,7 @@ namespace IxvoNo.NodeSystem.Nodes
             TeamInfo team = default;
             if (Root.Root.Profile.TryGetCurrents(out user, out team))
             {
-                SaveCurrentDocument().Done(() =>
+                SaveCurrentDocument().Always(() =>
                 {
                     Root.Root.Profile.Authentication.Logout(forgetUser)
                         .Always(() =>
