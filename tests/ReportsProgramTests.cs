@@ -25,6 +25,9 @@ namespace IxvoNo.Tests
             Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
             Assert.Contains("image_0.png", mail);
             Assert.Single(Directory.GetFiles(run.Outbox, "image_0.png", SearchOption.AllDirectories));
+            // the 3-D view and the old default's projections: top, left, right, front and back, not the bottom
+            Assert.Contains("image_5.png", mail);
+            Assert.DoesNotContain("image_6", mail);
         }
 
         [Fact]

@@ -53,7 +53,8 @@ namespace BelnoMex.ReportSender
                 {
                     uiNode.onScreenshotModeChanged(false);
                     onExit();
-                    Root.Root.CameraController.GetShot(data).Done(tex => { SendCameraView(tex); });
+                    Root.Root.CameraController.GetShot(data).Done(tex => { SendCameraView(tex); })
+                        .Fail(ex => HandleSendImagesResponse(ex, false));
                     callbacks.ProcessedAndOpenAnotherForm();
                 }), null);
         }
@@ -205,11 +206,11 @@ namespace BelnoMex.ReportSender
                                         Root.Root.Data.Settings.Get(SettingPrivateKey.Request_Quote_URL)
                                             .Done(setRecipientAction)
                                             .Always(sendMail);
-                                    }).Fail(ex => LogHelper.Collector.LogException(ex));
+                                    }).Fail(ex => HandleSendImagesResponse(ex, false));
                                 })
-                                .Fail(ex => LogHelper.Collector.LogException(ex));
+                                .Fail(ex => HandleSendImagesResponse(ex, false));
                         });
-                }).Fail(ex => LogHelper.Collector.LogException(ex));
+                }).Fail(ex => HandleSendImagesResponse(ex, false));
         }
 
         /// <summary>
@@ -286,7 +287,8 @@ namespace BelnoMex.ReportSender
         private IPromise AddTopDownViewImageIfNeeded(List<Texture2D> imagesList, string imagesToAdd,
             CameraShotType projectionType)
         {
-            char projectTypeChar = projectionType.ToString().ToLower()[0];
+            // the first letter of the projection; Bottom takes 'd' (down), as Back has 'b'
+            char projectTypeChar = projectionType == CameraShotType.Bottom ? 'd' : projectionType.ToString().ToLower()[0];
             if (imagesToAdd != null && imagesToAdd.ToLower().IndexOf(projectTypeChar) >= 0)
                 return GetImage(projectionType).Done(img => imagesList.Add(img));
             return new Deferred().Resolve();
@@ -345,8 +347,9 @@ namespace BelnoMex.ReportSender
                 IPromise<Texture2D> thumbnail = Core_old.GetProductsBank().GetProductThumbnail(product.id);
                 thumbnail.Done(texture => product.icon = texture);
                 thumbnail.Fail(ex => LogHelper.Collector.LogException(ex));
-                thumbnail.Always(() => output.Add(product));
-                thumbnailPromise.Add(thumbnail);
+                Deferred added = new Deferred();
+                thumbnail.Always(() => { output.Add(product); added.Resolve(); });
+                thumbnailPromise.Add(added);
             }
 
             Deferred<SummaryReportMail.ProductInfo[]> result = Deferred<SummaryReportMail.ProductInfo[]>.GetFromPool();
