@@ -175,6 +175,20 @@ namespace IxvoNo.Tests
         }
 
         [Fact]
+        public void ANoteSentFromTheMailboxWithoutTypingIsEmpty()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/RadioButton(Clone)/buttons0 [button, interactable]");
+            run.Ok("click MainMenu(Clone)/RadioButton(Clone)/buttons0");
+            run.WaitForScreen("MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button [button, interactable]");
+            run.Ok("click MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
+
+            run.WaitForScreen("InfoMessage(Clone)/text(Clone) text=\"\"", 60);
+        }
+
+        [Fact]
         public void AfterTheReportTheRequestQuoteDialogueMailsTheQuoteToTheQuoteRecipients()
         {
             using var run = new ProgramRun();

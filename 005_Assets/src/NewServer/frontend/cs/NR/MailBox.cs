@@ -20,7 +20,7 @@ namespace IxvoNo.uGUIForms
 		{
 			CreateLayout();
 
-			string messageText = "Hello, World!";
+			string messageText = "";
 
 			TitledInput input = InstantiateControl<TitledInput>(Layout.panel.transform);
 			input.Initialize((value) =>
