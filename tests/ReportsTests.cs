@@ -4,7 +4,9 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using IxvoNo.Common;
 using IxvoNo.DataTransfer;
+using IxvoNo.DTS.Localization;
 using IxvoNo.DTS.Products;
+using IxvoNo.RootInterfaces;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +73,31 @@ namespace IxvoNo.Tests
             {
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void LogKeeperLogsDetailsAndExceptionTextsWithCurlyBracesAsTheyAre()
+        {
+            var logged = new List<string>();
+            Application.LogCallback onLog = (text, stackTrace, type) => { lock (logged) logged.Add(text); };
+            Application.logMessageReceivedThreaded += onLog;
+            try
+            {
+                ILogKeeper keeper = new LogKeeper();
+                keeper.LogError(typeof(ReportsTests), LocalizationKey._DLM_ClientError, "settings {\"grid\": 1} not read");
+                keeper.LogException(typeof(ReportsTests), LocalizationKey._DLM_ClientError, new FormatException("no {0} in keeper test"));
+                keeper.LogError(typeof(ReportsTests), LocalizationKey._DLM_ClientError, "form {0} in keeper test", "Document");
+            }
+            finally
+            {
+                Application.logMessageReceivedThreaded -= onLog;
+            }
+            lock (logged)
+            {
+                Assert.Contains(logged, l => l.EndsWith("--- settings {\"grid\": 1} not read"));
+                Assert.Contains(logged, l => l.Contains("--- exception occured: System.FormatException: no {0} in keeper test"));
+                Assert.Contains(logged, l => l.EndsWith("--- form Document in keeper test"));
             }
         }
 

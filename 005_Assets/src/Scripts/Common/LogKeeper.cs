@@ -287,7 +287,7 @@ namespace IxvoNo.Common
 
         public void LogError(Type objectType, LocalizationKey errorKey, string debugDetails, params object[] args)
         {
-            Debug.LogErrorFormat("type: " + objectType.FullName + " --- error type: " + errorKey + " --- " + debugDetails, args);
+            Debug.LogError("type: " + objectType.FullName + " --- error type: " + errorKey + " --- " + (args.Length > 0 ? string.Format(debugDetails, args) : debugDetails));
         }
 
         public void LogException(Type objectType, LocalizationKey errorKey, Exception ex)
@@ -308,7 +308,7 @@ namespace IxvoNo.Common
                 FileWrapper[] attachments = new FileWrapper[] {
                     GetLogAsAttachment(),
                     FileWrapper.FromFileName("screenshot.png", texture.EncodeToPNG()),
-                    FileWrapper.FromFileName("summary.txt", Encoding.ASCII.GetBytes(GenerateLog()))
+                    FileWrapper.FromFileName("summary.txt", Encoding.UTF8.GetBytes(GenerateLog()))
                 };
 
                 IxvoNo.Root.Root.Data.Settings.Get(SettingSharedKey.UserReportRecipients)
