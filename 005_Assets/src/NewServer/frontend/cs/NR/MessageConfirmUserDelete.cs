@@ -5,6 +5,7 @@ using IxvoNo.Root;
 using IxvoNo.uGUIForms.Controls;
 using IxvoNo.Utility;
 using System;
+using System.Collections.Generic;
 
 namespace IxvoNo.uGUIForms
 {
@@ -18,28 +19,34 @@ namespace IxvoNo.uGUIForms
 
             Action<ButtonProcessResultCallbacks> onYes = callbacks =>
             {
+                var removals = new List<IPromise>();
                 Root.Root.Data.Teams.GetList()
                     .Done(teamsList =>
                     {
                         foreach (var teamInfo in teamsList.teams)
                         {
+                            Deferred removal = new Deferred();
+                            removals.Add(removal);
                             Root.Root.Data.Teams.Get(teamInfo.id)
                                 .Done(team =>
                                 {
+                                    IPromise removeUser = Deferred.Resolved();
                                     for (int i = 0; i < team.teammates.Count; ++i)
                                     {
                                         if (team.teammates[i].userId == userId)
                                         {
-                                            Root.Root.Data.Teams.RemoveUser(teamInfo.id, userId);
+                                            removeUser = Root.Root.Data.Teams.RemoveUser(teamInfo.id, userId);
 
                                             break;
                                         }
                                     }
-                                });
+                                    removeUser.Done(() => removal.Resolve()).Fail(ex => removal.Reject(ex));
+                                })
+                                .Fail(ex => removal.Reject(ex));
                         }
-                    });
-
-                Root.Root.Data.Users.Delete(userId)
+                    })
+                    .Then(() => Deferred.All(removals))
+                    .Then(() => Root.Root.Data.Users.Delete(userId))
                     .Done(() => onComplete(ServerError.OK, callbacks))
                     .Fail(ex => onComplete(ServerError.UNKNOWN, callbacks));
             };
