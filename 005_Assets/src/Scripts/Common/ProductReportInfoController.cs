@@ -34,7 +34,12 @@ namespace IxvoNo.Common
                     var categories = new CategoriesList();
                     Root.Root.Data.Products.GetSummaryReportConfig()
                         .Done(c => config = c)
-                        .Always(() => Root.Root.Data.Categories.GetGlobal()
+                        .Fail(ex =>
+                        {
+                            Core_old.GetUIRoot().ShowErrorPopup(ex);
+                            deferred.Reject(ex);
+                        })
+                        .Done(() => Root.Root.Data.Categories.GetGlobal()
                         .Done(c => categories = c)
                         .Always(() =>
                         {

@@ -141,6 +141,7 @@ namespace IxvoNo.Common
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex);
+                    throw;
                 }
 
                 if (subDirectories != null)
@@ -159,6 +160,7 @@ namespace IxvoNo.Common
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex);
+                    throw;
                 }
 
                 if (files != null)
