@@ -25,6 +25,9 @@ namespace IxvoNo.Tests
             Assert.Contains("\"To\": \"" + ProgramRun.AdminEMail + "\"", mail);
             Assert.Contains("image_0.png", mail);
             Assert.Single(Directory.GetFiles(run.Outbox, "image_0.png", SearchOption.AllDirectories));
+            // the 3-D view and the old default's projections: top, left, right, front and back, not the bottom
+            Assert.Contains("image_5.png", mail);
+            Assert.DoesNotContain("image_6", mail);
         }
 
         [Fact]
@@ -169,6 +172,20 @@ namespace IxvoNo.Tests
             // the next PING says there is mail: the message is shown, then deleted from the inbox
             run.WaitForScreen("InfoMessage(Clone)/text(Clone) text=\"Order the lamps\"", 60);
             run.WaitForData(data => data.Messages.Count == 0);
+        }
+
+        [Fact]
+        public void ANoteSentFromTheMailboxWithoutTypingIsEmpty()
+        {
+            using var run = new ProgramRun();
+            run.LogIn();
+            run.Ok("click Document(Clone)/MenuButton");
+            run.WaitForScreen("MainMenu(Clone)/RadioButton(Clone)/buttons0 [button, interactable]");
+            run.Ok("click MainMenu(Clone)/RadioButton(Clone)/buttons0");
+            run.WaitForScreen("MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button [button, interactable]");
+            run.Ok("click MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
+
+            run.WaitForScreen("InfoMessage(Clone)/text(Clone) text=\"\"", 60);
         }
 
         [Fact]
