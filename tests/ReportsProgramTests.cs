@@ -157,15 +157,21 @@ namespace IxvoNo.Tests
             return File.ReadAllText(path);
         }
 
-        [Fact]
-        public void ANoteSentFromTheMailboxComesBackAsANotificationAndLeavesTheInbox()
+        private static ProgramRun OpenMailBox()
         {
-            using var run = new ProgramRun();
+            var run = new ProgramRun();
             run.LogIn();
             run.Ok("click Document(Clone)/MenuButton");
             run.WaitForScreen("MainMenu(Clone)/RadioButton(Clone)/buttons0 [button, interactable]");
             run.Ok("click MainMenu(Clone)/RadioButton(Clone)/buttons0");
             run.WaitForScreen("MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button [button, interactable]");
+            return run;
+        }
+
+        [Fact]
+        public void ANoteSentFromTheMailboxComesBackAsANotificationAndLeavesTheInbox()
+        {
+            using var run = OpenMailBox();
             run.Ok("type MailBox(Clone)/OneColumnPopup(Clone)/panel/TitledInput(Clone)/input Order the lamps");
             run.Ok("click MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
 
@@ -177,12 +183,7 @@ namespace IxvoNo.Tests
         [Fact]
         public void ANoteSentFromTheMailboxWithoutTypingIsEmpty()
         {
-            using var run = new ProgramRun();
-            run.LogIn();
-            run.Ok("click Document(Clone)/MenuButton");
-            run.WaitForScreen("MainMenu(Clone)/RadioButton(Clone)/buttons0 [button, interactable]");
-            run.Ok("click MainMenu(Clone)/RadioButton(Clone)/buttons0");
-            run.WaitForScreen("MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button [button, interactable]");
+            using var run = OpenMailBox();
             run.Ok("click MailBox(Clone)/OneColumnPopup(Clone)/panel/CenteredButton(Clone)/button");
 
             run.WaitForScreen("InfoMessage(Clone)/text(Clone) text=\"\"", 60);
