@@ -33,16 +33,24 @@ namespace IxvoNo.Tests
             Assert.DoesNotContain(List + "DocumentsListElement(Clone)#2", screen);
         }
 
-        [Fact]
-        public void TheListSearchMatchesTheNameOrTheId()
+        /// <summary>
+        /// the document is saved as "Stand A", then a new one is made from the documents list
+        /// </summary>
+        private static void SaveStandAAndMakeANewDocument(ProgramRun run)
         {
-            using var run = new ProgramRun();
             LogInToDocument(run);
             NameDocument(run, "Stand A");
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
             WaitForServer(run, documents => documents.ContainsKey("Stand A"));
             OpenMyDocuments(run);
             Click(run, List + "NewDocumentsListElement(Clone)/button");
+        }
+
+        [Fact]
+        public void TheListSearchMatchesTheNameOrTheId()
+        {
+            using var run = new ProgramRun();
+            SaveStandAAndMakeANewDocument(run);
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
             WaitForServer(run, documents => documents.ContainsKey("Stand A") && documents.ContainsKey(""));
 
@@ -172,12 +180,7 @@ namespace IxvoNo.Tests
         public void ADocumentThatCannotLoadStaysLockedButTheUserLogsOutAndOpensAnother()
         {
             using var run = new ProgramRun();
-            LogInToDocument(run);
-            NameDocument(run, "Stand A");
-            Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
-            WaitForServer(run, documents => documents.ContainsKey("Stand A"));
-            OpenMyDocuments(run);
-            Click(run, List + "NewDocumentsListElement(Clone)/button");
+            SaveStandAAndMakeANewDocument(run);
             run.WaitForScreen(Options + "TitledInput(Clone)/input input=\"\"");
             run.Ok("type " + Options + "TitledInput(Clone)/input Stand B");
             Click(run, "OptionsMenu(Clone)/Accept(Clone)/button");
