@@ -49,19 +49,19 @@ namespace BelnoMex.Scene.Snapping
 		public void CreateSnapObjects(IEnumerable<ProductController> movingProducts)
 		{
 			anchorCollection.ClearNulls();
-			foreach (SnappingAnchorInfo allSnappingAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.AllSnappingAnchors)
+			foreach (SnappingAnchorInfo anchorInfo in anchorCollection.AllSnappingAnchors)
 			{
-				if (!allSnappingAnchor.Anchor.gameObject.activeInHierarchy) 
-					allSnappingAnchor.Anchor.SetState(Anchor.States.Hidden);
+				if (!anchorInfo.Anchor.gameObject.activeInHierarchy) 
+					anchorInfo.Anchor.SetState(Anchor.States.Hidden);
 				else {
 					bool isMovingObject = false;
 					foreach (ProductController movingProduct in movingProducts)
-						if ((Object) allSnappingAnchor.Owner == (Object) movingProduct) {
+						if (anchorInfo.Owner == movingProduct) {
 							isMovingObject = true;
 							break;
 						}
-					allSnappingAnchor.IsMovingObject = isMovingObject;
-					allSnappingAnchor.Anchor.SetState(Anchor.States.Normal);
+					anchorInfo.IsMovingObject = isMovingObject;
+					anchorInfo.Anchor.SetState(Anchor.States.Normal);
 				}
 			}
 		}
@@ -74,8 +74,8 @@ namespace BelnoMex.Scene.Snapping
 		public void ProductsMovingFinished()
 		{
 			anchorCollection.ClearNulls();
-			foreach (SnappingAnchorInfo allSnappingAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.AllSnappingAnchors)
-				allSnappingAnchor.Anchor.SetState(Anchor.States.Hidden);
+			foreach (SnappingAnchorInfo anchorInfo in anchorCollection.AllSnappingAnchors)
+				anchorInfo.Anchor.SetState(Anchor.States.Hidden);
 			this.RefreshAnchorMatches();
 		}
 
@@ -85,24 +85,24 @@ namespace BelnoMex.Scene.Snapping
 			SnapMatchInfo matchInfo = new SnapMatchInfo();
 			matchInfo.snapDistanceSquared = snapDistance * snapDistance;
 			matchInfo.success = false;
-			foreach (SnappingAnchorInfo movingAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.ActiveMovingSnappingAnchors)
-				foreach (SnappingAnchorInfo fixedAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.ActiveFixedSnappingAnchors)
+			foreach (SnappingAnchorInfo movingAnchor in anchorCollection.ActiveMovingSnappingAnchors)
+				foreach (SnappingAnchorInfo fixedAnchor in anchorCollection.ActiveFixedSnappingAnchors)
 				{
 					SnapMatchInfo anchorMatch = fixedAnchor.Anchor.GetMatchInfo(movingAnchor.Anchor);
-					if (anchorMatch.success && (double)anchorMatch.snapDistanceSquared < (double)matchInfo.snapDistanceSquared)
+					if (anchorMatch.success && anchorMatch.snapDistanceSquared < matchInfo.snapDistanceSquared)
 						matchInfo = anchorMatch;
 				}
 			if (matchInfo.success)
 			{
-				foreach (SnappingAnchorInfo activeSnappingAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.ActiveSnappingAnchors)
+				foreach (SnappingAnchorInfo activeSnappingAnchor in anchorCollection.ActiveSnappingAnchors)
 				{
-					bool activeAnchor = (Object) activeSnappingAnchor.Anchor == (Object) matchInfo.anchor1 || (Object) activeSnappingAnchor.Anchor == (Object) matchInfo.anchor2;
+					bool activeAnchor = activeSnappingAnchor.Anchor == matchInfo.anchor1 || activeSnappingAnchor.Anchor == matchInfo.anchor2;
 					activeSnappingAnchor.Anchor.SetState(activeAnchor ? Anchor.States.Highlighted : Anchor.States.Normal);
 				}
 			}
 			else
 			{
-				foreach (SnappingAnchorInfo activeSnappingAnchor in (IEnumerable<SnappingAnchorInfo>) anchorCollection.ActiveSnappingAnchors)
+				foreach (SnappingAnchorInfo activeSnappingAnchor in anchorCollection.ActiveSnappingAnchors)
 					activeSnappingAnchor.Anchor.SetState(Anchor.States.Normal);
 			}
 			snapSuccess = matchInfo.success;
@@ -144,21 +144,19 @@ namespace BelnoMex.Scene.Snapping
 		private IEnumerable<SnapMatchInfo> GrabAllAnchorMatches()
 		{
 			this.cache_SnappingAnchorInfo.AddRange(this.anchorCollection.AllSnappingAnchors);
-			int productsCount;
-			for (int i = 0; i < this.cache_SnappingAnchorInfo.Count; i = productsCount + 1)
+			for (int i = 0; i < this.cache_SnappingAnchorInfo.Count; ++i)
 			{
 				SnappingAnchorInfo neighboursSearcher = this.cache_SnappingAnchorInfo[i];
 				for (int j = i + 1; j < this.cache_SnappingAnchorInfo.Count; ++j)
 				{
-					SnappingAnchorInfo anchorInfo2 = this.cache_SnappingAnchorInfo[j];
-					if (!((Object) neighboursSearcher.Owner == (Object) anchorInfo2.Owner))
+					SnappingAnchorInfo otherAnchorInfo = this.cache_SnappingAnchorInfo[j];
+					if (neighboursSearcher.Owner != otherAnchorInfo.Owner)
 					{
-						SnapMatchInfo anchorMatch = neighboursSearcher.Anchor.GetMatchInfo(anchorInfo2.Anchor);
+						SnapMatchInfo anchorMatch = neighboursSearcher.Anchor.GetMatchInfo(otherAnchorInfo.Anchor);
 						if (anchorMatch.success)
 							yield return anchorMatch;
 					}
 				}
-				productsCount = i;
 			}
 			this.cache_SnappingAnchorInfo.Clear();
 		}
@@ -166,26 +164,26 @@ namespace BelnoMex.Scene.Snapping
 		private void NotifyAnchorPointsAboutNeighbours(List<SnapMatchInfo> allKnownMatches)
 		{
 			float neighboursMatchesDistanceSquared = this.neighbourDetectDistance * this.neighbourDetectDistance;
-			foreach (SnappingAnchorInfo allSnappingAnchor in (IEnumerable<SnappingAnchorInfo>)this.anchorCollection.AllSnappingAnchors)
-				this.cache_Anchor.Add(allSnappingAnchor.Anchor);
-			foreach (SnapMatchInfo allKnownMatch in allKnownMatches)
+			foreach (SnappingAnchorInfo anchorInfo in this.anchorCollection.AllSnappingAnchors)
+				this.cache_Anchor.Add(anchorInfo.Anchor);
+			foreach (SnapMatchInfo match in allKnownMatches)
 			{
-				if ((double)allKnownMatch.snapDistanceSquared <= (double)neighboursMatchesDistanceSquared)
+				if (match.snapDistanceSquared <= neighboursMatchesDistanceSquared)
 				{
-					if (this.cache_Anchor.Contains(allKnownMatch.anchor1))
+					if (this.cache_Anchor.Contains(match.anchor1))
 					{
-						this.cache_Anchor.Remove(allKnownMatch.anchor1);
-						allKnownMatch.anchor1.NotifyAboutSnappedNeighbour(true);
+						this.cache_Anchor.Remove(match.anchor1);
+						match.anchor1.NotifyAboutSnappedNeighbour(true);
 					}
-					if (this.cache_Anchor.Contains(allKnownMatch.anchor2))
+					if (this.cache_Anchor.Contains(match.anchor2))
 					{
-						this.cache_Anchor.Remove(allKnownMatch.anchor2);
-						allKnownMatch.anchor2.NotifyAboutSnappedNeighbour(true);
+						this.cache_Anchor.Remove(match.anchor2);
+						match.anchor2.NotifyAboutSnappedNeighbour(true);
 					}
 				}
 			}
-			foreach (Anchor cacheAnchor in this.cache_Anchor)
-				cacheAnchor.NotifyAboutSnappedNeighbour(false);
+			foreach (Anchor anchor in this.cache_Anchor)
+				anchor.NotifyAboutSnappedNeighbour(false);
 			this.cache_Anchor.Clear();
 		}
 		#endregion
