@@ -11,8 +11,8 @@ namespace IxvoNo.CameraController
         #region Constatnts
         protected const float epsilon = 1e-6f;
         protected float cameraDistance = Defaults.DefaultCameraDistance;
-        protected float cameraAngleX = 20;
-        protected float cameraAngleY = 160;
+        protected float cameraAngleX = cameraAngleXFor3D;
+        protected float cameraAngleY = cameraAngleYFor3D;
         protected float? goalDistance;
         protected float? goalCameraAngleX;
         protected float? goalCameraAngleY;
@@ -174,7 +174,7 @@ namespace IxvoNo.CameraController
             if (isSwitchFinished && fovMoveTo == 0)
             {
                 this.myCamera.orthographic = true;
-                this.cameraDistance = 10;
+                this.cameraDistance = Defaults.DefaultCameraDistance;
                 this.myCamera.orthographicSize = sizeValue;
             }
             else
@@ -217,17 +217,15 @@ namespace IxvoNo.CameraController
             {
                 float aspectRatio = Screen.width / (float)(Mathf.Max(1, Screen.height));
                 const float widthToHeight = 1.6363636f;
-                var result = aspectRatio > widthToHeight ? 
+                return aspectRatio > widthToHeight ? 
                     initCameraFOV :
                     Mathf.Atan(Mathf.Tan(initCameraFOV * Mathf.Deg2Rad * 0.5f) * widthToHeight / Mathf.Max(epsilon, aspectRatio)) * 2 * Mathf.Rad2Deg;
-                return result;
             }
         }
         protected float initCameraFOV = 60;
         protected float GetScreenPixelSizeInWorldUnits()
         {
-            float screenSizeInWorldAdvancedSize = (currentlyIn2DMode ? myCamera.orthographicSize * 2 : cameraDistance * Mathf.Tan(myCamera.fieldOfView * 0.5f * Mathf.Deg2Rad) * 2) / Mathf.Max(1, Screen.height);
-            return screenSizeInWorldAdvancedSize;
+            return (currentlyIn2DMode ? myCamera.orthographicSize * 2 : cameraDistance * Mathf.Tan(myCamera.fieldOfView * 0.5f * Mathf.Deg2Rad) * 2) / Mathf.Max(1, Screen.height);
         }
         #endregion
 
@@ -359,7 +357,7 @@ namespace IxvoNo.CameraController
 
             if (viewArea.HasValue)
             {
-                goalDistance = Mathf.Max(lSizeToDistanceNeeded(viewArea.Value), Defaults.CameraDistanceMin);
+                goalDistance = Mathf.Max(SizeToDistanceNeeded(viewArea.Value), Defaults.CameraDistanceMin);
             }
             if (customRotationCenter.HasValue)
                 goalCameraNavigateCenter = customRotationCenter;
@@ -374,7 +372,7 @@ namespace IxvoNo.CameraController
 
         public float GetProductBestViewDistance(float productSize)
         {
-            return lSizeToDistanceNeeded(productSize);
+            return SizeToDistanceNeeded(productSize);
         }
         public Vector3 GetFlatForward()
         {
@@ -391,7 +389,7 @@ namespace IxvoNo.CameraController
             // Form delta world position
             return (flatForward * screenDelta.y + rightVector * screenDelta.x) * screenPixelSizeInWorldUnits;
         }
-        protected float lSizeToDistanceNeeded(float viewArea)
+        protected float SizeToDistanceNeeded(float viewArea)
         {
             return 0.5f * viewArea / Mathf.Tan(myCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
         }
