@@ -341,7 +341,7 @@ namespace IxvoNo.CameraController
                 promise.Done(tex =>
                 {
                     BelnoMex.ImageTools.Blender.Blend(tex, settings.overlay)
-                        .Done(tex2 => promiseComposite.Resolve(tex2))
+                        .Done(blendedTexture => promiseComposite.Resolve(blendedTexture))
                         .Fail(ex => promiseComposite.Reject(ex));
                 }).Fail(ex => promiseComposite.Reject(ex));
 
