@@ -149,7 +149,7 @@ namespace BelnoMex.ReportSender
                     if (summaryReportSettings.ShowImage3D) images.Add(screenshotMail.image);
 
                     string projectionsToInclude = null;
-                    List<IPromise> districtPromises() => new List<IPromise>
+                    List<IPromise> projectionImagePromises() => new List<IPromise>
                     {
                         AddTopDownViewImageIfNeeded(images, projectionsToInclude, CameraShotType.Top),
                         AddTopDownViewImageIfNeeded(images, projectionsToInclude, CameraShotType.Left),
@@ -176,7 +176,7 @@ namespace BelnoMex.ReportSender
                             else if (projectionsToInclude == null)
                                 projectionsToInclude = "TLRFB"; // old default for this lost value. 2021.01.15
 
-                            Deferred.All(districtPromises()) //Throw in the pictures
+                            Deferred.All(projectionImagePromises()) //Throw in the pictures
                                 .Done(() => NodesController.GetExistingNode<SceneController>().SetManualGridVisibleModeForScreenshot(null))
                                 .Then(() => GetProducts(productsList)
                                     .Done(addProductsAction)) //Throw in each of the products and their quantities
@@ -304,7 +304,7 @@ namespace BelnoMex.ReportSender
             Deferred<Texture2D> imagePromise = new Deferred<Texture2D>();
             var currentUserId = Root.Root.Profile.CurrentUserInfo.Value.id;
             var artboardStateRequest = new Deferred<string>();
-            Root.Root.Data.Users.GetMetaData((Guid)currentUserId, UserMetaDataKey.ArtboardState)
+            Root.Root.Data.Users.GetMetaData(currentUserId, UserMetaDataKey.ArtboardState)
                 .Done(json => artboardStateRequest.Resolve(json))
                 .Fail(ex => { if (ex is NotFoundException) artboardStateRequest.Resolve(null); else artboardStateRequest.Reject(ex); });
             artboardStateRequest
