@@ -118,8 +118,7 @@ namespace BelnoMex.Scene.Floor
 
         private void MaterialSelectorValueChange(OptionSelectorEntry newValue, bool isFinalValue)
         {
-            var floorMaterial = newValue.optionId;
-            SetFloorMaterial(floorMaterial);
+            SetFloorMaterial(newValue.optionId);
             NodesController.GetExistingNode<SceneController>().OnSceneFloorMaterialSelectorNeeded(delegate (ProductControllerOptionMaterialSwitcher selector) {
                 selector.ExecuteWhenValueSetted(delegate {
                     IxvoNo.Root.Root.LocalResources.GetScriptableObject<FloorMaterials>().ApplyTo(newValue, selector);
