@@ -93,14 +93,13 @@ namespace IxvoNo.ProductsBank
 				return true;
 			
 
-			byte[] s1 = md5;
-			byte[] s2 = server_bundle.md5;
-			if (s1 == null || s2 == null || s1.Length != s2.Length)
+			byte[] serverMd5 = server_bundle.md5;
+			if (md5 == null || serverMd5 == null || md5.Length != serverMd5.Length)
 				return true;
 
-			for (int i = 0; i < s1.Length; i++)
+			for (int i = 0; i < md5.Length; i++)
 			{
-				if (s1[i] != s2[i])
+				if (md5[i] != serverMd5[i])
 					return true;
 			}
 			
