@@ -143,7 +143,7 @@ namespace IxvoNo.SceneControllers
                             Root.Root.Data.Images.CacheLocal(image);
                             var element = new ArtboardElement
                             {
-                                textureId = (GuidSerializable)image.id,
+                                textureId = image.id,
                                 position = x.AnchoredPosition,
                                 rotation = x.RotationAngle,
                                 size = x.SizeDelta,

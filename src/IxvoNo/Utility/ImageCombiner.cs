@@ -55,13 +55,13 @@ namespace IxvoNo.Utility
                     height = Mathf.ClosestPowerOfTwo(Mathf.Min(height, maxTextureSize));
                     break;
                 case CombineMode.Screenshot:
-                    float scale = Mathf.Min(1f, (float)maxTextureSize / (float)Mathf.Max(width, height));
+                    float scale = Mathf.Min(1f, (float)maxTextureSize / Mathf.Max(width, height));
                     width = (int)(width * scale);
                     height = (int)(height * scale);
                     break;
             }
 
-            combinedImageScale = new Vector2((float)width / (float)targetSize.x, (float)height / (float)targetSize.y);
+            combinedImageScale = new Vector2((float)width / targetSize.x, (float)height / targetSize.y);
     
             CombinedImage = new RenderTexture(width, height, 0, RenderTextureFormat.ARGB32);
             CombinedImage.wrapMode = TextureWrapMode.Repeat;
@@ -105,7 +105,7 @@ namespace IxvoNo.Utility
             List<ArtboardElement> cacheCopy = new List<ArtboardElement>(elementsCache);
             cacheCopy.ForEach((element) =>
             {
-                Guid textureId = (Guid)element.textureId;
+                Guid textureId = element.textureId;
                 string textureIdString = textureId.ToString();
                 if (!elementsTextureCache.ContainsKey(textureIdString) || loadingTextures.Contains(textureIdString))
                 {
