@@ -158,8 +158,7 @@ namespace IxvoNo.SceneControllers
 			var position = new Vector3(curvedPosition.x, 0, curvedPosition.z + CurveRadius);
 			var angle = Vector3.Angle(position, Vector3.forward) * Mathf.Sign(curvedPosition.x);
 
-			var result = new Vector3(CurveRadius * angle * Mathf.Deg2Rad, curvedPosition.y, position.magnitude - CurveRadius);
-			return result;
+			return new Vector3(CurveRadius * angle * Mathf.Deg2Rad, curvedPosition.y, position.magnitude - CurveRadius);
 		}
 
 		private void ApplyJunctions(int elementsHalvesCountX, int elementsHalvesCountY)
