@@ -32,7 +32,7 @@ namespace IxvoNo.uGUIForms.Controls
 					button.interactable = !isBusy;
 					if (busyAnimation == null)
 					{
-						busyAnimation = InstantiateControl<BusyAnimation>(base.transform);
+						busyAnimation = InstantiateControl<BusyAnimation>(transform);
 						busyAnimation.GetComponent<UnityEngine.RectTransform>().SetAnchor(UnityExtensions.Anchor.MiddleCenter);
 					}
 					busyAnimation.SetActive(isBusy);
@@ -49,11 +49,10 @@ namespace IxvoNo.uGUIForms.Controls
 					if (sendOnClick)
 					{
 						sendOnClick = false;
-						ButtonProcessResultCallbacks obj = new ButtonProcessResultCallbacks(delegate
+						onClick(new ButtonProcessResultCallbacks(delegate
 						{
 							sendOnClick = true;
-						});
-						onClick(obj);
+						}));
 					}
 				});
 			}

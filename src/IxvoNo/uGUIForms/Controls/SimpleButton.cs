@@ -42,11 +42,10 @@ namespace IxvoNo.uGUIForms.Controls
 					if (sendOnClick)
 					{
 						sendOnClick = false;
-						ButtonProcessResultCallbacks obj = new ButtonProcessResultCallbacks(delegate
+						onClick(new ButtonProcessResultCallbacks(delegate
 						{
 							sendOnClick = true;
-						});
-						onClick(obj);
+						}));
 					}
 				});
 			}
