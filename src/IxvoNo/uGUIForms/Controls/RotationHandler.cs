@@ -15,13 +15,13 @@ namespace IxvoNo.uGUIForms.Controls
 
 		protected override Text MainTextLabel => inputRotation.textComponent;
 
-		public void Init(float currentRotation, Action<float> onNewRotaionEntered)
+		public void Init(float currentRotation, Action<float> onNewRotationEntered)
 		{
 			inputRotation.SetValue(currentRotation);
-			unitSymbol.text = "°";
+			unitSymbol.text = degreesSymbol;
 			inputRotation.onEndEditAsNumeric.AddListener(delegate(float newValue)
 			{
-				onNewRotaionEntered(newValue);
+				onNewRotationEntered(newValue);
 			});
 		}
 
