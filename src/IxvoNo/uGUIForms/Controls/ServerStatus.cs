@@ -60,7 +60,7 @@ namespace IxvoNo.uGUIForms.Controls
                 {
                     ConnectionState_OnValueChanged(ConnectionState.Working);
                     statusUpdateLocked = true;
-                    Timers.WaitUnscaled(feedbackToClickMinTime, null).Done(delegate {
+                    Timers.WaitUnscaled(feedbackToClickMinTime).Done(delegate {
                         statusUpdateLocked = false;
                         ConnectionState_OnValueChanged(serverConnector.State.Value);
                     });
