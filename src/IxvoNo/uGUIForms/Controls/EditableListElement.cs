@@ -192,7 +192,7 @@ namespace IxvoNo.uGUIForms.Controls
 		
 		private void UpdateDraggingElementState()
 		{
-			float targetMode = 1f;
+			float targetScale = 1f;
 
 			lastKnownStateIsOverDeleteButton = false;
 
@@ -203,18 +203,18 @@ namespace IxvoNo.uGUIForms.Controls
 			{
 				if (baseList != null && baseList.DeleteButton && baseList.DeleteButton.gameObject.activeInHierarchy && baseList.DeleteButton.DraggableButtonCloseEnoughToDelete(draggableRectTransform))
 				{
-					targetMode = Defaults.GridElementScaleOnDraggedOverDeleteButton;
+					targetScale = Defaults.GridElementScaleOnDraggedOverDeleteButton;
 					lastKnownStateIsOverDeleteButton = true;
 
 					targetLogicalMode = EditableListMode.Delete;
 				}
 				else
 				{
-					targetMode = Defaults.GridElementScaleOnDrag;
+					targetScale = Defaults.GridElementScaleOnDrag;
 				}
 			}
 			
-			mainContainer.localScale = targetMode * Vector3.one;
+			mainContainer.localScale = targetScale * Vector3.one;
 
 			if(baseList != null && baseList.DeleteButton && baseList.DeleteButton.gameObject.activeInHierarchy)
 				baseList.DeleteButton.SomethingOverButtonForDeletionExists(lastKnownStateIsOverDeleteButton);
