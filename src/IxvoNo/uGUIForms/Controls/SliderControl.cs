@@ -34,8 +34,8 @@ namespace IxvoNo.uGUIForms.Controls
 			{
 			case SliderControlModes.Units:
 			{
-				MeasurementUnits value = MeasurementUnitsExtensions.FromGuid(currentMeasurementUnitId);
-				Init(defaultValue, sliderMode, onValueChanged, minValue, maxValue, stepValue, value.GetUnitLength(), value.GetSymbol());
+				MeasurementUnits measurementUnit = MeasurementUnitsExtensions.FromGuid(currentMeasurementUnitId);
+				Init(defaultValue, sliderMode, onValueChanged, minValue, maxValue, stepValue, measurementUnit.GetUnitLength(), measurementUnit.GetSymbol());
 				break;
 			}
 			case SliderControlModes.Percents:
