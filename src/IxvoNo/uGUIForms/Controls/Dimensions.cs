@@ -57,12 +57,12 @@ namespace IxvoNo.uGUIForms.Controls
                 inputX.SetValue(currentDimensions.x);
                 inputXUnitSymbol.text = unitSymbol;
 
-                inputX.onEndEditAsNumeric.AddListener(new UnityAction<float>((float newX) =>
+                inputX.onEndEditAsNumeric.AddListener((float newX) =>
                 {
                     currentDimensions.x = newX;
 
                     onDimensionsChanged(measureUnit.GetUnitLength() * currentDimensions);
-                }));
+                });
             }
 
             if (axisYUsed)
@@ -72,12 +72,12 @@ namespace IxvoNo.uGUIForms.Controls
                 inputY.SetValue(currentDimensions.y);
                 inputYUnitSymbol.text = unitSymbol;
 
-                inputY.onEndEditAsNumeric.AddListener(new UnityAction<float>((float newY) =>
+                inputY.onEndEditAsNumeric.AddListener((float newY) =>
                 {
                     currentDimensions.y = newY;
 
                     onDimensionsChanged(measureUnit.GetUnitLength() * currentDimensions);
-                }));
+                });
             }
 
             if (axisZUsed)
@@ -87,12 +87,12 @@ namespace IxvoNo.uGUIForms.Controls
                 inputZ.SetValue(currentDimensions.z);
                 inputZUnitSymbol.text = unitSymbol;
 
-                inputZ.onEndEditAsNumeric.AddListener(new UnityAction<float>((float newZ) =>
+                inputZ.onEndEditAsNumeric.AddListener((float newZ) =>
                 {
                     currentDimensions.z = newZ;
 
                     onDimensionsChanged(measureUnit.GetUnitLength() * currentDimensions);
-                }));
+                });
             }
         }
 
