@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
         {
             var category = new Category(categoryInfo);
             
-            this.request = new Packet(ClientOpCode.ADD_CATEGORY_GLOBAL, 250/* enough to hold at least 20 additional GUIDs */).Write(category) as Packet;
+            this.request = new Packet(ClientOpCode.ADD_CATEGORY_GLOBAL, 250/* enough to hold at least 20 additional GUIDs */).Write(category);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -17,7 +17,7 @@ namespace IxvoNo.API.Messages
             
             this.request = new Packet(ClientOpCode.ADD_CATEGORY_TEAM, 250/* enough to hold at least 20 additional GUIDs */)
                 .WriteGuid(teamId)
-                .Write(category) as Packet;
+                .Write(category);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -16,7 +16,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADD_CLIENT_TO_TEAM, 32/* 16 is quite enough */)
                 .WriteGuid(teamId)
-                .WriteGuid(clientId) as Packet;
+                .WriteGuid(clientId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADD_DOC_SHARE_KEY, 32/* 16 is quite enough */)
                 .WriteGuid(documentId)
-                .WriteGuid(shareKey) as Packet;
+                .WriteGuid(shareKey);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

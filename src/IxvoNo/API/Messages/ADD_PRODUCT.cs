@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
         {
             var product = new Product(productInfo);
             
-            this.request = new Packet(ClientOpCode.ADD_PRODUCT, 100/* heh... actually no */).Write(product) as Packet;
+            this.request = new Packet(ClientOpCode.ADD_PRODUCT, 100/* heh... actually no */).Write(product);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -19,7 +19,7 @@ namespace IxvoNo.API.Messages
                 .WriteText(user.password)
                 .WriteByte((byte)user.language)
                 .WriteGuid(user.avatarId)
-                .WriteGuid(user.teamId) as Packet;
+                .WriteGuid(user.teamId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -14,7 +14,7 @@ namespace IxvoNo.API.Messages
         public ADMIN_DELETE_USER(Guid userId)
         {
             this.request = new Packet(ClientOpCode.ADMIN_DELETE_USER, 16)
-                .WriteGuid(userId) as Packet;
+                .WriteGuid(userId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

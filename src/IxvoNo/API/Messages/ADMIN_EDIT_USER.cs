@@ -19,7 +19,7 @@ namespace IxvoNo.API.Messages
                 .WriteText(user.eMail)
                 .WriteGuid(user.avatarId)
                 .WriteBoolean(user.passwordChanged)
-                .WriteText(user.newPassword) as Packet;
+                .WriteText(user.newPassword);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

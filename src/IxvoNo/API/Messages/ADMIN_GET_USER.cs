@@ -16,7 +16,7 @@ namespace IxvoNo.API.Messages
         public ADMIN_GET_USER(Guid userId)
         {
             this.request = new Packet(ClientOpCode.ADMIN_GET_USER, 16/* guid */)
-                .WriteGuid(userId) as Packet;
+                .WriteGuid(userId);
         }
 
         protected override void PacketToRX(Packet packet, out UserInfo response, out ServerError error)

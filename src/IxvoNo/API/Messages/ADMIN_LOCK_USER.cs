@@ -16,7 +16,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADMIN_LOCK_USER, 17/* 16 + 1 is enough*/)
                 .WriteGuid(userId)
-                .WriteBoolean(isLocked) as Packet;
+                .WriteBoolean(isLocked);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -16,7 +16,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADMIN_SET_USER_ACCESS_LEVEL, 17)
                 .WriteGuid(userId) 
-                .WriteByte((byte) accessLevel) as Packet;
+                .WriteByte((byte) accessLevel);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -12,7 +12,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADMIN_SET_USER_LOGO, 32/* firstly use of 16 guid but let it be not empty */)
                 .WriteGuid(userId)
-                .WriteGuid(logoId) as Packet;
+                .WriteGuid(logoId);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -16,7 +16,7 @@ namespace IxvoNo.API.Messages
         {
             this.request = new Packet(ClientOpCode.ADMIN_SET_USER_PASSWORD, 100 /* maybe slightly more than needed*/)
                 .WriteGuid(userId)
-                .WriteText(password) as Packet;
+                .WriteText(password);
         }
 
         protected override void PacketToRX(Packet packet, out Empty response, out ServerError error)

@@ -13,7 +13,7 @@ namespace IxvoNo.API.Messages
             this.request = new Packet(ClientOpCode.ADMIN_SPY_LOGIN, 200/* misc guesses that usually takes 200 bytes of data to send email passwords and server addr */)
                 .WriteText(eMail)
                 .WriteText(password)
-                .WriteText(spyEMail) as Packet;
+                .WriteText(spyEMail);
         }
         protected override void PacketToRX(Packet packet, out LoginResult response, out ServerError error)
         {

@@ -15,7 +15,7 @@ namespace IxvoNo.API.Messages
             this.request = new Packet(ClientOpCode.ADMIN_SPY_RELOGIN, 100 /* misc guesses that usually takes 100 bytes of data to send email token and spy email */)
                 .WriteText(eMail)
                 .WriteText(token)
-                .WriteText(spyEMail) as Packet;
+                .WriteText(spyEMail);
             this.token = token;
         }
         protected override void PacketToRX(Packet packet, out LoginResult response, out ServerError error)
