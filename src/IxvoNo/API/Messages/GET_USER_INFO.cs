@@ -26,7 +26,7 @@ namespace IxvoNo.API.Messages
             if (error == ServerError.ERROR_NONE)
             {
                 // Guid
-                var typedId = (GuidSerializable)packet.ReadGuid();
+                var typedId = packet.ReadGuid();
 
                 // Text
                 var typedEMail = packet.ReadText();
@@ -47,7 +47,7 @@ namespace IxvoNo.API.Messages
                 var typedPasswordNeedsUpdate = packet.ReadBoolean();
 
                 // Guid
-                var typedTeamId = (GuidSerializable)packet.ReadGuid();
+                var typedTeamId = packet.ReadGuid();
 
                 response = new UserInfo(typedId, typedEMail,
                                         typedDisplayName, typedAccessLevel, typedLanguage, typedTeamId,
