@@ -37,11 +37,11 @@ namespace IxvoNo.Data.Modules
 			
 			loadingPromise
 				.Done(
-					categories2 =>
+					categories =>
 					{
-						Sort(ref categories2);
-						globalCategoriesList.Save(categories2);
-						resultPromise.Resolve(categories2);
+						Sort(ref categories);
+						globalCategoriesList.Save(categories);
+						resultPromise.Resolve(categories);
 					})
 				.Fail(
 					ex =>
@@ -68,11 +68,11 @@ namespace IxvoNo.Data.Modules
 
 			loadingPromise
 				.Done(
-					categories2 =>
+					categories =>
 					{
-						Sort(ref categories2);
-						teamCategoriesLists.Save(teamId.ToString(), categories2);
-						resultPromise.Resolve(categories2);
+						Sort(ref categories);
+						teamCategoriesLists.Save(teamId.ToString(), categories);
+						resultPromise.Resolve(categories);
 					})
 				.Fail(
 					ex =>
