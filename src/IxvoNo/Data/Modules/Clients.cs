@@ -26,10 +26,10 @@ namespace IxvoNo.Data.Modules
 			var resultPromise = Deferred<ClientInfo>.GetFromPool();
 
 			data.ServerAPI.GetClient(clientId)
-				.Done(clientInfo2 =>
+				.Done(clientInfo =>
 				{
-					clientsCache.Save(clientId.ToString(), clientInfo2);
-					resultPromise.Resolve(clientInfo2);
+					clientsCache.Save(clientId.ToString(), clientInfo);
+					resultPromise.Resolve(clientInfo);
 				})
 				.Fail(ex =>
 				{
