@@ -38,16 +38,16 @@ namespace IxvoNo.Data.Modules
 
             var getFromServer = blockServerProductsAndCategoriesUpdate ? Deferred<ProductsList>.Rejected(new DisconnectException()) : data.ServerAPI.GetProducts();
             getFromServer
-            .Done(products2 =>
+            .Done(serverProducts =>
             {
-                productsListCache.Save(products2);
-                resultPromise.Resolve(products2);
+                productsListCache.Save(serverProducts);
+                resultPromise.Resolve(serverProducts);
             })
             .Fail(ex =>
             {
-                if (ex is DisconnectException && productsListCache.TryLoadFromDisk(out var products2))
+                if (ex is DisconnectException && productsListCache.TryLoadFromDisk(out var cachedProducts))
                 {
-                    resultPromise.Resolve(products2);
+                    resultPromise.Resolve(cachedProducts);
                     return;
                 }
 
@@ -138,16 +138,16 @@ namespace IxvoNo.Data.Modules
             var resultPromise = Deferred<SummaryReportConfig>.GetFromPool();
 
             data.ServerAPI.GetSummaryReportConfig()
-            .Done(cfg2 =>
+            .Done(serverCfg =>
             {
-                summaryReportConfigCache.Save(cfg2);
-                resultPromise.Resolve(cfg2);
+                summaryReportConfigCache.Save(serverCfg);
+                resultPromise.Resolve(serverCfg);
             })
             .Fail(ex =>
             {
-                if (ex is DisconnectException && summaryReportConfigCache.TryLoadFromDisk(out var cfg2))
+                if (ex is DisconnectException && summaryReportConfigCache.TryLoadFromDisk(out var cachedCfg))
                 {
-                    resultPromise.Resolve(cfg2);
+                    resultPromise.Resolve(cachedCfg);
                     return;
                 }
 
