@@ -30,16 +30,16 @@ namespace IxvoNo.Data.Modules
             var resultPromise = Deferred<KeyValuePairs>.GetFromPool();
 
             data.ServerAPI.GetAllPrivateSettings()
-            .Done(settings2 =>
+            .Done(serverSettings =>
             {
-                privateSettings.Save(settings2);
-                resultPromise.Resolve(settings2);
+                privateSettings.Save(serverSettings);
+                resultPromise.Resolve(serverSettings);
             })
             .Fail(ex =>
             {
-                if (ex is DisconnectException && privateSettings.TryLoadFromDisk(out var settings2))
+                if (ex is DisconnectException && privateSettings.TryLoadFromDisk(out var cachedSettings))
                 {
-                    resultPromise.Resolve(settings2);
+                    resultPromise.Resolve(cachedSettings);
                     return;
                 }
 
@@ -59,16 +59,16 @@ namespace IxvoNo.Data.Modules
             var resultPromise = Deferred<KeyValuePairs>.GetFromPool();
 
             data.ServerAPI.GetAllSharedSettings()
-            .Done(settings2 =>
+            .Done(serverSettings =>
             {
-                sharedSettings.Save(settings2);
-                resultPromise.Resolve(settings2);
+                sharedSettings.Save(serverSettings);
+                resultPromise.Resolve(serverSettings);
             })
             .Fail(ex =>
             {
-                if (ex is DisconnectException && sharedSettings.TryLoadFromDisk(out var settings2))
+                if (ex is DisconnectException && sharedSettings.TryLoadFromDisk(out var cachedSettings))
                 {
-                    resultPromise.Resolve(settings2);
+                    resultPromise.Resolve(cachedSettings);
                     return;
                 }
 
