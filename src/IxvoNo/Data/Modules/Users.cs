@@ -37,9 +37,9 @@ namespace IxvoNo.Data.Modules
             Deferred<UsersList> resultPromise = Deferred<UsersList>.GetFromPool();
 
             data.ServerAPI.GetUsers()
-            .Done(usersList2 => {
-                userListCache.Save(usersList2);
-                resultPromise.Resolve(usersList2);
+            .Done(serverUsersList => {
+                userListCache.Save(serverUsersList);
+                resultPromise.Resolve(serverUsersList);
             })
             .Fail(ex => {
                 if (!forceUpdateFromServer && ex is DisconnectException && userListCache.TryLoadFromDisk(out usersList)) 
@@ -60,9 +60,9 @@ namespace IxvoNo.Data.Modules
             Deferred<UserInfo> resultPromise = Deferred<UserInfo>.GetFromPool();
 
             data.ServerAPI.GetUser(userId, useAdminPrivileges)
-            .Done(userInfo2 => {
-                usersCache.Save(userId.ToString(),userInfo2);
-                resultPromise.Resolve(userInfo2);
+            .Done(serverUserInfo => {
+                usersCache.Save(userId.ToString(),serverUserInfo);
+                resultPromise.Resolve(serverUserInfo);
             })
             .Fail(ex => {
                 if (!forceUpdateFromServer && ex is DisconnectException && usersCache.TryLoadFromDisk(userId.ToString(), out userInfo)) 
@@ -191,9 +191,9 @@ namespace IxvoNo.Data.Modules
             Deferred<KeyValuePairs> resultPromise = Deferred<KeyValuePairs>.GetFromPool();
 
             data.ServerAPI.GetUserMetaDataAll(userId)
-            .Done(pack2 => {
-                usersMetaDataCache.Save(userId.ToString(),pack2);
-                resultPromise.Resolve(pack2);
+            .Done(serverPack => {
+                usersMetaDataCache.Save(userId.ToString(),serverPack);
+                resultPromise.Resolve(serverPack);
             })
             .Fail(ex => {
                 if (ex is DisconnectException && usersMetaDataCache.TryLoadFromDisk(userId.ToString(), out pack)) 
