@@ -61,7 +61,7 @@ namespace IxvoNo.Data.Modules
             {
                 foreach (Inbox.Message message in messages.loadedMessages)
                 {
-                    if ((Guid)message.id == messageId)
+                    if (message.id == messageId)
                     {
                         return Deferred<Inbox.Message>.Resolved(message);
                     }
@@ -88,7 +88,7 @@ namespace IxvoNo.Data.Modules
                     {
                         foreach (Inbox.Message message in cachedLoadedMessages.loadedMessages)
                         {
-                            if ((Guid)message.id == messageId)
+                            if (message.id == messageId)
                             {
                                 resultPromise.Resolve(message);
                                 return;
@@ -118,8 +118,8 @@ namespace IxvoNo.Data.Modules
             {
                 inboxCache.Edit(inbox =>
                 {
-                    inbox.loadedMessages.RemoveAll(x => (Guid)x.id == messageId);
-                    inbox.allMessages = Array.FindAll(inbox.allMessages, x => (Guid)x != messageId);
+                    inbox.loadedMessages.RemoveAll(x => x.id == messageId);
+                    inbox.allMessages = Array.FindAll(inbox.allMessages, x => x != messageId);
                     return inbox;
                 });
             });
