@@ -16,7 +16,7 @@ namespace IxvoNo.Data.Modules
         private readonly ISmartCacheMulti<DocumentInfo> documentsCache;
         private readonly ISmartCacheMulti<DocumentRevisionInfo> documentRevisionsCache;
         private readonly ISmartCacheSingle<GuidsList> documentPendingChanges;
-        private readonly Dictionary<Guid, IxvoNo.Common.StatefulEvent.StatefulEventInt<DocumentAvailability>> documentAvailabilities;
+        private readonly Dictionary<Guid, StatefulEventInt<DocumentAvailability>> documentAvailabilities;
         
         public event Action<GuidSerializable> OnDeleted = documentId => {};
         
@@ -34,7 +34,7 @@ namespace IxvoNo.Data.Modules
             documentRevisionsCache = localCache.CreateSmartCacheMultiJson<DocumentRevisionInfo>("document-revision-{0}.json");
             documentsCache = localCache.CreateSmartCacheMultiJson<DocumentInfo>("document-{0}.json");
             documentPendingChanges = localCache.CreateSmartCacheSingleJson<GuidsList>("document-pending-changes.json");
-            documentAvailabilities = new Dictionary<Guid, IxvoNo.Common.StatefulEvent.StatefulEventInt<DocumentAvailability>>();
+            documentAvailabilities = new Dictionary<Guid, StatefulEventInt<DocumentAvailability>>();
 
             if (!documentPendingChanges.ExistsOnDisk())
             {
@@ -128,7 +128,7 @@ namespace IxvoNo.Data.Modules
                 return documentAvailability;
             }
 
-            documentAvailability = IxvoNo.Common.StatefulEvent.StatefulEventInt.CreateEnum(DocumentAvailability.Undefined);
+            documentAvailability = StatefulEventInt.CreateEnum(DocumentAvailability.Undefined);
             documentAvailabilities.Add(documentId, documentAvailability);
             
             documentAvailability.Set(GetDocumentAvailability(documentId, applyDocumentPendingChangesCheck: true));
