@@ -53,7 +53,7 @@ namespace IxvoNo.ServerConnector
             {
                 yield return null;
 
-                while (socket.AvailableBytes < 6)
+                while (socket.AvailableBytes < Packet.PacketHeaderSize)
                 {
                     if (!socket.Connected)
                     {
@@ -64,13 +64,13 @@ namespace IxvoNo.ServerConnector
                     yield return null;
                 }
 
-                byte[] packetBytes = new byte[6];
-                socket.Receive(packetBytes, 0, 6);
+                byte[] packetBytes = new byte[Packet.PacketHeaderSize];
+                socket.Receive(packetBytes, 0, Packet.PacketHeaderSize);
 
                 yield return null;
 
-                int receivedSize = 6;
-                int fullSize = 6 + (int)Packet.GetContentLengthFromPacketHeader(packetBytes);
+                int receivedSize = Packet.PacketHeaderSize;
+                int fullSize = Packet.PacketHeaderSize + (int)Packet.GetContentLengthFromPacketHeader(packetBytes);
 
                 if (fullSize > serverConfig.maxPacketSize)
                 {
