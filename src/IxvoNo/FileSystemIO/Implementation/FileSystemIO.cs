@@ -48,7 +48,7 @@ namespace IxvoNo.FileSystemIO.Implementation
 
 		public IPromise<Texture2D> LoadUserImage()
 		{
-			var promise = PlatformSpeicificOpenUserImage();
+			var promise = PlatformSpecificOpenUserImage();
 			promise.Fail(ex =>
 			{
 				if (ex is FailToReadImageException te)
@@ -155,7 +155,7 @@ namespace IxvoNo.FileSystemIO.Implementation
 		protected abstract IPromise<FileWrapper> PlatformSpecificOpenUserFile(string[] expectedExtensions);
 		protected abstract IPromise PlatformSpecificSaveUserFile(string defaultFileName, string extension, byte[] body);
 
-		protected virtual IPromise<Texture2D> PlatformSpeicificOpenUserImage()
+		protected virtual IPromise<Texture2D> PlatformSpecificOpenUserImage()
 		{
 			var result = Deferred<Texture2D>.GetFromPool();
 			PlatformSpecificOpenUserFile(new[] { "jpg", "png", "jpeg" })

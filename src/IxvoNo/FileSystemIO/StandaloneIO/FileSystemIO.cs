@@ -45,7 +45,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
 
             return deferred;
         }
-        protected override IPromise<Texture2D> PlatformSpeicificOpenUserImage()
+        protected override IPromise<Texture2D> PlatformSpecificOpenUserImage()
         {
             Deferred<Texture2D> deferred = Deferred<Texture2D>.GetFromPool();
 
