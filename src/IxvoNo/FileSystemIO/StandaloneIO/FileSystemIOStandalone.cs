@@ -49,7 +49,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
         {
             Deferred<Texture2D> deferred = Deferred<Texture2D>.GetFromPool();
 
-            PlatformSpecificOpenUserFile(new string[3] { "jpg", "png", "jpeg" }).Done(file => {
+            PlatformSpecificOpenUserFile(new string[] { "jpg", "png", "jpeg" }).Done(file => {
                 string filePath = file.FullPath;
                 byte[] bytes = file.Body;
 
@@ -104,7 +104,7 @@ namespace IxvoNo.FileSystemIO.StandaloneIO
                 SaveFileDialogMessage,
                 Environment.GetFolderPath(Environment.SpecialFolder.Desktop),
                 defaultFileName,
-                new string[1] { extension },
+                new string[] { extension },
                 null,
                 (bool canceled, string filePath) => {
                     if (canceled)
