@@ -113,10 +113,10 @@ namespace IxvoNo.Profile
     
         public IPromise<DocumentInfo> GetLastOpenedDocument()
         {
-            var lastLoggedUserInfo = default(LastOpenedDocumentInfo);
-            if (localCacheTyped.TryLoad(out lastLoggedUserInfo) && lastLoggedUserInfo.userId == profile.CurrentUserInfo.Value.id)
+            var lastOpenedDocumentInfo = default(LastOpenedDocumentInfo);
+            if (localCacheTyped.TryLoad(out lastOpenedDocumentInfo) && lastOpenedDocumentInfo.userId == profile.CurrentUserInfo.Value.id)
             {
-                return data.Documents.Get(lastLoggedUserInfo.docId);
+                return data.Documents.Get(lastOpenedDocumentInfo.docId);
             }
             else
             {
@@ -126,12 +126,12 @@ namespace IxvoNo.Profile
 
         public void SetLastOpenedDocument(DocumentInfo documentInfo)
         {
-            var lastLoggedUserInfo = new LastOpenedDocumentInfo
+            var lastOpenedDocumentInfo = new LastOpenedDocumentInfo
             {
                 userId = profile.CurrentUserInfo.Value.id,
                 docId = documentInfo.id
             };
-            localCacheTyped.Save(lastLoggedUserInfo);
+            localCacheTyped.Save(lastOpenedDocumentInfo);
         }
     }
 }
