@@ -100,7 +100,7 @@ namespace IxvoNo.Profile
                     if(profile.UserExists.Value)
                     {
                         GuidSerializable teamId = profile.CurrentTeamInfo.Value.id;
-                        return data.Teams.SetMetaData((Guid)teamId, TeamMetaDataKey.SummaryReportSettings, settingsJson);
+                        return data.Teams.SetMetaData(teamId, TeamMetaDataKey.SummaryReportSettings, settingsJson);
                     }
                     else
                     {
@@ -122,7 +122,7 @@ namespace IxvoNo.Profile
                     {
                         var team = profile.CurrentTeamInfo.Value;
                         var teamId = team.id;
-                        return data.Teams.GetMetaData((Guid)teamId, TeamMetaDataKey.SummaryReportSettings);
+                        return data.Teams.GetMetaData(teamId, TeamMetaDataKey.SummaryReportSettings);
                     }
                     else
                     {
