@@ -130,7 +130,7 @@ namespace IxvoNo.Common
         {
             IxvoNo.Core_old.GetConfiguration();
             var subject = "[s" + Root.Root.SessionId + " v" + IxvoNo.Root.Root.GlobalConfig.appVersion +
-                " p" + 1326 +
+                " p" + IxvoNo.API.Vars.clientProtocolVersion +
                 " db" + IxvoNo.Root.Root.ClientConfig.GetServerConfig().databaseInstanceId +
                 "] [" + SystemInfo.operatingSystem +
                 "][x" + reportReason.EventCount.ToString() + "] " + reportReason.LogMessage;
@@ -196,7 +196,7 @@ namespace IxvoNo.Common
             builder.AppendLine();
             {
                 var currentDocument = IxvoNo.Core_old.GetDocumentState().CurrentDocument;
-                builder.AppendFormat("current opened document: {0}", currentDocument.HasValue ? ((Guid)currentDocument.Value.id).ToString() : "none");
+                builder.AppendFormat("current opened document: {0}", currentDocument.HasValue ? currentDocument.Value.id.ToString() : "none");
             }
             builder.AppendLine();
             builder.AppendLine();
@@ -209,8 +209,8 @@ namespace IxvoNo.Common
         {
             if (reportsQueue.Count > 0)
             {
-                var repooooort = reportsQueue.Dequeue();
-                repooooort();
+                var nextReport = reportsQueue.Dequeue();
+                nextReport();
             }
             else if (LogHelper.Collector.TryRead(out var record) && sendErrorReports)
             {
