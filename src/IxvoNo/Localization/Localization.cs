@@ -71,7 +71,7 @@ namespace IxvoNo.Localization
             {
                 var localizations = projLocalization.Localizations;
                 ProjectLocalization.Localization localizationByCurrentLanguage = null;
-                ProjectLocalization.Localization l_newLanguage = null;
+                ProjectLocalization.Localization localizationBySystemLanguage = null;
                 ProjectLocalization.Localization localizationToApply = null;
 
                 for (int i = 0; i < localizations.Length; i++)
@@ -80,13 +80,13 @@ namespace IxvoNo.Localization
                         localizationByCurrentLanguage = localizations[i];
 
                     if ((int)localizations[i].Language == (int)Application.systemLanguage)
-                        l_newLanguage = localizations[i];
+                        localizationBySystemLanguage = localizations[i];
 
                     if (localizations[i].LanguagePackNames != null && localizations[i].LanguagePackNames.Length > 0 && localizationToApply == null)
                         localizationToApply = localizations[i];
                 }
 
-                localizationToApply = localizationByCurrentLanguage ?? l_newLanguage ?? localizationToApply;
+                localizationToApply = localizationByCurrentLanguage ?? localizationBySystemLanguage ?? localizationToApply;
 
                 if (localizationToApply == null)
                 {
@@ -117,7 +117,7 @@ namespace IxvoNo.Localization
                 {
                     UserInfo user; TeamInfo team;
                     if(Root.Root.Profile.TryGetCurrents(out user, out team))
-                    Root.Root.Data.Users.SetLanguage((Guid)user.id, currentLanguage);
+                    Root.Root.Data.Users.SetLanguage(user.id, currentLanguage);
                 });
             }
 
