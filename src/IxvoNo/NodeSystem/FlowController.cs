@@ -160,9 +160,9 @@ namespace IxvoNo.NodeSystem {
 
 			yield return new WaitForSeconds(1f);
 
-			var timeomNoInternet = Time.time + Defaults.TimeoutBeforeShowingNoInternetConnectionMessage;
+			var noInternetTimeout = Time.time + Defaults.TimeoutBeforeShowingNoInternetConnectionMessage;
 			while (Core_old.GetLocalization().GetCurrentLanguage() == Language.Undefined) {
-				Core_old.GetUIRoot().SetWaitingForNICStatus(Time.time > timeomNoInternet);
+				Core_old.GetUIRoot().SetWaitingForNICStatus(Time.time > noInternetTimeout);
 				yield return null;
 			}
 
