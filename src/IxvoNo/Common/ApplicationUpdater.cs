@@ -70,9 +70,9 @@ namespace IxvoNo.Common {
             return deferred;
         }
 
-        string FindDotAppDirectory(string parentFodler)
+        string FindDotAppDirectory(string parentFolder)
         {
-            string[] directories = Directory.GetDirectories(parentFodler);
+            string[] directories = Directory.GetDirectories(parentFolder);
             foreach (var directory in directories)
             {
                 if (directory.EndsWith(".app", StringComparison.OrdinalIgnoreCase)) 
