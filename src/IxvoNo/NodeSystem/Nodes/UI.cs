@@ -167,13 +167,13 @@ namespace IxvoNo.NodeSystem.Nodes
             };
             Root.Root.Data.Users.OnCreated += userInfo =>
             {
-                ExecuteOnFormIfExists<TeammatesList>(position => position.UpdateUserData(userInfo.id));
-                ExecuteOnFormIfExists<AccountsList>(position => position.UpdateAccountData(userInfo.id));
+                ExecuteOnFormIfExists<TeammatesList>(f => f.UpdateUserData(userInfo.id));
+                ExecuteOnFormIfExists<AccountsList>(f => f.UpdateAccountData(userInfo.id));
             };
             Root.Root.Data.Users.OnChanged += userInfo =>
             {
-                ExecuteOnFormIfExists<TeammatesList>(position => position.UpdateUserData(userInfo.id));
-                ExecuteOnFormIfExists<AccountsList>(position => position.UpdateAccountData(userInfo.id));
+                ExecuteOnFormIfExists<TeammatesList>(f => f.UpdateUserData(userInfo.id));
+                ExecuteOnFormIfExists<AccountsList>(f => f.UpdateAccountData(userInfo.id));
             };
             Root.Root.Data.Users.OnDeleted += userId =>
             {
@@ -284,12 +284,12 @@ namespace IxvoNo.NodeSystem.Nodes
             UIController.HideAll();
             newForm.gameObject.layer = LayerMask.NameToLayer("UI");
 
-            Deferred P = new Deferred();
-            IPromise Q = P;
+            Deferred start = new Deferred();
+            IPromise initialization = start;
             if (onInitPromise != null)
-                Q = Q.Then(() => onInitPromise(newForm));
-            Q.Done(ShowAfterInitialization).Fail(ex => UnityEngine.Object.Destroy(newForm.gameObject));
-            P.Resolve();
+                initialization = initialization.Then(() => onInitPromise(newForm));
+            initialization.Done(ShowAfterInitialization).Fail(ex => UnityEngine.Object.Destroy(newForm.gameObject));
+            start.Resolve();
         }
 
         private void HideForm<T>(System.Action onDone = null) where T : uGUIForms.Base
@@ -495,7 +495,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
             ShowForm<ProductsReportInfoMeasurementUnitsEditorDialog>(form =>
             {
-                var F = form.Initialize(settingsCoverage, uploadingFileName, out var onOKRaw);
+                var initialization = form.Initialize(settingsCoverage, uploadingFileName, out var onOKRaw);
 
                 onOKRaw
                     .Done((result, callbacks) =>
@@ -509,7 +509,7 @@ namespace IxvoNo.NodeSystem.Nodes
                     })
                     .Always(() => { HideForm<ProductsReportInfoMeasurementUnitsEditorDialog>(); });
 
-                return F;
+                return initialization;
             });
             return deferred;
         }
@@ -646,7 +646,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
             ShowForm<Document>(form =>
             {
-                var F = form.Initialize(
+                var initialization = form.Initialize(
                     documentViewMode: documentViewMode ?? currentViewMode,
                     onMenuButton: () =>
                     {
@@ -689,7 +689,7 @@ namespace IxvoNo.NodeSystem.Nodes
                     worldToScreenTranslator: worldToScreenTranslator
                     );
 
-                return F
+                return initialization
                     .Done(() => form.SelectedProductsChanged(productsSelectedCache))
                     .Done(() => form.IsPdfBusy = IsPdfBusy);
             });
@@ -1164,7 +1164,7 @@ namespace IxvoNo.NodeSystem.Nodes
         {
             ShowForm<OptionsMenu>(form =>
             {
-                var F = form.Initialize(
+                var initialization = form.Initialize(
                     newModeIsQuickMenu: isQuickMenu,
                     quickMenuPosition: quickMenuPosition,
                     onQuickMenuPositionChanged: newPosition => { quickMenuPosition = newPosition; },
@@ -1223,9 +1223,9 @@ namespace IxvoNo.NodeSystem.Nodes
                     onSetSelectionWidgetsState: onSetSelectionWidgetsState,
                     onCancelNewDocument: onCancelNewDocument);
 
-                F.Done(() =>
+                initialization.Done(() =>
                     form.DocumentAndSelectedProductsChanged(productsSelectedCache, false));
-                return F.Done(() => OptionsMenuOpenedState = true);
+                return initialization.Done(() => OptionsMenuOpenedState = true);
             });
         }
 
