@@ -489,7 +489,7 @@ namespace IxvoNo.NodeSystem.Nodes
 		public ProductData[] GetDocumentProductsAsCacheInputs()
 		{
 			var allProducts = new List<ProductData>();
-			sceneProducts.ForEach(p => allProducts.Add(p.GetProductdData()));
+			sceneProducts.ForEach(p => allProducts.Add(p.GetProductData()));
 
 			// If the 'Add extra product on document save' test option is enabled,
 			// one extra product is added to the list of products whenever the document is saved.
@@ -923,7 +923,7 @@ namespace IxvoNo.NodeSystem.Nodes
 		{
 			if (hitInfo.product != null && !cameraFocusIsFreezedToProduct)
 			{
-				if (selectedGroup != null && !selectedGroup.ProdctsBelongsToSingleGroup())
+				if (selectedGroup != null && !selectedGroup.ProductsBelongToSingleGroup())
 					return;
 
 				SnappingController.ProductsMovingFinished();
@@ -1007,7 +1007,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
 			UndoHistory.RememberState();
 
-			if (selectedGroup.ProdctsBelongsToSingleGroup())
+			if (selectedGroup.ProductsBelongToSingleGroup())
 			{
 				// All products belongs to single group
 				foreach (var product in selectedGroup.products)
@@ -1158,7 +1158,7 @@ namespace IxvoNo.NodeSystem.Nodes
 					() => selectedGroup.center,
 					selectedGroup.bounds.size,
 					withHandlers,
-					selectedGroup.ProdctsBelongsToSingleGroup()
+					selectedGroup.ProductsBelongToSingleGroup()
 				);
 
 				OnSelectedProductsChanged(pack, isCallbackAfterOptionsChanged);

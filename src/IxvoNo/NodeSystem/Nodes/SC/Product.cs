@@ -55,12 +55,12 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 
 		public Product Copy()
 		{
-			ProductData data = GetProductdData();
+			ProductData data = GetProductData();
 			data.Id = Guid.NewGuid();
 			return new Product(data, BasePrefab);
 		}
 
-		public ProductData GetProductdData()
+		public ProductData GetProductData()
 		{
 			return new ProductData()
 			{

@@ -236,7 +236,7 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 
 		public List<ProductData> GetProductsData()
 		{
-			return products.ConvertAll<ProductData>((x) => { return x.GetProductdData(); });
+			return products.ConvertAll<ProductData>((x) => { return x.GetProductData(); });
 		}
 
 		public float CheckUnoccupiedSpaceBeneathMe()
@@ -389,7 +389,7 @@ namespace IxvoNo.NodeSystem.Nodes.SC
 			DestroyRotationRing();
 		}
 
-		internal bool ProdctsBelongsToSingleGroup()
+		internal bool ProductsBelongToSingleGroup()
 		{
 			if (products.Count < 2) return true;
 
