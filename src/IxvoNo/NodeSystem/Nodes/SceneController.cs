@@ -202,7 +202,7 @@ namespace IxvoNo.NodeSystem.Nodes
 			}
 
 			LogHelper.Collector.LogError(this, $"Unable to find product with BaseProductID: {product.BaseProductId}: {ex}");
-			Core_old.GetUIRoot().ShowMessageOK((LocalizationKey)150, productName);
+			Core_old.GetUIRoot().ShowMessageOK(LocalizationKey._150, productName);
 		}
 
 		internal bool TryHandleCommand(InputConfig.Command command)
@@ -288,7 +288,7 @@ namespace IxvoNo.NodeSystem.Nodes
 							Image serverImage = Image.Create(bannerPixels);
 							Root.Root.Data.Images.Post(serverImage);
 
-							var artboardElement = SceneControllers.Helpers.ToArtboardElement((GuidSerializable)serverImage.id, bannerPixels);
+							var artboardElement = SceneControllers.Helpers.ToArtboardElement(serverImage.id, bannerPixels);
 							foreach (var product in selectedGroup.products)
 							{
 								List<ArtboardElement> elements = new List<ArtboardElement>();
@@ -714,7 +714,7 @@ namespace IxvoNo.NodeSystem.Nodes
 				case PointerEventTypes.DoubleClick: HandleDoubleClick(hitInfo); break;
 				case PointerEventTypes.Scroll: HandleScroll(pointerEventData); break;
 				case PointerEventTypes.Drag: HandleDrag(pointerEventData); break;
-				case PointerEventTypes.LongTap: HangleLongTap(hitInfo); break;
+				case PointerEventTypes.LongTap: HandleLongTap(hitInfo); break;
 				case PointerEventTypes.Click:
 				{
 					HandleClick(hitInfo);
@@ -919,7 +919,7 @@ namespace IxvoNo.NodeSystem.Nodes
 			}
 		}
 
-		private void HangleLongTap(SceneHitInfo hitInfo)
+		private void HandleLongTap(SceneHitInfo hitInfo)
 		{
 			if (hitInfo.product != null && !cameraFocusIsFreezedToProduct)
 			{
@@ -1275,14 +1275,14 @@ namespace IxvoNo.NodeSystem.Nodes
 			scaleHandlerCurrentlyGrabbed = null;
 		}
 
-		private void CameraSetFollowProductMode(bool _followProductMode, Vector3? customRotationCenter = null, float? viewArea = null, Quaternion? rotation = null, Vector2? screenCenterOffset = null)
+		private void CameraSetFollowProductMode(bool followProductMode, Vector3? customRotationCenter = null, float? viewArea = null, Quaternion? rotation = null, Vector2? screenCenterOffset = null)
 		{
 			ExecuteAfterInitialization
 			(
 				() =>
 				{
-					Root.Root.CameraController.SetFollowProductMode(_followProductMode, customRotationCenter, viewArea, rotation, screenCenterOffset);
-					cameraFocusIsFreezedToProduct = _followProductMode;
+					Root.Root.CameraController.SetFollowProductMode(followProductMode, customRotationCenter, viewArea, rotation, screenCenterOffset);
+					cameraFocusIsFreezedToProduct = followProductMode;
 				}
 			);
 		}
