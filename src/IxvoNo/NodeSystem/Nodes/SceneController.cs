@@ -202,7 +202,7 @@ namespace IxvoNo.NodeSystem.Nodes
 			}
 
 			LogHelper.Collector.LogError(this, $"Unable to find product with BaseProductID: {product.BaseProductId}: {ex}");
-			Core_old.GetUIRoot().ShowMessageOK((LocalizationKey)150, productName);
+			Core_old.GetUIRoot().ShowMessageOK(LocalizationKey._150, productName);
 		}
 
 		internal bool TryHandleCommand(InputConfig.Command command)
@@ -288,7 +288,7 @@ namespace IxvoNo.NodeSystem.Nodes
 							Image serverImage = Image.Create(bannerPixels);
 							Root.Root.Data.Images.Post(serverImage);
 
-							var artboardElement = SceneControllers.Helpers.ToArtboardElement((GuidSerializable)serverImage.id, bannerPixels);
+							var artboardElement = SceneControllers.Helpers.ToArtboardElement(serverImage.id, bannerPixels);
 							foreach (var product in selectedGroup.products)
 							{
 								List<ArtboardElement> elements = new List<ArtboardElement>();
@@ -489,7 +489,7 @@ namespace IxvoNo.NodeSystem.Nodes
 		public ProductData[] GetDocumentProductsAsCacheInputs()
 		{
 			var allProducts = new List<ProductData>();
-			sceneProducts.ForEach(p => allProducts.Add(p.GetProductdData()));
+			sceneProducts.ForEach(p => allProducts.Add(p.GetProductData()));
 
 			// If the 'Add extra product on document save' test option is enabled,
 			// one extra product is added to the list of products whenever the document is saved.
@@ -714,7 +714,7 @@ namespace IxvoNo.NodeSystem.Nodes
 				case PointerEventTypes.DoubleClick: HandleDoubleClick(hitInfo); break;
 				case PointerEventTypes.Scroll: HandleScroll(pointerEventData); break;
 				case PointerEventTypes.Drag: HandleDrag(pointerEventData); break;
-				case PointerEventTypes.LongTap: HangleLongTap(hitInfo); break;
+				case PointerEventTypes.LongTap: HandleLongTap(hitInfo); break;
 				case PointerEventTypes.Click:
 				{
 					HandleClick(hitInfo);
@@ -919,11 +919,11 @@ namespace IxvoNo.NodeSystem.Nodes
 			}
 		}
 
-		private void HangleLongTap(SceneHitInfo hitInfo)
+		private void HandleLongTap(SceneHitInfo hitInfo)
 		{
 			if (hitInfo.product != null && !cameraFocusIsFreezedToProduct)
 			{
-				if (selectedGroup != null && !selectedGroup.ProdctsBelongsToSingleGroup())
+				if (selectedGroup != null && !selectedGroup.ProductsBelongToSingleGroup())
 					return;
 
 				SnappingController.ProductsMovingFinished();
@@ -1007,7 +1007,7 @@ namespace IxvoNo.NodeSystem.Nodes
 
 			UndoHistory.RememberState();
 
-			if (selectedGroup.ProdctsBelongsToSingleGroup())
+			if (selectedGroup.ProductsBelongToSingleGroup())
 			{
 				// All products belongs to single group
 				foreach (var product in selectedGroup.products)
@@ -1158,7 +1158,7 @@ namespace IxvoNo.NodeSystem.Nodes
 					() => selectedGroup.center,
 					selectedGroup.bounds.size,
 					withHandlers,
-					selectedGroup.ProdctsBelongsToSingleGroup()
+					selectedGroup.ProductsBelongToSingleGroup()
 				);
 
 				OnSelectedProductsChanged(pack, isCallbackAfterOptionsChanged);
@@ -1275,14 +1275,14 @@ namespace IxvoNo.NodeSystem.Nodes
 			scaleHandlerCurrentlyGrabbed = null;
 		}
 
-		private void CameraSetFollowProductMode(bool _followProductMode, Vector3? customRotationCenter = null, float? viewArea = null, Quaternion? rotation = null, Vector2? screenCenterOffset = null)
+		private void CameraSetFollowProductMode(bool followProductMode, Vector3? customRotationCenter = null, float? viewArea = null, Quaternion? rotation = null, Vector2? screenCenterOffset = null)
 		{
 			ExecuteAfterInitialization
 			(
 				() =>
 				{
-					Root.Root.CameraController.SetFollowProductMode(_followProductMode, customRotationCenter, viewArea, rotation, screenCenterOffset);
-					cameraFocusIsFreezedToProduct = _followProductMode;
+					Root.Root.CameraController.SetFollowProductMode(followProductMode, customRotationCenter, viewArea, rotation, screenCenterOffset);
+					cameraFocusIsFreezedToProduct = followProductMode;
 				}
 			);
 		}
