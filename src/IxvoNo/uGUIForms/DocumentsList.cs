@@ -167,7 +167,7 @@ namespace IxvoNo.uGUIForms
                     if (!openNewDocumentLocked)
                     {
                         openNewDocumentLocked = true;
-                        onOpenDocument((Guid)docId, new ButtonProcessResultCallbacks (() =>
+                        onOpenDocument(docId, new ButtonProcessResultCallbacks (() =>
                         {
                             callbacks.ProcessedAndReturnToThisForm();
                             openNewDocumentLocked = false;
@@ -191,7 +191,7 @@ namespace IxvoNo.uGUIForms
             tempControl.Initialize(documentsAll.Find(x => x.id == documentIdToDelete), null, null, null, true);
             tempControl.SetSelection(false);
             tempControl.SetMode(EditableListMode.Delete);
-            onDeleteDocument((Guid)documentIdToDelete, tempControl.GetComponent<RectTransform>(), callbacks);
+            onDeleteDocument(documentIdToDelete, tempControl.GetComponent<RectTransform>(), callbacks);
             Destroy(tempControl);
         }
     }

@@ -25,7 +25,7 @@ namespace IxvoNo.uGUIForms
                 int pendingRequestsCount = teamClients.Count;
                 for (int i = 0; i < teamClients.Count; i++)
                 {
-                    Root.Root.Data.Clients.Get((Guid)teamClients[i], false)
+                    Root.Root.Data.Clients.Get(teamClients[i], false)
                         .Done(client =>
                         {
                             foreach (var document in client.documents)

@@ -168,11 +168,11 @@ namespace IxvoNo.uGUIForms
                         }
 
                         ProductsListElement productElement = Instantiate(productTemplate);
-                        productElement.SetDataFromProduct(productInfo, () => onOpenProductButton((Guid) productInfo.id),
+                        productElement.SetDataFromProduct(productInfo, () => onOpenProductButton(productInfo.id),
                             () =>
                             {
                                 Hide(null, false);
-                                onOpenProductWithDragButton((Guid)productInfo.id);
+                                onOpenProductWithDragButton(productInfo.id);
                             },
                             onDragProductButton,
                             () => onBackButton(),
@@ -180,7 +180,7 @@ namespace IxvoNo.uGUIForms
                         productElement.transform.SetParent(rightGroup.transform);
                         productElement.transform.localScale = productTemplate.transform.localScale;
 
-                        Core_old.GetProductsBank().GetProductThumbnail((Guid)productInfo.id)
+                        Core_old.GetProductsBank().GetProductThumbnail(productInfo.id)
                             .Done(texture => productElement.SetProductImage(texture));
 
                         productElements.Add(productElement);

@@ -176,7 +176,7 @@ namespace IxvoNo.uGUIForms
             element.SetSelection(false);
             element.SetMode(EditableListMode.Delete);
 
-            onDeleteTeam((Guid)teamIdToDelete, element.GetComponent<RectTransform>(), callbacks);
+            onDeleteTeam(teamIdToDelete, element.GetComponent<RectTransform>(), callbacks);
 
             GameObject.Destroy(element);
         }
