@@ -191,7 +191,7 @@ namespace IxvoNo.uGUIForms
 				{
 					case PointerEventTypes.Down:
 					case PointerEventTypes.Drag:
-						clickThroughInterfaceButtonPressPosition = (Vector2?) evnt.position;
+						clickThroughInterfaceButtonPressPosition = evnt.position;
 						break;
 					case PointerEventTypes.Up:
 						clickThroughInterfaceButtonPressPosition = null;

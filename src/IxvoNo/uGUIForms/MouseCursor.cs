@@ -38,7 +38,7 @@ namespace IxvoNo.uGUIForms
       if (!this.CustomMouseCursor || MouseCursor.pointerIsPressed)
         return;
       if (this.pointerIsInArea)
-        Cursor.SetCursor(this.CustomMouseCursor, new Vector2((float) (this.CustomMouseCursor.width >> 1), (float) (this.CustomMouseCursor.height >> 1)), CursorMode.Auto);
+        Cursor.SetCursor(this.CustomMouseCursor, new Vector2(this.CustomMouseCursor.width >> 1, this.CustomMouseCursor.height >> 1), CursorMode.Auto);
       else
         Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
     }

@@ -27,14 +27,14 @@ namespace IxvoNo.uGUIForms
       {
         LocalizationKeyKeeper option = options[index];
         ProductsListCategory toggle = this.InstantiateControl<ProductsListCategory>(this.Layout.panel.transform);
-        toggle.Initialize(option == currentOption, (System.Action<bool>) (isOn =>
+        toggle.Initialize(option == currentOption, isOn =>
         {
           if (!isOn)
             return;
           foreach (ProductsListCategory listCategory in this.toggles)
             listCategory.isOn = listCategory == toggle;
           onOptionSelected(option);
-        }));
+        });
         toggle.SetLabel(option);
         if (thumbnails != null)
           toggle.SetThumbnailSprite(thumbnails[index]);
