@@ -266,13 +266,13 @@ namespace IxvoNo.uGUIForms
                 headerControl.Initialize(onHideButton);
 
                 if (string.IsNullOrEmpty(stateController.Name))
-                    headerControl.SetLabel((LocalizationKey)36);
+                    headerControl.SetLabel(LocalizationKey._36);
                 else
                     headerControl.SetLabel(stateController.Name);
             }
             else
             {
-                Localize(menuName, (LocalizationKey)45);
+                Localize(menuName, LocalizationKey._45);
 
                 string oldDocumentName = string.IsNullOrEmpty(stateController.Name) ? string.Empty : stateController.Name;
 
@@ -285,7 +285,7 @@ namespace IxvoNo.uGUIForms
                     },
                     null,
                     oldDocumentName);
-                inputDocumentName.SetLabel((LocalizationKey)46);
+                inputDocumentName.SetLabel(LocalizationKey._46);
                 DocumentNameInputField = inputDocumentName.input;
             }
 
@@ -306,7 +306,7 @@ namespace IxvoNo.uGUIForms
                 MetaController.GetMeasurementUnitId(),
                 onSceneDimensionsChanged
             );
-            floor.SetLabel((LocalizationKey)48);
+            floor.SetLabel(LocalizationKey._48);
 
             //brightness control
             if (currentModeIsQuickMenu == false)
@@ -325,7 +325,7 @@ namespace IxvoNo.uGUIForms
             {
                 bool isFloorEnabled = FloorController.GetFloorEnabled();
                 var floorView = CreateToggle();
-                floorView.Initialize((LocalizationKey)47, isFloorEnabled, onFloorEnabledValueChanged);
+                floorView.Initialize(LocalizationKey._47, isFloorEnabled, onFloorEnabledValueChanged);
             }
 
             //Floor material
@@ -453,9 +453,9 @@ namespace IxvoNo.uGUIForms
                     }
                 );
                 if (selectedProducts.prodctsBelongsToSingleGroup)
-                    button.SetLabel((LocalizationKey)49);
+                    button.SetLabel(LocalizationKey._49);
                 else
-                    button.SetLabel((LocalizationKey)50);
+                    button.SetLabel(LocalizationKey._50);
             }
 
             //rotation control
