@@ -43,7 +43,7 @@ namespace IxvoNo.uGUIForms
 
         public Text menuName;
 
-        private IBusyStatesAggregator busyStatesAggragator;
+        private IBusyStatesAggregator busyStatesAggregator;
         private Controls.Accept acceptButton;
         private Controls.Cancel cancelButton;
 
@@ -179,9 +179,9 @@ namespace IxvoNo.uGUIForms
             RefreshMenuOptions();
             stateForUndo = BelnoMex.Core.SceneController.GetCurrent();
 
-            busyStatesAggragator = Core_old.GetBusyStatesAggregator();
-            busyStatesAggragator.OnBusyProgressChanged -= busyStatesAggragator_OnBusyProgressChanged;
-            busyStatesAggragator.OnBusyProgressChanged += busyStatesAggragator_OnBusyProgressChanged;
+            busyStatesAggregator = Core_old.GetBusyStatesAggregator();
+            busyStatesAggregator.OnBusyProgressChanged -= busyStatesAggregator_OnBusyProgressChanged;
+            busyStatesAggregator.OnBusyProgressChanged += busyStatesAggregator_OnBusyProgressChanged;
 
             return new Deferred().Resolve();
         }
@@ -190,8 +190,8 @@ namespace IxvoNo.uGUIForms
         {
             base.OnDestroy();
 
-            if (busyStatesAggragator != null)
-                busyStatesAggragator.OnBusyProgressChanged -= busyStatesAggragator_OnBusyProgressChanged;
+            if (busyStatesAggregator != null)
+                busyStatesAggregator.OnBusyProgressChanged -= busyStatesAggregator_OnBusyProgressChanged;
         }
 
         protected internal override void HandleCommand(InputConfig.Command command)
@@ -212,7 +212,7 @@ namespace IxvoNo.uGUIForms
             base.HandleCommand(command);
         }
 
-        private void busyStatesAggragator_OnBusyProgressChanged(float? progress)
+        private void busyStatesAggregator_OnBusyProgressChanged(float? progress)
         {
             if (progress == null)
                 Show();
