@@ -311,10 +311,10 @@ namespace IxvoNo.uGUIForms
             //brightness control
             if (currentModeIsQuickMenu == false)
             {
-                BelnoMex.UI.WindowParts.Width270.Slider control2 = AddWindowPart<BelnoMex.UI.WindowParts.Width270.Slider>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
-                menuControlsActive.Add(control2.gameObject);
-                EnvironmentController.SetBrightnessControl(control2);
-                control2.Show();
+                BelnoMex.UI.WindowParts.Width270.Slider brightnessSlider = AddWindowPart<BelnoMex.UI.WindowParts.Width270.Slider>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                menuControlsActive.Add(brightnessSlider.gameObject);
+                EnvironmentController.SetBrightnessControl(brightnessSlider);
+                brightnessSlider.Show();
             }
 
             if (currentModeIsQuickMenu == false)
@@ -331,10 +331,10 @@ namespace IxvoNo.uGUIForms
             //Floor material
             if (currentModeIsQuickMenu == false && FloorController.GetFloorEnabled())
             {
-                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
-                menuControlsActive.Add(control2.gameObject);
-                FloorController.SetFloorMaterialSelector(control2);
-                control2.Show();
+                BelnoMex.UI.WindowParts.Width270.MaterialSelector floorMaterialSelector = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                menuControlsActive.Add(floorMaterialSelector.gameObject);
+                FloorController.SetFloorMaterialSelector(floorMaterialSelector);
+                floorMaterialSelector.Show();
             }
 
             //Document Artboard
@@ -378,7 +378,7 @@ namespace IxvoNo.uGUIForms
                 case MeasurementUnits.Meters:
                     {
                         Root.Root.Data.Products.GetCustomizedName(selectedProducts.products[0].BaseProductId, Common.MeasurementUnit.Meter)
-                            .Done((productName2) => AssignProductNameToHeaderControl(productName2))
+                            .Done((productName) => AssignProductNameToHeaderControl(productName))
                             .Fail(ex => {
                                 LogHelper.Collector.LogException(ex);
                                 AssignProductNameToHeaderControl("product not found");
@@ -390,7 +390,7 @@ namespace IxvoNo.uGUIForms
                 case MeasurementUnits.Feet:
                     {
                         Root.Root.Data.Products.GetCustomizedName(selectedProducts.products[0].BaseProductId, Common.MeasurementUnit.Feet)
-                            .Done((productName2) => AssignProductNameToHeaderControl(productName2))
+                            .Done((productName) => AssignProductNameToHeaderControl(productName))
                             .Fail(ex => {
                                 LogHelper.Collector.LogException(ex);
                                 AssignProductNameToHeaderControl("product not found");
@@ -401,7 +401,7 @@ namespace IxvoNo.uGUIForms
                 default:
                     {
                         Root.Root.Data.Products.GetById(selectedProducts.products[0].BaseProductId)
-                        .Done(productInfo2 => AssignProductNameToHeaderControl(productInfo2.name))
+                        .Done(productInfo => AssignProductNameToHeaderControl(productInfo.name))
                         .Fail(ex => {
                             LogHelper.Collector.LogException(ex);
                             AssignProductNameToHeaderControl("product not found");
@@ -678,9 +678,9 @@ namespace IxvoNo.uGUIForms
                                             win.Init(optionSelector.GetListOfItems());
                                             win.SetCurrentOption(optionSelector.ValueTextKey.GetLocalizationKey());
 
-                                            win.OnOptionSelected += option2 =>
+                                            win.OnOptionSelected += selectedOption =>
                                             {
-                                                optionSelector.ValueTextKey = option2.nameKey;
+                                                optionSelector.ValueTextKey = selectedOption.nameKey;
                                                 control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                                 callbacks.ProcessedAndReturnToThisForm();
                                             };
@@ -713,9 +713,9 @@ namespace IxvoNo.uGUIForms
                                         {
                                             win.Init(optionSelector.GetListOfItems());
                                             win.SetCurrentOption(optionSelector.ValueTextKey.GetLocalizationKey());
-                                            win.OnOptionSelected += option2 =>
+                                            win.OnOptionSelected += selectedOption =>
                                             {
-                                                optionSelector.ValueTextKey = option2.nameKey;
+                                                optionSelector.ValueTextKey = selectedOption.nameKey;
                                                 control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                                 callbacks.ProcessedAndReturnToThisForm();
                                             };
