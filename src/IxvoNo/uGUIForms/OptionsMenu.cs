@@ -516,12 +516,12 @@ namespace IxvoNo.uGUIForms
                                             color,
                                             () =>
                                             {
-                                                Action<Color> callback = new Action<Color>(
+                                                Action<Color> callback =
                                                 (newValue) =>
                                                 {
                                                     optionColor.ValueColor = newValue;
                                                     control.SetValue(newValue);
-                                                });
+                                                };
 
                                                 if (optionColor.PredefinedColors.Length != 0)
                                                 onSelectColorFromListCommand(
@@ -691,8 +691,7 @@ namespace IxvoNo.uGUIForms
 
 
 
-                                    LocalizationKeyKeeper localizationKeyKeeper = optionSelector.ValueTextKey;
-                                    control.SetKeyColonKey(optionSelector.NameKey, localizationKeyKeeper);
+                                    control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                 }
                             }
                         );
