@@ -118,10 +118,10 @@ namespace IxvoNo.uGUIForms
             }
 
             yesButton = AddRoundButton<Accept>(Anchor.UpperLeft);
-            yesButton.Initialize((calbacks) =>
+            yesButton.Initialize((callbacks) =>
             {
                 OnLogin();
-                calbacks.ProcessedAndReturnToThisForm();
+                callbacks.ProcessedAndReturnToThisForm();
             });
 
             var yesButtonSwitcher = yesButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();

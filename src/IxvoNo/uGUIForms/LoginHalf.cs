@@ -81,10 +81,10 @@ namespace IxvoNo.uGUIForms
             savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, isSavedPasswordEmpty, null);
 
             yesButton = AddRoundButton<Accept>(Anchor.UpperLeft);
-            yesButton.Initialize((calbacks) =>
+            yesButton.Initialize((callbacks) =>
             {
                 OnLogin();
-                calbacks.ProcessedAndReturnToThisForm();
+                callbacks.ProcessedAndReturnToThisForm();
             });
 
             noButton = AddRoundButton<Cancel>(Anchor.LowerLeft);

@@ -45,10 +45,10 @@ namespace IxvoNo.uGUIForms
             }
 
             sendButton = InstantiateControl<CenteredButton>(Layout.panel.transform);
-            sendButton.Initialize(LocalizationKey.SendBugReport, calbacks =>
+            sendButton.Initialize(LocalizationKey.SendBugReport, callbacks =>
             {
                 onBugReported(reportText.input.text);
-                calbacks.ProcessedAndReturnToThisForm();
+                callbacks.ProcessedAndReturnToThisForm();
             });
 
             {
