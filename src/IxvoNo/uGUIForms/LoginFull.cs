@@ -111,10 +111,10 @@ namespace IxvoNo.uGUIForms
             {
                 savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, false, null);
 
-                var ccsib = savePasswordToCacheToggle.gameObject.AddComponent<ServerStatusObjectSwitcher>();
-                var idxs = new List<ConnectionState>();
-                idxs.Add(ConnectionState.UserAuthenticated);
-                ccsib.Init(idxs, 0.25f);
+                var savePasswordSwitcher = savePasswordToCacheToggle.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+                var savePasswordIndexes = new List<ConnectionState>();
+                savePasswordIndexes.Add(ConnectionState.UserAuthenticated);
+                savePasswordSwitcher.Init(savePasswordIndexes, 0.25f);
             }
 
             yesButton = AddRoundButton<Accept>(Anchor.UpperLeft);

@@ -73,12 +73,12 @@ namespace IxvoNo.uGUIForms
             userControl.Initialize(lastUser, false);
 
             var savedPassword = Root.Root.Profile.Authentication.GetSavedPassword();
-            var isSavedPasswordEmpty = !string.IsNullOrEmpty(savedPassword);
+            var hasSavedPassword = !string.IsNullOrEmpty(savedPassword);
             password = InstantiateControl<TitledInput>(Layout.panel.transform);
             password.Initialize(s => { }, null, savedPassword, UnityEngine.UI.InputField.ContentType.Password, UnityEngine.TouchScreenKeyboardType.Default);
             password.SetLabel(LocalizationKey.Password);
 
-            savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, isSavedPasswordEmpty, null);
+            savePasswordToCacheToggle = ToggleIxvoNo.CreateVerticalLayoutNoBackground(Layout.panel.transform).Initialize(LocalizationKey.SavePasswordToMobile, hasSavedPassword, null);
 
             yesButton = AddRoundButton<Accept>(Anchor.UpperLeft);
             yesButton.Initialize((callbacks) =>
