@@ -1003,7 +1003,7 @@ namespace IxvoNo.NodeSystem.Nodes
                 onMailBoxClicked: () =>
                 {
                     HideForm<MainMenu>(onDone: () => { uGUI_MailBox(() => uGUI_MainMenu()); });
-                }, onCaterogiesEditorClicked: () =>
+                }, onCategoriesEditorClicked: () =>
                 {
                 }, onServerSettingsEditorClicked: () =>
                 {
