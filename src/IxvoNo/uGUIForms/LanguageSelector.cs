@@ -25,12 +25,12 @@ namespace IxvoNo.uGUIForms
                 }
                 var curLang = Core_old.GetLocalization().GetCurrentLanguage();
                 var curSelectedLanguageKeyKeeper = new LocalizationKeyKeeper(curLang.ToString());
-                Initialize(keys, null, curSelectedLanguageKeyKeeper, (picketLanguage) =>
+                Initialize(keys, null, curSelectedLanguageKeyKeeper, (pickedLanguage) =>
                 {
-                    if(!languagesMapping.ContainsKey(picketLanguage.GetLocalizationKey()))
+                    if(!languagesMapping.ContainsKey(pickedLanguage.GetLocalizationKey()))
                         return;
 
-                    onLanguageChanged(languagesMapping[picketLanguage.GetLocalizationKey()]);
+                    onLanguageChanged(languagesMapping[pickedLanguage.GetLocalizationKey()]);
                 }, onCancel);
 
                 promise.Resolve();

@@ -21,13 +21,13 @@ namespace IxvoNo.uGUIForms
       this.Initialize(message, messageArguments, 400f);
       if (image != null)
       {
-        var tr = image.transform;
-        tr.SetParent(Layout.panel.transform);
-        tr.localScale = Vector3.one;
+        var imageTransform = image.transform;
+        imageTransform.SetParent(Layout.panel.transform);
+        imageTransform.localScale = Vector3.one;
       }
-      var yb = this.InstantiateControl<DottedButton>(Layout.panel.transform);
-      yb.Initialize(onYes);
-      yb.SetLabel(yes);
+      var yesButton = this.InstantiateControl<DottedButton>(Layout.panel.transform);
+      yesButton.Initialize(onYes);
+      yesButton.SetLabel(yes);
       this.noButton = this.AddRoundButton<Cancel>(Anchor.LowerCenter, 1f);
       this.noButton.Initialize(onNo);
     }

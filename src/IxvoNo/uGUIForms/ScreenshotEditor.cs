@@ -66,18 +66,18 @@ namespace IxvoNo.uGUIForms
                 teamLogoSize.x * 0.5f + Data.Defaults.ScreenshotTeamLogoOffsetFromCorner - renderTextureSize.x * 0.5f,
                 -(teamLogoSize.y * 0.5f + Data.Defaults.ScreenshotTeamLogoOffsetFromCorner) + renderTextureSize.y * 0.5f);
 
-            Common.Serialization.GuidSerializable teamLogoid = Root.Root.Profile.CurrentTeamInfo.Value.logoId;
+            Common.Serialization.GuidSerializable teamLogoId = Root.Root.Profile.CurrentTeamInfo.Value.logoId;
             Root.Root.Profile.GetCurrentTeamLogo()
                 .Fail(ex =>
                 {
                     var brandLogoImage =
                         Image.Create(Root.Root.ClientConfig.brandLogoTexture);
                     Root.Root.Data.Images.CacheLocal(brandLogoImage);
-                    teamLogoid = brandLogoImage.id;
+                    teamLogoId = brandLogoImage.id;
                 })
                 .Always(() =>
                 {
-                    AddTeamLogoAndStart(teamLogoid == Guid.Empty ? (Guid?)null : teamLogoid, renderTextureSize, teamLogoAnchoredPosition, teamLogoSize);
+                    AddTeamLogoAndStart(teamLogoId == Guid.Empty ? (Guid?)null : teamLogoId, renderTextureSize, teamLogoAnchoredPosition, teamLogoSize);
                     deferred.Resolve();
                 });
             

@@ -52,8 +52,8 @@ namespace IxvoNo.uGUIForms
             var signInButton = InstantiateControl<LinkButton>(Layout.panel.transform);
             signInButton.Initialize(onSignIn);
             signInButton.SetLabel(LocalizationKey.uGUISignIn);
-            var serverStatusObjectSwitcher2 = signInButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();
-            serverStatusObjectSwitcher2.Init(
+            var signInButtonSwitcher = signInButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+            signInButtonSwitcher.Init(
                 new List<ConnectionState>() { ConnectionState.InternalServerError, ConnectionState.WarningPersistsForALongTime },
                 0.25f);
             SignInButton = signInButton.button;
