@@ -427,9 +427,9 @@ namespace IxvoNo.uGUIForms
 			return productsSelection.groupCenter() + Vector3.up * productsSelection.groupBoundsSize.y * 0.5f;
 		}
 		
-		private Vector2 CalculateCopyHandlerHorizontalOffset(float verticalOffset)
+		private Vector2 CalculateCopyHandlerHorizontalOffset(float offsetFactor)
 		{
-			return Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * verticalOffset;
+			return Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * offsetFactor;
 		}
 
 		string configText = "";
