@@ -51,7 +51,7 @@ namespace IxvoNo.uGUIForms
                     SetMode(mode == EditableListMode.Delete ? EditableListMode.Open : EditableListMode.Delete);
                     callbacks.ProcessedAndReturnToThisForm();
                 });
-                var objectSwitcher = deleteButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();
+                deleteButton.gameObject.AddComponent<ServerStatusObjectSwitcher>();
             }
 
             var serverStatusSwitcher = this.AddRoundButton<IxvoNo.uGUIForms.Controls.ServerStatus>(Anchor.LowerCenter, 1.0f);
@@ -159,9 +159,9 @@ namespace IxvoNo.uGUIForms
                 emptyListElementRectTransform.GetWorldCorners(rectTransformWorldCornersCache);
                 for (int i = 0; i < rectTransformWorldCornersCache.Length; i++)
                 {
-                    var temp = RectTransformUtility.WorldToScreenPoint(null, rectTransformWorldCornersCache[i]);
-                    if (temp.x > 0 && temp.x < Screen.width
-                        && temp.y > 0 && temp.y < Screen.height)
+                    var screenPoint = RectTransformUtility.WorldToScreenPoint(null, rectTransformWorldCornersCache[i]);
+                    if (screenPoint.x > 0 && screenPoint.x < Screen.width
+                        && screenPoint.y > 0 && screenPoint.y < Screen.height)
                     {
                         return true;
                     }
@@ -188,10 +188,9 @@ namespace IxvoNo.uGUIForms
         {
             foreach (var element in elements)
             {
-                EditableListElement<ET> element2 = element;
-                if (RectTransformUtility.RectangleContainsScreenPoint(element2.mainContainer, screenPoint))
+                if (RectTransformUtility.RectangleContainsScreenPoint(element.mainContainer, screenPoint))
                 {
-                    return element2;
+                    return element;
                 }
             }
             return null;
