@@ -56,11 +56,11 @@ namespace IxvoNo.uGUIForms
                 UpdateContent(showOnlyManuallyCreatedAccounts, accounts.users.ToArray()).Done(() =>
                 {
                     // request updated data
-                    Root.Root.Data.Users.GetList(true).Done(accounts2 =>
+                    Root.Root.Data.Users.GetList(true).Done(updatedAccounts =>
                     {
                         if (this)
                         {
-                            UpdateContent(showOnlyManuallyCreatedAccounts, accounts2.users.ToArray());
+                            UpdateContent(showOnlyManuallyCreatedAccounts, updatedAccounts.users.ToArray());
                         }
                     });
                 });

@@ -65,12 +65,12 @@ namespace IxvoNo.uGUIForms
 
                 UpdateContent(showOnlyMyDocuments, docs).Done(() =>
                 {
-                    Root.Root.Profile.UserDocuments.GetAll(true).Done(docs2 =>
+                    Root.Root.Profile.UserDocuments.GetAll(true).Done(updatedDocs =>
                     {
                         if (!this)
                             return;
 
-                        UpdateContent(showOnlyMyDocuments, docs2);
+                        UpdateContent(showOnlyMyDocuments, updatedDocs);
                     });
                 }).Fail(ex => { IxvoNo.Common.LogHelper.Collector.LogException(ex); });
             }).Fail(ex => { IxvoNo.Common.LogHelper.Collector.LogException(ex); });

@@ -46,11 +46,11 @@ namespace IxvoNo.uGUIForms
 
                     UpdateContent(team.teammates).Done(() =>
                     { 
-                        Root.Root.Data.Teams.Get(teamId).Done(team2 =>
+                        Root.Root.Data.Teams.Get(teamId).Done(updatedTeam =>
                         {
                             if (this)
                             {
-                                UpdateContent(team2.teammates);
+                                UpdateContent(updatedTeam.teammates);
                             }
                         });
                     });
@@ -63,17 +63,17 @@ namespace IxvoNo.uGUIForms
         {
             Root.Root.Data.Teams.Get(teamId).Done(team =>
             {
-                var changedUserInTeamId = team.teammates.FindIndex(x => x.userId == changedUserId);
-                if (changedUserInTeamId >= 0)
+                var changedUserIndexInTeam = team.teammates.FindIndex(x => x.userId == changedUserId);
+                if (changedUserIndexInTeam >= 0)
                 {
-                    var changedUserInsideAllUsersList = usersAll.FindIndex(x => x.userId == changedUserId);
-                    if (changedUserInsideAllUsersList >= 0)
-                        usersAll[changedUserInsideAllUsersList] = team.teammates[changedUserInTeamId];
+                    var changedUserIndexInAllUsers = usersAll.FindIndex(x => x.userId == changedUserId);
+                    if (changedUserIndexInAllUsers >= 0)
+                        usersAll[changedUserIndexInAllUsers] = team.teammates[changedUserIndexInTeam];
 
                     foreach (var listElement in elements)
                     {
                         if (listElement.userId == changedUserId)
-                            InitTeammatesListElement(team.teammates[changedUserInTeamId], listElement);
+                            InitTeammatesListElement(team.teammates[changedUserIndexInTeam], listElement);
                     }
                 }
             });

@@ -52,11 +52,11 @@ namespace IxvoNo.uGUIForms
 
                     UpdateContent(showOnlyUserCreatedTeams, teamsList).Done(() =>
                     {
-                        Root.Root.Data.Teams.GetList(true).Done(teamsList2 =>
+                        Root.Root.Data.Teams.GetList(true).Done(updatedTeamsList =>
                         {
                             if (this)
                             {
-                                UpdateContent(showOnlyUserCreatedTeams, teamsList2);
+                                UpdateContent(showOnlyUserCreatedTeams, updatedTeamsList);
                             }
                         });
                     });
@@ -81,14 +81,14 @@ namespace IxvoNo.uGUIForms
         {
             Root.Root.Data.Teams.GetList().Done(teamsList =>
             {
-                var changedTeamInListId = teamsList.teams.FindIndex(x => x.id == changedTeamId);
-                if (changedTeamInListId >= 0)
+                var changedTeamIndex = teamsList.teams.FindIndex(x => x.id == changedTeamId);
+                if (changedTeamIndex >= 0)
                 {
-                    var changedTeamData = teamsList.teams[changedTeamInListId];
+                    var changedTeamData = teamsList.teams[changedTeamIndex];
 
-                    var changedTeamInsideAllTeamsList = teamsAll.FindIndex(x => x.id == changedTeamId);
-                    if(changedTeamInsideAllTeamsList >= 0)
-                        teamsAll[changedTeamInsideAllTeamsList] = changedTeamData;
+                    var changedTeamIndexInAllTeams = teamsAll.FindIndex(x => x.id == changedTeamId);
+                    if(changedTeamIndexInAllTeams >= 0)
+                        teamsAll[changedTeamIndexInAllTeams] = changedTeamData;
                     
                     foreach (var listElement in elements)
                     {
