@@ -31,7 +31,7 @@ namespace IxvoNo.uGUIForms
         private Action<Canvas> onCanvasNeedsCamera;
         private ToggleFocusOnSelectedProducts onNeedCameraRotateToArtboard;
         private RevisionData stateForUndo;
-        private Action artboardEditorOutputGate;
+        private Action saveElementsToBanner;
         private static List<ArtboardElement> lastEditedArtboardCache;
 
         public override Data.Enums.UILayers myUILayer => Data.Enums.UILayers.Windows;
@@ -56,7 +56,7 @@ namespace IxvoNo.uGUIForms
                     onClose.Invoke();
                     callbacks.ProcessedAndOpenAnotherForm();
                 },
-                allowElementRotation: false, onUploadImageRequest, () => artboardEditorOutputGate.Invoke());
+                allowElementRotation: false, onUploadImageRequest, () => saveElementsToBanner.Invoke());
             return new Deferred().Resolve();
         }
 
@@ -137,7 +137,7 @@ namespace IxvoNo.uGUIForms
             }
             var bannerArtboardSize = banner.GetArtboardSize(bannerIndex);
             
-            artboardEditorOutputGate = () =>
+            saveElementsToBanner = () =>
             {
                 var currentState = GetCurrentState();
                 banner.SetDetails(bannerIndex, currentState, false);
