@@ -191,7 +191,7 @@ namespace IxvoNo.uGUIForms
 				{
 					case PointerEventTypes.Down:
 					case PointerEventTypes.Drag:
-						clickThroughInterfaceButtonPressPosition = (Vector2?) evnt.position;
+						clickThroughInterfaceButtonPressPosition = evnt.position;
 						break;
 					case PointerEventTypes.Up:
 						clickThroughInterfaceButtonPressPosition = null;
@@ -427,9 +427,9 @@ namespace IxvoNo.uGUIForms
 			return productsSelection.groupCenter() + Vector3.up * productsSelection.groupBoundsSize.y * 0.5f;
 		}
 		
-		private Vector2 CalculateCopyHandlerHorizontalOffset(float verticalOffset)
+		private Vector2 CalculateCopyHandlerHorizontalOffset(float offsetFactor)
 		{
-			return Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * verticalOffset;
+			return Vector2.right * (productsSelection.groupBoundsSize.x + productsSelection.groupBoundsSize.z) * offsetFactor;
 		}
 
 		string configText = "";

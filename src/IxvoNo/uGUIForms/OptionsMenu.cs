@@ -43,7 +43,7 @@ namespace IxvoNo.uGUIForms
 
         public Text menuName;
 
-        private IBusyStatesAggregator busyStatesAggragator;
+        private IBusyStatesAggregator busyStatesAggregator;
         private Controls.Accept acceptButton;
         private Controls.Cancel cancelButton;
 
@@ -179,9 +179,9 @@ namespace IxvoNo.uGUIForms
             RefreshMenuOptions();
             stateForUndo = BelnoMex.Core.SceneController.GetCurrent();
 
-            busyStatesAggragator = Core_old.GetBusyStatesAggregator();
-            busyStatesAggragator.OnBusyProgressChanged -= busyStatesAggragator_OnBusyProgressChanged;
-            busyStatesAggragator.OnBusyProgressChanged += busyStatesAggragator_OnBusyProgressChanged;
+            busyStatesAggregator = Core_old.GetBusyStatesAggregator();
+            busyStatesAggregator.OnBusyProgressChanged -= busyStatesAggregator_OnBusyProgressChanged;
+            busyStatesAggregator.OnBusyProgressChanged += busyStatesAggregator_OnBusyProgressChanged;
 
             return new Deferred().Resolve();
         }
@@ -190,8 +190,8 @@ namespace IxvoNo.uGUIForms
         {
             base.OnDestroy();
 
-            if (busyStatesAggragator != null)
-                busyStatesAggragator.OnBusyProgressChanged -= busyStatesAggragator_OnBusyProgressChanged;
+            if (busyStatesAggregator != null)
+                busyStatesAggregator.OnBusyProgressChanged -= busyStatesAggregator_OnBusyProgressChanged;
         }
 
         protected internal override void HandleCommand(InputConfig.Command command)
@@ -212,7 +212,7 @@ namespace IxvoNo.uGUIForms
             base.HandleCommand(command);
         }
 
-        private void busyStatesAggragator_OnBusyProgressChanged(float? progress)
+        private void busyStatesAggregator_OnBusyProgressChanged(float? progress)
         {
             if (progress == null)
                 Show();
@@ -266,13 +266,13 @@ namespace IxvoNo.uGUIForms
                 headerControl.Initialize(onHideButton);
 
                 if (string.IsNullOrEmpty(stateController.Name))
-                    headerControl.SetLabel((LocalizationKey)36);
+                    headerControl.SetLabel(LocalizationKey._36);
                 else
                     headerControl.SetLabel(stateController.Name);
             }
             else
             {
-                Localize(menuName, (LocalizationKey)45);
+                Localize(menuName, LocalizationKey._45);
 
                 string oldDocumentName = string.IsNullOrEmpty(stateController.Name) ? string.Empty : stateController.Name;
 
@@ -285,7 +285,7 @@ namespace IxvoNo.uGUIForms
                     },
                     null,
                     oldDocumentName);
-                inputDocumentName.SetLabel((LocalizationKey)46);
+                inputDocumentName.SetLabel(LocalizationKey._46);
                 DocumentNameInputField = inputDocumentName.input;
             }
 
@@ -306,15 +306,15 @@ namespace IxvoNo.uGUIForms
                 MetaController.GetMeasurementUnitId(),
                 onSceneDimensionsChanged
             );
-            floor.SetLabel((LocalizationKey)48);
+            floor.SetLabel(LocalizationKey._48);
 
             //brightness control
             if (currentModeIsQuickMenu == false)
             {
-                BelnoMex.UI.WindowParts.Width270.Slider control2 = AddWindowPart<BelnoMex.UI.WindowParts.Width270.Slider>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
-                menuControlsActive.Add(control2.gameObject);
-                EnvironmentController.SetBrightnessControl(control2);
-                control2.Show();
+                BelnoMex.UI.WindowParts.Width270.Slider brightnessSlider = AddWindowPart<BelnoMex.UI.WindowParts.Width270.Slider>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                menuControlsActive.Add(brightnessSlider.gameObject);
+                EnvironmentController.SetBrightnessControl(brightnessSlider);
+                brightnessSlider.Show();
             }
 
             if (currentModeIsQuickMenu == false)
@@ -325,16 +325,16 @@ namespace IxvoNo.uGUIForms
             {
                 bool isFloorEnabled = FloorController.GetFloorEnabled();
                 var floorView = CreateToggle();
-                floorView.Initialize((LocalizationKey)47, isFloorEnabled, onFloorEnabledValueChanged);
+                floorView.Initialize(LocalizationKey._47, isFloorEnabled, onFloorEnabledValueChanged);
             }
 
             //Floor material
             if (currentModeIsQuickMenu == false && FloorController.GetFloorEnabled())
             {
-                BelnoMex.UI.WindowParts.Width270.MaterialSelector control2 = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
-                menuControlsActive.Add(control2.gameObject);
-                FloorController.SetFloorMaterialSelector(control2);
-                control2.Show();
+                BelnoMex.UI.WindowParts.Width270.MaterialSelector floorMaterialSelector = AddWindowPart<MaterialSelector>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
+                menuControlsActive.Add(floorMaterialSelector.gameObject);
+                FloorController.SetFloorMaterialSelector(floorMaterialSelector);
+                floorMaterialSelector.Show();
             }
 
             //Document Artboard
@@ -378,7 +378,7 @@ namespace IxvoNo.uGUIForms
                 case MeasurementUnits.Meters:
                     {
                         Root.Root.Data.Products.GetCustomizedName(selectedProducts.products[0].BaseProductId, Common.MeasurementUnit.Meter)
-                            .Done((productName2) => AssignProductNameToHeaderControl(productName2))
+                            .Done((productName) => AssignProductNameToHeaderControl(productName))
                             .Fail(ex => {
                                 LogHelper.Collector.LogException(ex);
                                 AssignProductNameToHeaderControl("product not found");
@@ -390,7 +390,7 @@ namespace IxvoNo.uGUIForms
                 case MeasurementUnits.Feet:
                     {
                         Root.Root.Data.Products.GetCustomizedName(selectedProducts.products[0].BaseProductId, Common.MeasurementUnit.Feet)
-                            .Done((productName2) => AssignProductNameToHeaderControl(productName2))
+                            .Done((productName) => AssignProductNameToHeaderControl(productName))
                             .Fail(ex => {
                                 LogHelper.Collector.LogException(ex);
                                 AssignProductNameToHeaderControl("product not found");
@@ -401,7 +401,7 @@ namespace IxvoNo.uGUIForms
                 default:
                     {
                         Root.Root.Data.Products.GetById(selectedProducts.products[0].BaseProductId)
-                        .Done(productInfo2 => AssignProductNameToHeaderControl(productInfo2.name))
+                        .Done(productInfo => AssignProductNameToHeaderControl(productInfo.name))
                         .Fail(ex => {
                             LogHelper.Collector.LogException(ex);
                             AssignProductNameToHeaderControl("product not found");
@@ -453,9 +453,9 @@ namespace IxvoNo.uGUIForms
                     }
                 );
                 if (selectedProducts.prodctsBelongsToSingleGroup)
-                    button.SetLabel((LocalizationKey)49);
+                    button.SetLabel(LocalizationKey._49);
                 else
-                    button.SetLabel((LocalizationKey)50);
+                    button.SetLabel(LocalizationKey._50);
             }
 
             //rotation control
@@ -516,12 +516,12 @@ namespace IxvoNo.uGUIForms
                                             color,
                                             () =>
                                             {
-                                                Action<Color> callback = new Action<Color>(
+                                                Action<Color> callback =
                                                 (newValue) =>
                                                 {
                                                     optionColor.ValueColor = newValue;
                                                     control.SetValue(newValue);
-                                                });
+                                                };
 
                                                 if (optionColor.PredefinedColors.Length != 0)
                                                 onSelectColorFromListCommand(
@@ -678,9 +678,9 @@ namespace IxvoNo.uGUIForms
                                             win.Init(optionSelector.GetListOfItems());
                                             win.SetCurrentOption(optionSelector.ValueTextKey.GetLocalizationKey());
 
-                                            win.OnOptionSelected += option2 =>
+                                            win.OnOptionSelected += selectedOption =>
                                             {
-                                                optionSelector.ValueTextKey = option2.nameKey;
+                                                optionSelector.ValueTextKey = selectedOption.nameKey;
                                                 control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                                 callbacks.ProcessedAndReturnToThisForm();
                                             };
@@ -691,8 +691,7 @@ namespace IxvoNo.uGUIForms
 
 
 
-                                    LocalizationKeyKeeper localizationKeyKeeper = optionSelector.ValueTextKey;
-                                    control.SetKeyColonKey(optionSelector.NameKey, localizationKeyKeeper);
+                                    control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                 }
                             }
                         );
@@ -713,9 +712,9 @@ namespace IxvoNo.uGUIForms
                                         {
                                             win.Init(optionSelector.GetListOfItems());
                                             win.SetCurrentOption(optionSelector.ValueTextKey.GetLocalizationKey());
-                                            win.OnOptionSelected += option2 =>
+                                            win.OnOptionSelected += selectedOption =>
                                             {
-                                                optionSelector.ValueTextKey = option2.nameKey;
+                                                optionSelector.ValueTextKey = selectedOption.nameKey;
                                                 control.SetKeyColonKey(optionSelector.NameKey, optionSelector.ValueTextKey);
                                                 callbacks.ProcessedAndReturnToThisForm();
                                             };
