@@ -16,17 +16,17 @@ namespace IxvoNo
 		public readonly Func<Vector3> groupCenter;
 		public readonly Vector3 groupBoundsSize;
 		public readonly bool withHandlers;
-		public readonly bool prodctsBelongsToSingleGroup;
+		public readonly bool productsBelongToSingleGroup;
 
 		public ProductsSelectionPack(List<ProductData> products, List<ProductControllerOptionBase> options, Func<Vector3> groupCenter,
-			Vector3 groupBoundsSize, bool withHandlers, bool prodctsBelongsToSingleGroup)
+			Vector3 groupBoundsSize, bool withHandlers, bool productsBelongToSingleGroup)
 		{
 			this.products = products;
 			this.options = options;
 			this.groupCenter = groupCenter;
 			this.groupBoundsSize = groupBoundsSize;
 			this.withHandlers = withHandlers;
-			this.prodctsBelongsToSingleGroup = prodctsBelongsToSingleGroup;
+			this.productsBelongToSingleGroup = productsBelongToSingleGroup;
 		}
 	}
 }

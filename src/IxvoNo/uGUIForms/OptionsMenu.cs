@@ -452,7 +452,7 @@ namespace IxvoNo.uGUIForms
                         callbacks.ProcessedAndReturnToThisForm();
                     }
                 );
-                if (selectedProducts.prodctsBelongsToSingleGroup)
+                if (selectedProducts.productsBelongToSingleGroup)
                     button.SetLabel(LocalizationKey._49);
                 else
                     button.SetLabel(LocalizationKey._50);
