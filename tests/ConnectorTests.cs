@@ -21,7 +21,7 @@ using Connector = IxvoNo.ServerConnector.ServerConnector;
 namespace IxvoNo.Tests
 {
     /// <summary>
-    /// the server connector, created and initialised as Root.Run1 does it, against the server stand-in started in-process on a
+    /// the server connector, created and initialised as Root.RunBaseServices does it, against the server stand-in started in-process on a
     /// free loopback port (or a scripted one); the player loop runs until what is awaited happens
     /// </summary>
     [Collection("Player loop")]
@@ -177,7 +177,7 @@ namespace IxvoNo.Tests
         }
 
         /// <summary>
-        /// as Root.Run1: the local cache first, then the server connector, which starts connecting
+        /// as Root.RunBaseServices: the local cache first, then the server connector, which starts connecting
         /// </summary>
         private Connector CreateConnector()
         {

@@ -185,8 +185,8 @@ namespace IxvoNo.Tests
             SetField(root, "globalConfig", globalConfig);
             SetField(root, "clientConfig", clientConfig);
 
-            Root.Root.Run1();
-            Root.Root.Run2(Products, new KeyNames());
+            Root.Root.RunBaseServices();
+            Root.Root.RunDataServices(Products, new KeyNames());
         }
 
         private GameObject Prefab<T>() where T : Component

@@ -12,7 +12,7 @@ namespace IxvoNo.Common
     {
         public void Run()
         {
-            IxvoNo.Root.Root.Run1();
+            IxvoNo.Root.Root.RunBaseServices();
 
             IxvoNo.Core_old.GetLogKeeper();
 
@@ -29,7 +29,7 @@ namespace IxvoNo.Common
                 }
             };
 
-            IxvoNo.Root.Root.Run2(IxvoNo.Core_old.GetProductsBank(), IxvoNo.Core_old.GetLocalization());
+            IxvoNo.Root.Root.RunDataServices(IxvoNo.Core_old.GetProductsBank(), IxvoNo.Core_old.GetLocalization());
 
             IxvoNo.Root.Root.Profile.Authentication.SetLoginLock(true);
             IxvoNo.Root.Root.Profile.Authentication.SetLoginLock(IxvoNo.Core_old.GetProductsBank().IsBusyNow);

@@ -30,14 +30,14 @@ namespace IxvoNo.Root
 				Collector.LogError(this, "Factory was not found at: " + gameObject.name);
 		}
 
-		public static void Run1()
+		public static void RunBaseServices()
 		{
 			InputManager.Init(GlobalConfig.input, Clipboard, EventSystem);
 			LocalCache.Init(GlobalConfig);
 			ServerConnector.Init(SessionId, GlobalConfig, ClientConfig, LocalCache);
 		}
 
-		public static void Run2(IProductsProvider productsProvider, ILocalization localization)
+		public static void RunDataServices(IProductsProvider productsProvider, ILocalization localization)
 		{
 			Data.Init(ServerConnector, LocalCache, productsProvider);
 			Profile.Init(Data, ServerConnector, LocalCache, ClientConfig);
