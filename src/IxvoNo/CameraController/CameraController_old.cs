@@ -8,7 +8,7 @@ namespace IxvoNo.CameraController
     [RequireComponent(typeof(Camera))]
     public class CameraController_old : MonoBehaviour
     {
-        #region Constatnts
+        #region Constants
         protected const float epsilon = 1e-6f;
         protected float cameraDistance = Defaults.DefaultCameraDistance;
         protected float cameraAngleX = cameraAngleXFor3D;
@@ -330,11 +330,11 @@ namespace IxvoNo.CameraController
         public void SetFollowProductMode(bool _followProductMode, Vector3? customRotationCenter, float? viewArea, Quaternion? rotation, Vector2? screenCenterOffset)
         {
             bool wasInFollowProductMode = followProductMode && !_followProductMode;
-            bool wanaViewProductMode = !followProductMode && _followProductMode;
+            bool wantsViewProductMode = !followProductMode && _followProductMode;
 
             followProductMode = _followProductMode;
 
-            if (wanaViewProductMode)
+            if (wantsViewProductMode)
             {
                 cachedCameraDistance = cameraDistance;
                 cachedGoalCameraNavigateCenter = currentCameraNavigateCenter;

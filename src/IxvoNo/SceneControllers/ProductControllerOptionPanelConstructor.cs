@@ -25,7 +25,7 @@ namespace IxvoNo.SceneControllers
 
 		private Vector3 elementsCount;
 
-		public Vector3 ValueVecor3ElementsCount
+		public Vector3 ValueVector3ElementsCount
 		{
 			get { return elementsCount; }
 			set
@@ -39,12 +39,12 @@ namespace IxvoNo.SceneControllers
 
 		protected override string GetValue()
 		{
-			return Serializator.Vector3ToString(ValueVecor3ElementsCount);
+			return Serializator.Vector3ToString(ValueVector3ElementsCount);
 		}
 
 		protected override void SetValue(string newValue)
 		{
-			ValueVecor3ElementsCount = Serializator.TryStringToVector3(newValue, out var value)
+			ValueVector3ElementsCount = Serializator.TryStringToVector3(newValue, out var value)
 				? value : new Vector3(AxisXSettings.DefaultSize, AxisYSettings.DefaultSize, 1);
 		}
 	}

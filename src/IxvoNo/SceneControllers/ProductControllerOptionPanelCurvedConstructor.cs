@@ -70,7 +70,7 @@ namespace IxvoNo.SceneControllers
 			JunctionElement.enabled = FullHeightElement.enabled = HalfHeightElement.enabled = false;
 		}
 
-		public Vector3 ValueVecor3ElementsCount
+		public Vector3 ValueVector3ElementsCount
 		{
 			get
 			{
@@ -305,13 +305,13 @@ namespace IxvoNo.SceneControllers
 
 		protected override string GetValue()
 		{
-			return Serializator.Vector3ToString(ValueVecor3ElementsCount);
+			return Serializator.Vector3ToString(ValueVector3ElementsCount);
 		}
 
 		protected override void SetValue(string newValue)
 		{
 			Vector3 vectorValue;
-			ValueVecor3ElementsCount = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue : new Vector3(AxisXSettings.DefaultSize, AxisYSettings.DefaultSize, 0);
+			ValueVector3ElementsCount = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue : new Vector3(AxisXSettings.DefaultSize, AxisYSettings.DefaultSize, 0);
 		}
 	}
 }

@@ -44,7 +44,7 @@ namespace IxvoNo.SceneControllers
 			}
 		}
 
-		public Vector3 ValueVecor3Size
+		public Vector3 ValueVector3Size
 		{
 			get
 			{
@@ -77,19 +77,19 @@ namespace IxvoNo.SceneControllers
 
 		protected override string GetValue()
 		{
-			return Serializator.Vector3ToString(ValueVecor3Size);
+			return Serializator.Vector3ToString(ValueVector3Size);
 		}
 
 		protected override void SetValue(string newValue)
 		{
 			Vector3 vectorValue;
-			ValueVecor3Size = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue : InitialSize;
+			ValueVector3Size = Serializator.TryStringToVector3(newValue, out vectorValue) ? vectorValue : InitialSize;
 		}
 
 		public void ApplyDeltaScale(Vector3 absoluteScaleDelta, Vector3? jointPoint)
 		{
 			overriddenJointPoint = jointPoint;
-			ValueVecor3Size += absoluteScaleDelta;
+			ValueVector3Size += absoluteScaleDelta;
 			overriddenJointPoint = null;
 		}
 		

@@ -18,7 +18,7 @@ namespace IxvoNo.SceneControllers
 
 		private Vector3 size;
 
-		public Vector3 ValueVecor3Size
+		public Vector3 ValueVector3Size
 		{
 			get { return size; }
 			set
@@ -36,12 +36,12 @@ namespace IxvoNo.SceneControllers
 
 		protected override string GetValue()
 		{
-			return Serializator.Vector3ToString(ValueVecor3Size);
+			return Serializator.Vector3ToString(ValueVector3Size);
 		}
 
 		protected override void SetValue(string newValue)
 		{
-			ValueVecor3Size = Serializator.TryStringToVector3(newValue, out var value) ? value : InitialSize;
+			ValueVector3Size = Serializator.TryStringToVector3(newValue, out var value) ? value : InitialSize;
 		}
 	}
 }

@@ -26,11 +26,11 @@ namespace IxvoNo.SceneControllers
             instance.transform.position = Vector3.zero;
             instance.transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
 
-            instance.CreateSceneEndgesInstance();
+            instance.CreateSceneEdgesInstance();
             return instance;
         }
     
-        private void CreateSceneEndgesInstance()
+        private void CreateSceneEdgesInstance()
         {
             /*FLOOR*/
             floorGO  = new GameObject("SceneFloor");
@@ -268,19 +268,19 @@ namespace IxvoNo.SceneControllers
             var colors = new List<Color>();
             var triangles = new List<int>();
 
-            var sceneHalfLenght = 0.5f * sceneDimensions.z;
+            var sceneHalfLength = 0.5f * sceneDimensions.z;
             var sceneHalfWidth = 0.5f * sceneDimensions.x;
 
             for (var xLine = -sceneHalfWidth; xLine <= sceneHalfWidth; xLine += gridSize)
             {
                 var c = vertices.Count;
                 
-                vertices.Add(new Vector3(xLine, 0.001f, sceneHalfLenght));
-                vertices.Add(new Vector3(xLine, 0.001f, -sceneHalfLenght));
-                vertices.Add(new Vector3(xLine + 0.02f, 0.001f, sceneHalfLenght));
-                vertices.Add(new Vector3(xLine + 0.02f, 0.001f, -sceneHalfLenght));
-                vertices.Add(new Vector3(xLine - 0.02f, 0.001f, sceneHalfLenght));
-                vertices.Add(new Vector3(xLine - 0.02f, 0.001f, -sceneHalfLenght));
+                vertices.Add(new Vector3(xLine, 0.001f, sceneHalfLength));
+                vertices.Add(new Vector3(xLine, 0.001f, -sceneHalfLength));
+                vertices.Add(new Vector3(xLine + 0.02f, 0.001f, sceneHalfLength));
+                vertices.Add(new Vector3(xLine + 0.02f, 0.001f, -sceneHalfLength));
+                vertices.Add(new Vector3(xLine - 0.02f, 0.001f, sceneHalfLength));
+                vertices.Add(new Vector3(xLine - 0.02f, 0.001f, -sceneHalfLength));
                 
                 colors.Add(lineColorFirst);
                 colors.Add(lineColorFirst);
@@ -304,7 +304,7 @@ namespace IxvoNo.SceneControllers
                 triangles.Add(c + 1);
             }
 
-            for (var yLine = -sceneHalfLenght; yLine <= sceneHalfLenght; yLine += gridSize)
+            for (var yLine = -sceneHalfLength; yLine <= sceneHalfLength; yLine += gridSize)
             {
                 var c = vertices.Count;
 

@@ -291,7 +291,7 @@ namespace IxvoNo.uGUIForms
 
             MeasurementUnitSwitcher control = AddWindowPart<MeasurementUnitSwitcher>(currentModeIsQuickMenu ? quickLayoutGroup.transform : fullLayoutGroup.transform);
             menuControlsActive.Add(control.gameObject);
-            MetaController.SetMeasurementUnitontrol(control);
+            MetaController.SetMeasurementUnitControl(control);
             control.Show();
 
             var currentFloorSize = FloorController.GetFloorSize();
@@ -566,7 +566,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionSizer = (ProductControllerOptionSizer)option;
-                                    var size = optionSizer.ValueVecor3Size;
+                                    var size = optionSizer.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -574,7 +574,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionSizer.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionSizer.ValueVecor3Size = newSize) ;
+                                        newSize => optionSizer.ValueVector3Size = newSize) ;
 
                                     optionDimensions.SetLabel(optionSizer.NameKey);
                                 }
@@ -590,7 +590,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionSizer = (ProductControllerOptionPartialSizer)option;
-                                    var size = optionSizer.ValueVecor3Size;
+                                    var size = optionSizer.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -598,7 +598,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionSizer.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionSizer.ValueVecor3Size = newSize);
+                                        newSize => optionSizer.ValueVector3Size = newSize);
 
                                     optionDimensions.SetLabel(optionSizer.NameKey);
 
@@ -897,7 +897,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionFrameworkConstructor = (ProductControllerOptionTrussConstructor4Supports)option;
-                                    var size = optionFrameworkConstructor.ValueVecor3Size;
+                                    var size = optionFrameworkConstructor.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -905,7 +905,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionFrameworkConstructor.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionFrameworkConstructor.ValueVecor3Size = newSize);
+                                        newSize => optionFrameworkConstructor.ValueVector3Size = newSize);
 
                                     optionDimensions.SetLabel(optionFrameworkConstructor.NameKey);
                                 }
@@ -921,7 +921,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionFrameworkConstructor = (ProductControllerOptionTrussConstructor2Supports)option;
-                                    var size = optionFrameworkConstructor.ValueVecor3Size;
+                                    var size = optionFrameworkConstructor.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -929,7 +929,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionFrameworkConstructor.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionFrameworkConstructor.ValueVecor3Size = newSize);
+                                        newSize => optionFrameworkConstructor.ValueVector3Size = newSize);
 
                                     optionDimensions.SetLabel(optionFrameworkConstructor.NameKey);
                                 }
@@ -945,7 +945,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionFrameworkConstructor = (ProductControllerOptionTrussConstructorSupport)option;
-                                    var size = optionFrameworkConstructor.ValueVecor3Size;
+                                    var size = optionFrameworkConstructor.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -953,7 +953,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionFrameworkConstructor.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionFrameworkConstructor.ValueVecor3Size = newSize);
+                                        newSize => optionFrameworkConstructor.ValueVector3Size = newSize);
 
                                     optionDimensions.SetLabel(optionFrameworkConstructor.NameKey);
                                 }
@@ -969,7 +969,7 @@ namespace IxvoNo.uGUIForms
                                 if (optionDimensions)
                                 {
                                     var optionFrameworkConstructor = (ProductControllerOptionTrussConstructorHorizontal)option;
-                                    var size = optionFrameworkConstructor.ValueVecor3Size;
+                                    var size = optionFrameworkConstructor.ValueVector3Size;
 
                                     optionDimensions.Initialize(
                                         size,
@@ -977,7 +977,7 @@ namespace IxvoNo.uGUIForms
                                         Defaults.ResizeableProductMaxSize,
                                         optionFrameworkConstructor.AxisAllowedToScale,
                                         MetaController.GetMeasurementUnitId(),
-                                        newSize => optionFrameworkConstructor.ValueVecor3Size = newSize);
+                                        newSize => optionFrameworkConstructor.ValueVector3Size = newSize);
 
                                     optionDimensions.SetLabel(optionFrameworkConstructor.NameKey);
                                 }
@@ -995,7 +995,7 @@ namespace IxvoNo.uGUIForms
                                 if (sliderControlX && sliderControlY)
                                 {
                                     var optionPanelConstructor = (ProductControllerOptionPanelConstructor)option;
-                                    var currentElementsCount = optionPanelConstructor.ValueVecor3ElementsCount;
+                                    var currentElementsCount = optionPanelConstructor.ValueVector3ElementsCount;
 
                                     //constructor sliders
                                     if (optionPanelConstructor.AxisXSettings.Resize)
@@ -1006,9 +1006,9 @@ namespace IxvoNo.uGUIForms
                                             MetaController.GetMeasurementUnitId(),
                                             (value) =>
                                             {
-                                                var newElements = optionPanelConstructor.ValueVecor3ElementsCount;
+                                                var newElements = optionPanelConstructor.ValueVector3ElementsCount;
                                                 newElements.x = value;
-                                                optionPanelConstructor.ValueVecor3ElementsCount = newElements;
+                                                optionPanelConstructor.ValueVector3ElementsCount = newElements;
                                             },
                                             1,
                                             optionPanelConstructor.AxisXSettings.MaxSize,
@@ -1030,9 +1030,9 @@ namespace IxvoNo.uGUIForms
                                             MetaController.GetMeasurementUnitId(),
                                             (value) =>
                                             {
-                                                var newElements = optionPanelConstructor.ValueVecor3ElementsCount;
+                                                var newElements = optionPanelConstructor.ValueVector3ElementsCount;
                                                 newElements.y = value;
-                                                optionPanelConstructor.ValueVecor3ElementsCount = newElements;
+                                                optionPanelConstructor.ValueVector3ElementsCount = newElements;
                                             },
                                             0.5f,
                                             optionPanelConstructor.AxisYSettings.MaxSize,
@@ -1059,7 +1059,7 @@ namespace IxvoNo.uGUIForms
                                 if (sliderControlX && sliderControlY)
                                 {
                                     var optionPanelConstructor = (ProductControllerOptionPanelCurvedConstructor)option;
-                                    var currentElementsCount = optionPanelConstructor.ValueVecor3ElementsCount;
+                                    var currentElementsCount = optionPanelConstructor.ValueVector3ElementsCount;
 
                                     //constructor sliders
                                     sliderControlX.Init(
@@ -1068,9 +1068,9 @@ namespace IxvoNo.uGUIForms
                                         MetaController.GetMeasurementUnitId(),
                                         (value) =>
                                         {
-                                            var newElements = optionPanelConstructor.ValueVecor3ElementsCount;
+                                            var newElements = optionPanelConstructor.ValueVector3ElementsCount;
                                             newElements.x = value;
-                                            optionPanelConstructor.ValueVecor3ElementsCount = newElements;
+                                            optionPanelConstructor.ValueVector3ElementsCount = newElements;
                                         },
                                         1,
                                         optionPanelConstructor.AxisXSettings.MaxSize,
@@ -1084,9 +1084,9 @@ namespace IxvoNo.uGUIForms
                                         MetaController.GetMeasurementUnitId(),
                                         (value) =>
                                         {
-                                            var newElements = optionPanelConstructor.ValueVecor3ElementsCount;
+                                            var newElements = optionPanelConstructor.ValueVector3ElementsCount;
                                             newElements.y = value;
-                                            optionPanelConstructor.ValueVecor3ElementsCount = newElements;
+                                            optionPanelConstructor.ValueVector3ElementsCount = newElements;
                                         },
                                         0.5f,
                                         optionPanelConstructor.AxisYSettings.MaxSize,

@@ -85,10 +85,10 @@ namespace BelnoMex.Scene.Environment
             slider.SetValueName(MeasurementUnits.Percents.GetSymbol());
             slider.SetRange(0f, 100f, 1f);
             slider.SetValue(skyboxBrightness * 100);
-            Subsribe(slider);
+            Subscribe(slider);
         }
 
-        private void Subsribe(IUXManipulator<float> slider)
+        private void Subscribe(IUXManipulator<float> slider)
         {
             slider.OnValueChange += SliderValueChange;
             slider.OnManipulatorRelease += Unsubscribe;

@@ -96,10 +96,10 @@ namespace BelnoMex.Scene.Floor
                 });
             });
             optionSelector.SetManipulatorName(LocalizationKey.FloorColor);
-            Subsribe(optionSelector);    
+            Subscribe(optionSelector);    
         }
 
-        private void Subsribe(IUXManipulator<OptionSelectorEntry> materialSelector)
+        private void Subscribe(IUXManipulator<OptionSelectorEntry> materialSelector)
         {
             materialSelector.OnValueChange += MaterialSelectorValueChange;
             materialSelector.OnManipulatorRelease += Unsubscribe;

@@ -74,7 +74,7 @@ namespace BelnoMex.Scene.Meta
 			});
 		}
 
-		public void SetMeasurementUnitontrol(IUXManipulator<MeasurementUnits> measurementUnitSwitcher)
+		public void SetMeasurementUnitControl(IUXManipulator<MeasurementUnits> measurementUnitSwitcher)
 		{
 			measurementUnitSwitcher.SetManipulatorName(LocalizationKey.MeasurementUnit);
 			measurementUnitSwitcher.SetValue(measurementUnit);
