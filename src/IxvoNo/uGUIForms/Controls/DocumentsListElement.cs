@@ -105,11 +105,11 @@ namespace IxvoNo.uGUIForms.Controls
 						Root.Root.Data.Documents.Get(
 								documentShortData.id, 
 								true)
-							.Done(doc2 =>
+							.Done(updatedDoc =>
 							{
 								if (this && docID == documentShortData.id)
 								{
-									UpdateContent(doc2);
+									UpdateContent(updatedDoc);
 								}
 							});
 					}
